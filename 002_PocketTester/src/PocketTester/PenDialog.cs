@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+
+namespace PocketTester
+{
+	/// <summary>
+	/// Summary description for PenDialog.
+	/// </summary>
+	public class PenDialog : System.Windows.Forms.CommonDialog
+	{
+		/// <summary>
+		/// Holds no fields or logic of its own.
+		/// </summary>
+		public PenDialog()
+		{}
+	}
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace PocketTester
+{
+    #region Windows Form Includes
+    public partial class SetupForm : System.Windows.Forms.Form
+    {
+    }
+        #endregion
+}
