@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 
-using ExceptionMessage;
 
 public class WeeklyMilkWeights : ArrayList, ITypedList {
     static FieldInfo[] fields;

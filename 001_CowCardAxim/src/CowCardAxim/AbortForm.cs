@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Franson.BlueTools;
 
-using ExceptionMessage;
 
 namespace CowCardAxim
 {

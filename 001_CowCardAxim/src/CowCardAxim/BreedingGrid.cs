@@ -2,12 +2,7 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Contender.Raw;
-using RSC_Tools;
-using CP_Code;
-using CP_Linker_Code_CF;
 using Translation;
-using Syraria;
 
 namespace CowCardAxim
 {

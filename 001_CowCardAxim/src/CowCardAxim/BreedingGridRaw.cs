@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using Contender.Raw;
-using Herd.Events;
-using Syraria;
 using Translation;
 
 namespace CowCardAxim

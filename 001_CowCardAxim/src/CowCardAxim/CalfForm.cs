@@ -3,7 +3,6 @@ using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 using Translation;
-using AppSettings;
 
 namespace CowCardAxim
 {

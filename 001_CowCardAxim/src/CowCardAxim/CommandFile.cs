@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Franson.Utilities;
-using SpeciesProtocols;
 
 namespace CowCardAxim
 {

@@ -2,10 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using CFAirInterfaces2;
-using CFAirClass2;
 using Franson.BlueTools;
-using Franson.BlueTools.CEUtils;
 using Nwc.XmlRpc;
 
 namespace CowCardAxim

@@ -1,11 +1,8 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using CFAirLib2;
 using Franson.BlueTools;
 using Microsoft.Win32;
-using Matrix.CowCard;
-using PrinterCE;
 
 
 namespace CowCardAxim

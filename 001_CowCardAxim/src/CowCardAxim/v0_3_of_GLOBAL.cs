@@ -2,12 +2,7 @@ using System;
 using System.Windows.Forms;
 
 
-using ZallaNix2DataAccessLayer.BusinessEntities; 
-using ZallaNix2DataAccessLayer.BusinessEntities.BusinessCollections; 
-using ZallaNix2DataAccessLayer.Framework; 
 
-using BlueToolsNamespace;
-using CFAirClass2;
 
 using Nwc.XmlRpc;
 

@@ -1,0 +1,1 @@
+namespace Stubs { static class HerdServer { static void Main(string[] args) { } } }
