@@ -20,7 +20,7 @@ public class FieldPropertyDescriptor : PropertyDescriptor
     public FieldPropertyDescriptor(Type typeinfo, FieldInfo fieldInfo) : base(fieldInfo.Name, noAttributes)
     {
         this.fieldInfo = fieldInfo;
-        this.typeInfo = typeInfo;
+        this.typeInfo = typeinfo;
     }
 
     public override bool CanResetValue(object component)
@@ -51,18 +51,18 @@ public class FieldPropertyDescriptor : PropertyDescriptor
     {
     }
 
-    public override bool IsReadOnly { get { return false; } }
+    public override bool IsReadOnly { get { return true; } }
 
 
     // 	The class which can accept this component
     public override Type ComponentType
     {
-        get { return typeof(DataGrid); }
+        get { return typeInfo; }
     }
 
     public override Type PropertyType
     {
-        get { return fieldInfo.ReflectedType; }
+        get { return fieldInfo.FieldType; }
     }
 
 

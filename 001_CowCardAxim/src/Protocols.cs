@@ -253,7 +253,7 @@ public class Protocols : Hashtable
             protocolTable = overhead.protocolTable64;
             size = 64;
         }
-        if (overhead.protocolTable != null)
+        if (protocolTable != null)
         {
             // Any trailing bytes that do not fill a whole record are ignored.
             int total = protocolTable.Length / size;

@@ -111,7 +111,7 @@ namespace CowCardAxim
                 License.refreshLicense();
 
                 string orPrm = License.getLicense().RoPermission.Equals(true) ? "READ" : String.Empty;
-                string wrPrm = License.getLicense().WritePermission.Equals(true) ? "WRITE" : String.Empty;
+                string wrPrm = License.getLicense().FullPermission.Equals(true) ? "WRITE" : String.Empty;
                 string rfPrm = License.getLicense().RfidPermission.Equals(true) ? "SCAN" : String.Empty;
                 string edition = String.Empty;
                 if (Services.isPocketBreeder()) edition = "BREEDER";
@@ -223,7 +223,7 @@ namespace CowCardAxim
                 sdcard += BRINENOR.StorageCard.getSDCardDir();
 
                 //on SD1 the SDCardDir doesn't start with "\"
-                string instdir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string instdir = NativeMethods.programFolder();
 
                 list2.Add( new Row(
                     "Hash", com.dranovex.lockbox.LockBox.hash(NativeMethods.GetDeviceID()),
@@ -527,11 +527,11 @@ namespace CowCardAxim
                 XmlRpcRequest xmlRpcReq = new XmlRpcRequest();
                 xmlRpcReq.MethodName = "pdalicense.getLicense";
 
-                string url = "http://www.dairysystems.example/RPC2";
+                string url = NativeMethods.licenseServerUrl();
 
                 // Assemble parameters, sibling card ID if required, in a list
-                string siblingFileStr = Path.GetDirectoryName(
-                    Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\sc.txt";
+                string siblingFileStr = NativeMethods.hostPath(
+                    NativeMethods.programFolder() + @"\sc.txt");
                 bool siblingFile = File.Exists(siblingFileStr);
 
                 ArrayList paramList = new ArrayList();

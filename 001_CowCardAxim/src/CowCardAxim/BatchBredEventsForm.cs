@@ -484,7 +484,7 @@ namespace CowCardAxim
 				Sound.Sounds.PlayIfPresent("NoNotThisCow");
 				return;
 			}
-			if (License.getLicense().WritePermission.Equals(true))
+			if (License.getLicense().FullPermission.Equals(true))
 			{
 				long how = System.DateTime.Now.Ticks;
 				// Each stored event gets a timestamp at least four seconds after the previous one,
@@ -613,9 +613,9 @@ namespace CowCardAxim
 			buttonSire.Text = "";
 			buttonStore.Enabled = false;
 			FileInfo fi = new FileInfo(herd.getFileName());
-			DirectoryInfo di = new DirectoryInfo(
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(
 				fi.DirectoryName + '\\' +
-				herd.overhead.herdId + "\\Lists");
+				herd.overhead.herdId + "\\Lists"));
 			StorageCard.AssertDirectory(di);
 			FileInfo[] fia = di.GetFiles("*.XML");
 			ArrayList al = new ArrayList();
@@ -631,6 +631,7 @@ namespace CowCardAxim
 			// List files are sorted by full path. Index 0 is the fixed "ALL" entry, which
 			// comboBoxLists_SelectedIndexChanged treats as no list filter.
 			sl.Sort();
+			comboBoxLists.Items.Clear();
 			comboBoxLists.Items.Add("ALL");
 			for (int j = 0; j < sl.Count; j ++)
 			{
@@ -644,8 +645,9 @@ namespace CowCardAxim
 			techCombobox.Items.Clear();
 			if (events == null || events.Count == 0) return;
 			// The second Clear has no effect, because the list was already emptied above.
+			// Entry 0 is the list's header.
 			techCombobox.Items.Clear();
-			for (int j = 0; j < events.Count; j ++)
+			for (int j = 1; j < events.Count; j ++)
 			{
 				techCombobox.Items.Add(events[j]);
 			}
@@ -657,7 +659,7 @@ namespace CowCardAxim
 			bredCodeCombobox.Items.Add("-");
 			if (events != null && events.Count != 0)
 			{
-				for (int j = 0; j < events.Count; j ++)
+				for (int j = 1; j < events.Count; j ++)
 				{
 					bredCodeCombobox.Items.Add(events[j]);
 				}
@@ -707,7 +709,7 @@ namespace CowCardAxim
 				// whose "cows" entry is the list of cow ids. The ids are sorted here, and lookups
 				// below use Contains.
 				ArrayList o = (ArrayList) ObjectSerializer.xmlEnvelopeDeserialize
-					(di.FullName + '\\' + selectedText);
+					(((CommandFile)comboBoxLists.SelectedItem).fullName);
 				Hashtable h = (Hashtable) o[0];
 				cows = (ArrayList)h["cows"];
 				cows.Sort();
@@ -775,11 +777,13 @@ namespace CowCardAxim
 			}				
 			else
 			{
-				// With a list selected, an id outside the list stops here. cowId may already hold
-				// the herd match from above, but Store stays in its prior state.
-				cowFound = cows.Contains(shortId);
+				// With a list selected, an id outside the list stops here and is cleared, so
+				// Store cannot store it. List ids may be strings or ints.
+				cowFound = cows.Contains(shortId) || (cowRec != null && cows.Contains(cowRec.intId));
 				if (!cowFound)
 				{
+					buttonId.Text = "";
+					cowId = 0;
 					labelSearchStatus.Text = "Cow Not In List";
 					labelSearchStatus.BackColor = notInHerdColor;
 					Sound.Sounds.PlayIfPresent("NoNotThisCow");
@@ -854,10 +858,10 @@ namespace CowCardAxim
 		private void buttonReview_Click(object sender, System.EventArgs e)
 		{
 			FileInfo fi = new FileInfo(herd.getFileName());
-			String name = fi.DirectoryName + '\\' + herd.overhead.herdId + '\\' + "Batch";
+			String name = NativeMethods.hostPath(fi.DirectoryName + '\\' + herd.overhead.herdId + '\\' + "Batch");
 			DirectoryInfo di = new DirectoryInfo(name);
 			if (!di.Exists) return;
-			FileInfo[] fia2 = di.GetFiles("*.txt");
+			FileInfo[] fia2 = di.GetFiles("*.TXT");
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.setFiles(fia2);
 			openFileDialog.ShowDialog();

@@ -93,7 +93,8 @@ namespace CowCardAxim
             int columnWidth = ((displaySizeWidth - (2 * leftMargin)) / FormColumns);
             int rowHeight = (displaySizeHeight - (2 * topMargin) - gutterMargin) / FormRows;
             int buttonWidth = columnWidth - leftMargin;
-            int buttonHeight = rowHeight - topMargin;
+            // A 2-pixel gap, not topMargin: Mono draws no caption that is taller than its button.
+            int buttonHeight = rowHeight - 2;
             ControlBox = false;
             MaximizeBox = false;
             MinimizeBox = false;
@@ -102,7 +103,7 @@ namespace CowCardAxim
             if (codesList.Count <= 15)
             {
                 // Create Keypad
-                System.Drawing.Font fontButtons = new Font("Microsoft Sans Serif", 9, FontStyle.Bold);
+                System.Drawing.Font fontButtons = new Font("Microsoft Sans Serif", 8, FontStyle.Bold);
                 // The loop starts at 1, so entry 0 of the list never gets a button; with 15
                 // entries the single column shows 14 buttons in rows 0 to 13.
                 for (int i = 1; i < codesList.Count; i++)

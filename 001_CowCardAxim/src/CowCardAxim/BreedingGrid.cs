@@ -649,6 +649,8 @@ namespace CowCardAxim
 				}
 				catch (Exception) { }
 			}
+			// Mono's grid does not repaint a cell set through the indexer.
+			Invalidate();
 			// This does nothing unless Enter has just validated the cell.
 			advanceCellSelection();
 		}

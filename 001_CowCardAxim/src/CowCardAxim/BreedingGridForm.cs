@@ -106,12 +106,18 @@ namespace CowCardAxim
 			gridUnpostedBreedings.Size = new System.Drawing.Size(gridWidth, gridHeight);
 			gridUnpostedBreedings.Text = "breedingGrid";			
 			this.tabPageUnposted.Controls.Add(gridUnpostedBreedings);
+			// Tap and hold on the grid inserts or deletes a breeding record at the selected cell.
+			gridUnpostedBreedings.ContextMenu = new ContextMenu(new MenuItem[] {
+				new MenuItem(Translation.Translator.XL2("Insert"), new EventHandler(this.menuItemInsert_Click)),
+				new MenuItem(Translation.Translator.XL2("Delete"), new EventHandler(this.menuItemDelete_Click))});
 						
 			bredTableStyle = new DataGridTableStyle();
 			// Both this style and the Info style map to "BreedingGridModel", so that name must
 			// match the list name the model reports. Otherwise the grids fall back to default
 			// columns.
 			bredTableStyle.MappingName = "BreedingGridModel";
+			// The keypad and the pickers fill the cells, as on the device, whose grid has no editor.
+			bredTableStyle.ReadOnly = true;
 			
 			bredColumnRow = new DataGridTextBoxColumn();
 			bredColumnRow.HeaderText = Translation.Translator.XL2("Row");
@@ -149,6 +155,10 @@ namespace CowCardAxim
 			bredTableStyle.GridColumnStyles.Add(bredColumnTech);
             
 			gridUnpostedBreedings.TableStyles.Add(bredTableStyle);
+			// Mono's grid opens a text box on the current cell, which hides what the keypad types;
+			// the device's grid has none, so it is kept hidden.
+			foreach(DataGridTextBoxColumn column in bredTableStyle.GridColumnStyles)
+				column.TextBox.VisibleChanged += new EventHandler(this.hideCellEditor);
 		
 			breedingGridModel = new BreedingGridModel();
 			this.gridUnpostedBreedings.setDataSource(breedingGridModel);			
@@ -156,6 +166,7 @@ namespace CowCardAxim
 		
 			infoTableStyle = new DataGridTableStyle();
 			infoTableStyle.MappingName = "BreedingGridModel";
+			infoTableStyle.ReadOnly = true;
 			
 			infoColumnRow = new DataGridTextBoxColumn();
 			infoColumnRow.HeaderText = Translation.Translator.XL2("Row");
@@ -251,6 +262,10 @@ namespace CowCardAxim
 			this.gridBreedingInfo.DataSource = breedingGridModel;
 			gridBreedingInfo.TableStyles.Add(infoTableStyle);
 				
+			// Mono's DataGrid takes a current cell only once its window exists, and the Info grid
+			// follows this grid's position, so both windows are made here.
+			IntPtr gridWindow = gridUnpostedBreedings.Handle;
+			gridWindow = gridBreedingInfo.Handle;
 			gridUnpostedBreedings.Invalidate();
 			gridUnpostedBreedings.selectHomeCellIfNoneSelected();
 			gridUnpostedBreedings.Focus();
@@ -284,7 +299,7 @@ namespace CowCardAxim
 					
 			FileInfo cowCardFile = new FileInfo(MainForm.instance.cowCard.herd.getFileName());
 			
-			DirectoryInfo dir = new DirectoryInfo(cowCardFile.DirectoryName+'\\'+MainForm.instance.cowCard.herd.overhead.herdId+"\\Lists");
+			DirectoryInfo dir = new DirectoryInfo(NativeMethods.hostPath(cowCardFile.DirectoryName+'\\'+MainForm.instance.cowCard.herd.overhead.herdId+"\\Lists"));
 			BRINENOR.StorageCard.AssertDirectory(dir);
 
                         FileInfo fileHandle = null;
@@ -321,7 +336,7 @@ namespace CowCardAxim
 					// is a recorded selection, replayed in file order.
 					Hashtable top = (Hashtable)al[0];
 					ArrayList cows = (ArrayList)top["cows"];						
-					penTree = new PenTree(cows, MainForm.instance.cowCard.herd, new ArrayList());														
+					penTree = new PenTree(cows, MainForm.instance.cowCard.herd, new ArrayList(), null);														
 			
 					try	{
 						IList list = penTree.getPenList();
@@ -333,7 +348,7 @@ namespace CowCardAxim
 						if(MainForm.instance.cowCard.herd.currentPen > 0)	{
 							// The pen number maps straight to a combo index, so pen 3 selects
 							// index 4. Index 0 is never chosen here.
-							comboBoxPens.SelectedIndex = 1+MainForm.instance.cowCard.herd.currentPen;
+							comboBoxPens.SelectedItem = getItemForPen(MainForm.instance.cowCard.herd.currentPen);
 						}
 						else	{
 							comboBoxPens.SelectedIndex = 1;
@@ -344,38 +359,16 @@ namespace CowCardAxim
 						// selection.
 						string foo = x.Message;
 					}
-					if(al.Count > 1)	{
-						for(int i = 1; i < al.Count; i++)	{
-							try	{
-								
-								object o = al[i];
-                                                                                                                                                                                                               
-								// A bare Int32 entry toggles that cow's done state.
-								if(o is Int32)	{
-									Int32 cow = (Int32)o;
-									penTree.toggleCow(cow);
-								}							
-								if(o is ArrayList)	{
-									ArrayList cowInfo = (ArrayList)o;
-									object id = cowInfo[0];
-									// Index 3 is the scan method written by persistCowSelection.
-									// An "R" entry always marks the cow done, and any other entry
-									// flips its state.
-									object todoCode = cowInfo[3];
-									ListCow lc = penTree.getListCow(id);
-									if(todoCode.Equals("R"))	{
-										lc.markAsDone(true);
-									}
-									else	{
-										lc.markAsDone(!lc.Done);
-									}
-								}				
-							}
-							catch(Exception)	{
-								// do nothing!
-							}
+					// The selections are replayed in file order; each cow gets the done flag
+					// the replay ends with.
+					foreach(DictionaryEntry de in WorklistUtils.replay(al))	{
+						try	{
+							penTree.markCow(de.Key, (bool)de.Value);
 						}
-					}					
+						catch(Exception)	{
+							// do nothing!
+						}
+					}
 					
 					int p = tabControl1.TabPages.IndexOf(tabPageTodo);
 										
@@ -672,6 +665,7 @@ namespace CowCardAxim
 			this.tabControl1.SelectedIndex = 0;
 			this.tabControl1.Size = new System.Drawing.Size(240, 166);
 			this.tabControl1.TabIndex = 4;
+			this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
 			// 
 			// tabPageUnposted
 			// 
@@ -860,6 +854,8 @@ namespace CowCardAxim
 			this.BackColor = System.Drawing.Color.SteelBlue;
 			this.ClientSize = new System.Drawing.Size(240, 294);
 			this.ControlBox = false;
+			// Mono draws no caption on a 20-pixel button in its larger default font.
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Controls.Add(this.buttonRFID);
 			this.Controls.Add(this.buttonViewCow);
 			this.Controls.Add(this.buttonFillCode);
@@ -1001,6 +997,7 @@ namespace CowCardAxim
 			}
 
 			bpf.setSelectTechEnabled(needsTech);
+			bpf.canceled = true;
 			bpf.ShowDialog();
 			bool canceled = bpf.canceled;
 
@@ -1320,6 +1317,23 @@ namespace CowCardAxim
 			tabControl1_FocusChanged(sender, e);
 		}
 
+		private void hideCellEditor(object sender, System.EventArgs e)
+		{
+			((Control)sender).Visible = false;
+		}
+
+		private void menuItemInsert_Click(object sender, System.EventArgs e)
+		{
+			gridUnpostedBreedings.insert();
+			breedingGridModel.persist();
+		}
+
+		private void menuItemDelete_Click(object sender, System.EventArgs e)
+		{
+			gridUnpostedBreedings.delete();
+			breedingGridModel.persist();
+		}
+
 		private void buttonFillSire_Click(object sender, System.EventArgs e)
 		{
 			InitSireIDForm isif = new InitSireIDForm();
@@ -1491,7 +1505,7 @@ namespace CowCardAxim
 				this.comboBoxPens.SelectedIndex = 1;
 			}
 
-            if(!MainForm.instance.cowCard.herd.currentPen.Equals(this.comboBoxPens.SelectedItem))	{
+            if(!getItemForPen(MainForm.instance.cowCard.herd.currentPen).Equals(this.comboBoxPens.SelectedItem))	{
 				this.comboBoxPens.SelectedItem = getItemForPen(MainForm.instance.cowCard.herd.currentPen);
 			}
 

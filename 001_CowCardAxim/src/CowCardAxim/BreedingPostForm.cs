@@ -169,6 +169,8 @@ namespace CowCardAxim
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.BackColor = System.Drawing.Color.SteelBlue;
+            // Mono draws no caption on a 20-pixel button in its larger default font.
+            this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.ClientSize = new System.Drawing.Size(240, 294);
             this.Controls.Add(m_picker);
             this.Controls.Add(this.comboBoxTechnician);
@@ -179,6 +181,7 @@ namespace CowCardAxim
             this.Controls.Add(this.labelBreedingDate);
             this.Controls.Add(this.labelTechnician);
             this.Name = "BreedingPostForm";
+            this.Load += new System.EventHandler(this.LoadForm);
             this.Text = "Post Breedings";
             this.ResumeLayout(false);
         }
@@ -191,10 +194,8 @@ namespace CowCardAxim
 
         private void buttonPost_Click(object sender, EventArgs e)
         {
-            // Reset before validation. Every early return leaves the form open, and only the final
-            // Close ends a post with this still false.
-            canceled = false;
-
+            // Every early return leaves the form open; only the final Close ends a post, so a
+            // title-bar close after a refused attempt stays canceled.
             // When disabled, no technician check is made and the stored technician is left
             // unchanged.
             if (comboBoxTechnician.Enabled)
@@ -289,6 +290,7 @@ namespace CowCardAxim
                 }
             }
 
+            canceled = false;
             this.Close();
         }
     }

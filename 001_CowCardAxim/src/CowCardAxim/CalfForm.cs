@@ -504,7 +504,7 @@ namespace CowCardAxim
 			if(!buttonEID2.Visible){
 				buttonEID1.Text = eid;
 			}else{
-				if(buttonEID1.Text.Equals("SCAN EID")){
+				if(buttonEID1.Visible && buttonEID1.Text.Equals("SCAN EID")){
 					buttonEID1.Text = eid;
 				}else if(buttonEID2.Text.Equals("SCAN EID")){
 					buttonEID2.Text = eid;

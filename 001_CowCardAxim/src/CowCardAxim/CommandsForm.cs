@@ -307,6 +307,7 @@ namespace CowCardAxim
                 }
                 catch (Exception)
                 {
+                    num++;
                 }
             }
             this.threadDone = true;

@@ -135,7 +135,7 @@ namespace CowCardAxim
 
 		public void setAddCommands(Overhead overhead)
 		{
-			if (overhead.expertTitleList != null)
+			if (overhead.addTitleList != null)
 				UpdateListViewCommands(overhead.addTitleList, overhead.addTitleTitleList);
 			else
 				UpdateListViewCommands(overhead.addList, null);

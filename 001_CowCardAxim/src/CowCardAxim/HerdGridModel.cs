@@ -130,7 +130,7 @@ namespace CowCardAxim {
 		}
 
 		public IEnumerator GetEnumerator() {
-			throw new Exception("Not Implemented");
+			return this.herds.GetEnumerator();
 		}
 
 		public void Remove(object value) {

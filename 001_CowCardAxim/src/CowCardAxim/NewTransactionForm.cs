@@ -138,7 +138,7 @@ namespace CowCardAxim
 						toAdd[0] = ht["id"].ToString();
 						toAdd[1] = ht["eid"].ToString();
 					}
-					if (ht["ObjectType"].ToString().Equals("CowCardAxim.EntryForm"))
+					if (ht["ObjectType"].ToString().Equals("VetEvent"))
 					{
 						toAdd[0] = ht["CowId"].ToString();
 						int evt = (int)ht["selectedEvt"];
@@ -179,7 +179,7 @@ namespace CowCardAxim
 				}
 				else
 				{
-					k.Add(list[list.Count - 1 - i]);
+					k.Insert(0, list[list.Count - 1 - i]);
 				}
 			}//end for
 			return k;

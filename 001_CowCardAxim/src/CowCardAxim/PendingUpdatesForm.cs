@@ -38,22 +38,31 @@ namespace CowCardAxim
 		/// </summary>
 		public void setList()
 		{
-			string [] items = Services.getTransactions();
-			int n = items.Length;
+			ArrayList items = new ArrayList();
+			foreach (string file in Services.getTransactions())
+				items.AddRange(Prevayler.Transaction.dePersistXmlFile(file));
+			int n = items.Count;
 			this.listBox1.Items.Clear ();
 			for (int i = 0; i < n; i++) 
 			{
 				string s = null;
 				try {
-					Hashtable t = ObjectSerializer.xmlDeserializePublicFields(items[i]);
+					Hashtable t = (Hashtable) items[i];
 					// The casts assume the deserialized fields have these exact types; any
 					// mismatch or missing key shows the exception message for that line instead of
 					// dropping it.
+					if ("PenRecord".Equals(t["ObjectType"])) {
+						// a pen check (ValidatePenDialog) logs cowID, enteredTimestamp and scanPen
+						DateTime pt = (DateTime) t["enteredTimestamp"];
+						s = pt.ToString("hh:mm")+ ' ' + ((int) t["cowID"]).ToString("#####") + ' '  + pt.ToString("MM/dd/yy") + ' ' +
+							Translation.Translator.XL2("PEN").PadRight(7) + ' ' + t["scanPen"];
+					} else {
 					DateTime wd = (DateTime) t["selectedDate"];
 					int le = (int) t["selectedEvt"];
-					int cid = (int) t["CowID"];
+					int cid = (int) t["CowId"];
 					s = wd.ToString("hh:mm")+ ' ' + cid.ToString("#####") + ' '  + wd.ToString("MM/dd/yy") + ' ' +
 						Services.herd.overhead.eventDescriptionList[le].ToString().PadRight(7) + ' ' +t["remark"];
+					}
 				}
 				catch (Exception e) {
 					s = e.Message;

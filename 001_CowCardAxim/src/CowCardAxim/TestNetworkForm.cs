@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using BRINENOR;
 using System.Net;
 using System.Threading;
+using PocketTester;
 
 namespace CowCardAxim {
 	/// <summary>
@@ -76,6 +77,7 @@ namespace CowCardAxim {
 											  new LicenseMatchesAximTest()));
 			}
 			updateTestDisplay(null,null);
+			IntPtr handle = Handle;		// the worker's first Invoke needs the window
 			ThreadStart tStart = new ThreadStart(run);
 			Thread t = new Thread(tStart);
 			t.Priority = ThreadPriority.BelowNormal;
@@ -84,7 +86,7 @@ namespace CowCardAxim {
 
 		public static string getServerUrl(string path) {
 			string server = serverAddress;
-			int port = 8080;
+			int port = NativeMethods.serverPort();
 			string[] parts = serverAddress.Split(':');
 			if (parts.Length > 1) {
 				try {
@@ -207,6 +209,7 @@ namespace CowCardAxim {
 				}
 			}			
 			serverAddress = targetAddress;
+			PocketTester.TestNetworkForm.serverAddress = targetAddress;	// read by NewestLicenseTest
 			for (int i = 0;i < testArray.Count; i++) {
 				NetworkTest nt = (NetworkTest) testArray[i];
 				try {

@@ -29,11 +29,11 @@ namespace Prevayler
 			string listDir = Services.dirName + "\\" +
 							 mainForm.herd.overhead.herdId +
 							 "\\Batch";
-			DirectoryInfo di = new DirectoryInfo(listDir); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
-							  DateTime.Now.ToShortDateString().Replace("/","-") +
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
+							  DateTime.Now.ToString("MM-dd-yy", System.Globalization.CultureInfo.InvariantCulture) +
 							  ".TXT";
 			if (File.Exists(pathName) &&
 				new FileInfo(pathName).Length > 5000) {
@@ -51,11 +51,11 @@ namespace Prevayler
 			string listDir = Services.dirName + "\\" +
 							 mainForm.herd.overhead.herdId +
 							 "\\Transactions";
-			DirectoryInfo di = new DirectoryInfo(listDir); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
-							  DateTime.Now.ToShortDateString().Replace("/","-") +
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
+							  DateTime.Now.ToString("MM-dd-yy", System.Globalization.CultureInfo.InvariantCulture) +
 							  ".TXT";
 			if (File.Exists(pathName) &&
 				new FileInfo(pathName).Length > fileLimit) {
@@ -77,11 +77,11 @@ namespace Prevayler
 				arcDir;
 			CowCard mainForm = MainForm.instance.cowCard;
 			string listPath = arcPath + '\\' + "Transactions";
-			DirectoryInfo di = new DirectoryInfo(listPath); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listPath)); 
 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
-							  DateTime.Now.ToShortDateString().Replace("/","-") +
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
+							  DateTime.Now.ToString("MM-dd-yy", System.Globalization.CultureInfo.InvariantCulture) +
 				".TXT";
 			if (File.Exists(pathName) &&
 				new FileInfo(pathName).Length > fileLimit) {
@@ -102,11 +102,11 @@ namespace Prevayler
 				arcDir;
 			CowCard mainForm = MainForm.instance.cowCard;
 			string listPath = arcPath + '\\' + "Batch";
-			DirectoryInfo di = new DirectoryInfo(listPath); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listPath)); 
 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
-							  DateTime.Now.ToShortDateString().Replace("/","-") +
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
+							  DateTime.Now.ToString("MM-dd-yy", System.Globalization.CultureInfo.InvariantCulture) +
 				".TXT";
 			if (File.Exists(pathName) &&
 				new FileInfo(pathName).Length > 20000) {
@@ -120,9 +120,9 @@ namespace Prevayler
 		/// Name carries the time to the second, so two calls within one second give the same path.
 		/// </summary>
 		static string getTodaysIncrementalFile(string listDir, string extension) {
-			DirectoryInfo di = new DirectoryInfo(listDir); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
 							  DateTime.Now.ToString(longDateFormat).Replace("/","-") +
 							  ".TXT";
 			return pathName;
@@ -150,10 +150,10 @@ namespace Prevayler
 			string listDir = Services.dirName + "\\" +
 							 mainForm.herd.overhead.herdId +
 							 "\\Transactions";
-			DirectoryInfo di = new DirectoryInfo(listDir); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
 							  DateTime.Now.ToString(longDateFormat).Replace("/","-") +
 							  ".BAK";
 			return pathName;
@@ -164,10 +164,10 @@ namespace Prevayler
 			string listDir = Services.dirName + "\\" +
 							 mainForm.herd.overhead.herdId +
 							 "\\Batch";
-			DirectoryInfo di = new DirectoryInfo(listDir); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
 							  DateTime.Now.ToString(longDateFormat).Replace("/","-") +
 							  ".BAK";
 			return pathName;
@@ -177,10 +177,10 @@ namespace Prevayler
 			string listDir = Services.dirName + "\\" +
 							 mainForm.herd.overhead.herdId +
 							 "\\Breedings";
-			DirectoryInfo di = new DirectoryInfo(listDir); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
 			StorageCard.AssertDirectory(di);
-			string pathName = di.FullName + "\\" + 
+			string pathName = di.FullName + Path.DirectorySeparatorChar + 
 							  DateTime.Now.ToString(longDateFormat).Replace("/","-") +
 							  ".BAK";
 			return pathName;
@@ -271,7 +271,7 @@ namespace Prevayler
 
 		public static bool isOnSDCard(string path) {
 			// Matches paths that start with a backslash followed by the first card's name.
-			string sdPrefix = "\\" + StorageCard.getFirstCardInfo()[0].ToString();
+			string sdPrefix = NativeMethods.hostPath("\\" + StorageCard.getFirstCardInfo()[0].ToString());
 			return(path.StartsWith(sdPrefix));
 		}
 
@@ -315,7 +315,7 @@ namespace Prevayler
 				string listDir = Services.dirName + "\\" +
 					mainForm.herd.overhead.herdId +
 					"\\Transactions";
-				DirectoryInfo di = new DirectoryInfo(listDir); 
+				DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 				StorageCard.AssertDirectory(di);
 				filesToProcess = Directory.GetFiles(di.FullName, "*.TXT");
 				try {
@@ -338,7 +338,7 @@ namespace Prevayler
 			string listDir = Services.dirName + "\\" +
 				mainForm.herd.overhead.herdId +
 				"\\Batch";
-			DirectoryInfo di = new DirectoryInfo(listDir); 
+			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 			StorageCard.AssertDirectory(di);
 			string[] files = Directory.GetFiles(di.FullName, "*.TXT");
 			try {
@@ -366,7 +366,7 @@ namespace Prevayler
 			static DateTime dateFromFilename(string fullpath) {
 				DateTime date = DateTime.Now;
 				try {
-					int slash = fullpath.LastIndexOf('\\');
+					int slash = fullpath.LastIndexOf(Path.DirectorySeparatorChar);
 					int dot = fullpath.LastIndexOf('.');
 					string shortName = fullpath.Substring(slash+1,dot-slash-1);
 					if (shortName.Length > 8) { // new names have time specified

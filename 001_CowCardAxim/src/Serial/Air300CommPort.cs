@@ -31,6 +31,7 @@ namespace Serial
             }//END if
 
             //use the managed code to read the tag data
+            myReader.TagdataReceived -= new Agrident.RFIDReader.TagdataReceivedEventHandler(myTagdataReceivedHandler);
             myReader.TagdataReceived += new Agrident.RFIDReader.TagdataReceivedEventHandler(myTagdataReceivedHandler);
             myReader.PortOpen = true;
             

@@ -419,14 +419,13 @@ namespace Serial
         private static extern IntPtr WinCreateFileW(string lpFileName, uint dwDesiredAccess, uint dwShareMode, IntPtr lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);
 
         /// <summary>
-        /// True only when the platform reports Win32Windows. Every other platform, including
-        /// Windows CE, takes the coredll.dll path.
+        /// True on every platform but Windows CE, which takes the coredll.dll path.
         /// </summary>
         internal static bool FullFramework
         {
             get
             {
-                return (Environment.OSVersion.Platform == PlatformID.Win32Windows);
+                return (Environment.OSVersion.Platform != PlatformID.WinCE);
             }
         }
     }

@@ -85,6 +85,8 @@ namespace PocketTester
 		public AboutForm()
 		{
 			InitializeComponent();
+			// as on the device: the desktop grid has a caption and takes row headers from the table style
+			dataGridLicense.CaptionVisible = dataGridSDCard.CaptionVisible = dataGridTableStyleLicense.RowHeadersVisible = dataGridTableStyleSDCard.RowHeadersVisible = false;
 
 			this.dataGridLicense.ContextMenu = new ContextMenu();
 			this.dataGridLicense.ContextMenu.Popup += new EventHandler(this.downloadLicense);
@@ -154,7 +156,7 @@ namespace PocketTester
 
 			dsSD.Add(new Row("Hash", LockBox.hash(NativeMethods.GetDeviceID()), Environment.OSVersion.Platform.ToString(), Environment.OSVersion.Version.ToString()));
 
-			string execDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string execDir = NativeMethods.programFolder();
 			string sdDir = null;
 
 			try
@@ -310,6 +312,7 @@ namespace PocketTester
 			// 
 			this.BackColor = System.Drawing.Color.SteelBlue;
 			this.ClientSize = new System.Drawing.Size(240, 294);
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular); // the device's Tahoma: Mono's default font does not fit the 20-pixel buttons
 			this.ControlBox = false;
 			this.Controls.Add(this.pictureBox1);
 			this.Controls.Add(this.dataGridSDCard);
@@ -355,7 +358,7 @@ namespace PocketTester
 				XmlRpcRequest request = new XmlRpcRequest();
 				request.MethodName = "pdalicense.getLicense";
 
-				String url = "http://www.dairytools.example/RPC2";
+				String url = NativeMethods.licenseServerUrl();
 
 				ArrayList mParams = new ArrayList();
 				mParams.Add(BRINENOR.StorageCard.getFirstCardID());

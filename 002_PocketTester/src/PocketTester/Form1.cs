@@ -152,13 +152,15 @@ namespace PocketTester
       Logger.Delegate += new Nwc.XmlRpc.Logger.LoggerDelegate(log);
 
       // Get the deployment directory
-      string strExeFilePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+      string strExeFilePath = CowCardAxim.NativeMethods.programFolder();
 
       dataGridTesting.RowHeadersVisible = false;
       dataGridHerd.RowHeadersVisible = false;
       dataGridPosted.RowHeadersVisible = false;
       dataGridZapped.RowHeadersVisible = false;
       dataGridErrors.RowHeadersVisible = false;
+      foreach (DataGridTableStyle style in new DataGridTableStyle[] { testTableStyle, herdTableStyle, dataGridTableStyle1, dataGridTableStyle2, errorTableStyle }) style.RowHeadersVisible = false; // the desktop grid takes this from the table style
+      foreach (DataGrid grid in new DataGrid[] { dataGridTesting, dataGridHerd, dataGridPosted, dataGridZapped, dataGridErrors }) grid.CaptionVisible = false; // as on the device
 
       // test franson bt stuff
       try {
@@ -216,6 +218,7 @@ namespace PocketTester
 	  menuItemRFID.Enabled = License.getLicense().RfidPermission.Equals(true);
       menuItemResetRFID.Enabled = License.getLicense().RfidPermission.Equals(true);
 
+      this.CreateHandle(); // as on the device, the window exists before the worker Invokes on it
       try {
         ThreadStart runner = new ThreadStart(this.run);
         myThread = new Thread(runner);
@@ -230,7 +233,7 @@ namespace PocketTester
       try {
 		AssemblyName assemblyName = Assembly.GetExecutingAssembly().GetName();
 		string appName = assemblyName.Name;
-		string shortcutNameAsFile = @"\Windows\Start Menu\Programs\" + appName + ".lnk";
+		string shortcutNameAsFile = CowCardAxim.NativeMethods.hostPath(@"\Windows\Start Menu\Programs\" + appName + ".lnk");
 		if (!System.IO.File.Exists(shortcutNameAsFile)) {
 			string strExeFile = strExeFilePath + "\\"+ appName + ".exe";
 			StreamWriter writer = File.CreateText(shortcutNameAsFile);
@@ -777,6 +780,7 @@ namespace PocketTester
       // Form1
       // 
       this.BackColor = System.Drawing.Color.SteelBlue;
+      this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular); // the device's Tahoma: Mono's default font does not fit the 20-pixel keys
       this.ClientSize = new System.Drawing.Size(240, 268);
       this.Controls.Add(this.buttonNextTurn);
       this.Controls.Add(this.buttonSetup);
@@ -913,11 +917,13 @@ namespace PocketTester
     }
 
     private void refreshZappedTable() {
+		if (InvokeRequired) { Invoke(new MilkTestModel.refreshZappedTurnsHandler(refreshZappedTable)); return; }
 		dataGridZapped.DataSource = Turn.getZappedList();
 		dataGridZapped.Invalidate();
 	  }
 
 	  private void refreshErrorsTable() {
+		if (InvokeRequired) { Invoke(new MilkTestModel.refreshValidationErrorsHandler(refreshErrorsTable)); return; }
 		dataGridErrors.DataSource = null;
 		dataGridErrors.DataSource = Turn.getValidationErrorsList();
 		dataGridErrors.Invalidate();
@@ -1021,7 +1027,7 @@ namespace PocketTester
     }
             
     public System.Collections.ArrayList DeserializeCowList() {
-      System.Collections.ArrayList list = new System.Collections.ArrayList();
+      System.Collections.ArrayList list = Turn.hasMasterList() ? new System.Collections.ArrayList() : null;
         
       if (Turn.hasMasterList()) {
         FileInfo cows = Turn.getMasterList();
@@ -1116,12 +1122,12 @@ namespace PocketTester
     
 	private void archive(string cabFile) {
 		try {
-			FileInfo src = new FileInfo(@"\My Documents\" + cabFile);
+			FileInfo src = new FileInfo(CowCardAxim.NativeMethods.hostPath(@"\My Documents\" + cabFile));
 			if (src.Exists) {
 				this.Invoke(new EventHandler(backupStart));
 				string card = BRINENOR.StorageCard.getSDCardDir();
 				if (card != null) {
-					FileInfo dst = new FileInfo( (card.StartsWith(@"\") ? card : @"\" + card) + (card.EndsWith(@"\") ? src.Name : @"\" + src.Name) );
+					FileInfo dst = new FileInfo(CowCardAxim.NativeMethods.hostPath( (card.StartsWith(@"\") ? card : @"\" + card) + (card.EndsWith(@"\") ? src.Name : @"\" + src.Name) ));
 					src.CopyTo(dst.FullName, true);
 					src.Delete();
 				}
@@ -1137,7 +1143,7 @@ namespace PocketTester
 		if(dirs != null && dirs.Length>0) {
 			for(int i=0; i<dirs.Length; i++) {
 				DirectoryInfo curDir = dirs[i];
-				DirectoryInfo newDir = new DirectoryInfo(destDir.FullName + @"\" + curDir.Name);
+				DirectoryInfo newDir = new DirectoryInfo(Path.Combine(destDir.FullName, curDir.Name));
 				copyFolderContents(curDir, newDir);
 			}
 		}
@@ -1146,7 +1152,7 @@ namespace PocketTester
 		if(files != null && files.Length>0) {
 			for (int i=0; i < files.Length; i++) {
 				FileInfo cur = files[i];
-				FileInfo target = new FileInfo(destDir.FullName + @"\" + cur.Name);
+				FileInfo target = new FileInfo(Path.Combine(destDir.FullName, cur.Name));
 				bool doCopy = true;
 				if (target.Exists) doCopy = cur.LastWriteTime > target.LastWriteTime;
 				if (doCopy) {
@@ -1164,8 +1170,9 @@ namespace PocketTester
 		string card = BRINENOR.StorageCard.getSDCardDir();
 		if (card != null) {
 			card = (card.StartsWith(@"\") ? "" : @"\") + card;
-			string from = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			if (from.StartsWith(card)) return;
+			string from = CowCardAxim.NativeMethods.programFolder();
+			card = CowCardAxim.NativeMethods.hostPath(card);
+			if (from.StartsWith(card) || card.StartsWith(from)) return; // here the card may lie in the program folder
 			DirectoryInfo src = new DirectoryInfo(from);
 			DirectoryInfo dst = new DirectoryInfo(card + from);
 			copyFolderContents(src, dst);
@@ -1193,7 +1200,7 @@ namespace PocketTester
 		this.Invoke(new System.EventHandler(backupEnd));
 
       if(firstRun) {
-        buttonSetup.Enabled = true;
+        this.Invoke(new System.EventHandler(this.enableSetup));
         dataGridHerd.Invoke(new System.EventHandler(this.FirstRunSetup));
         while(firstRun) try {
             Thread.Sleep(1000);
@@ -1201,7 +1208,7 @@ namespace PocketTester
           catch(System.Exception) {}
       }
 
-      selectHerd();    
+      this.Invoke(new MethodInvoker(selectHerd));    
       this.Invoke(new System.EventHandler(this.initializeTestingTable));
       this.Invoke(new System.EventHandler(this.refreshTables));
         
@@ -1255,9 +1262,9 @@ namespace PocketTester
       try {
         if (launchWebUpdate) {
           const string startupExe = "Iexplore.exe";
-          string deviceId = Process.GetDeviceID ();
-          Process.ProcessInfo pInfo = new Process.ProcessInfo();
-          Process.CreateProcess(startupExe, ("http://www.vendor.example/PT305.htm"), pInfo);
+          string deviceId = CowCardAxim.NativeMethods.GetDeviceID ();
+          CowCardAxim.NativeMethods.ProcessInfo pInfo = new CowCardAxim.NativeMethods.ProcessInfo();
+          CowCardAxim.NativeMethods.CreateProcess(startupExe, ("http://www.vendor.example/PT305.htm"), pInfo);
         }
         this.Invoke(new System.EventHandler(this.closeFromThread));
       }
@@ -1278,7 +1285,7 @@ namespace PocketTester
         milkForm.setText("1");
         milkForm.ShowDialog();
         string milkNum = milkForm.getText();
-        milking = byte.Parse(milkNum);
+        byte.TryParse(milkNum, out milking);
         if (milking < 1 || milking > 4) {
           milking = 0;
 			MessageBox.Show("Invalid milking number!  Milking number must be in the range of 1 - 4.", Translator.XL2("Error"));
@@ -1312,7 +1319,7 @@ namespace PocketTester
     }
 
     private void IndexList() {
-      int total = cowList.Count;
+      int total = cowList == null ? 0 : cowList.Count;
       idCowIndex = new Hashtable();
       eidCowIndex = new Hashtable();
       for(int i = 0; i < total; i++)  {
@@ -1439,7 +1446,7 @@ namespace PocketTester
         progressBarValue = 20;
         this.Invoke(new EventHandler(refreshProgressBar));
         client.MethodName = "dc305.getPocketTesterCows";// request xml rpc to DC
-        string serverUrl = "http://" + setupForm.serverAddress + ":8080/RPC2";
+        string serverUrl = "http://" + setupForm.serverAddress + ":" + CowCardAxim.NativeMethods.serverPort() + "/RPC2";
         XmlRpcResponse serverResponse = null;
         bool timedout = false;
         try {
@@ -1447,7 +1454,7 @@ namespace PocketTester
         }
         catch (Exception) {timedout = true;}
         if (serverResponse == null || timedout) {
-          serverUrl = "http://" + setupForm.serverAddress + ":8081/RPC2";
+          serverUrl = "http://" + setupForm.serverAddress + ":" + (CowCardAxim.NativeMethods.serverPort() + 1) + "/RPC2";
           serverResponse = client.Send(serverUrl, request);
         }
 
@@ -1541,7 +1548,7 @@ namespace PocketTester
 			turnList.Add(turnTable);
 
             client.MethodName = "dc305.enterMilkWeights";
-            string serverUrl = "http://" + setupForm.serverAddress + ":8080/RPC2";
+            string serverUrl = "http://" + setupForm.serverAddress + ":" + CowCardAxim.NativeMethods.serverPort() + "/RPC2";
             XmlRpcResponse serverResponse = null;
             bool timedout = false;
             try {
@@ -1549,7 +1556,7 @@ namespace PocketTester
             }
             catch (Exception) {timedout = true;}
             if (serverResponse == null || timedout) {
-              serverUrl = "http://" + setupForm.serverAddress + ":8081/RPC2";
+              serverUrl = "http://" + setupForm.serverAddress + ":" + (CowCardAxim.NativeMethods.serverPort() + 1) + "/RPC2";
               serverResponse = client.Send(serverUrl, turnList);
             }
 
@@ -1605,7 +1612,7 @@ namespace PocketTester
     private void postArchiveFile(FileInfo fileInfo) {
       if (fileInfo.Length > 0) {
         if (fileInfo.Name.ToLower().Equals("cowlist.csv")) return;
-        string postURI = "http://" + this.setupForm.serverAddress + ":8080/POST" ;
+        string postURI = "http://" + this.setupForm.serverAddress + ":" + CowCardAxim.NativeMethods.serverPort() + "/POST" ;
         string ErrMsg = "";
 
         for( int nTimeouts = 0; nTimeouts < XmlRpcRequest.TIMEOUTS.Length; nTimeouts++) {
@@ -1620,10 +1627,10 @@ namespace PocketTester
             request.Headers.Add("timestamp",fileInfo.LastWriteTime.ToString(ISO_DATETIME));
 		
             request.AllowWriteStreamBuffering = true;
-			FileStream fs = new FileStream(fileInfo.FullName, FileMode.Open) ;
             int postDataLength = 65536;
             
 			System.IO.Stream newStream = request.GetRequestStream();
+			FileStream fs = new FileStream(fileInfo.FullName, FileMode.Open) ;
 			byte[] readBuffer = new Byte[postDataLength];
 			int count = -1 ;
 			while ( ( count = fs.Read( readBuffer,0,postDataLength ) ) > 0 )  {
@@ -1686,7 +1693,7 @@ namespace PocketTester
 		xmlRpcParams.Add(AboutForm.getBuildDate());
 		xmlRpcParams.Add("PT305.CAB");
 	    client.MethodName = "dc305.areThereUpdates";
-	    string serverUrl = "http://" + setupForm.serverAddress + ":8080/RPC2"; 
+	    string serverUrl = "http://" + setupForm.serverAddress + ":" + CowCardAxim.NativeMethods.serverPort() + "/RPC2"; 
 	    XmlRpcResponse serverResponse = client.Send(serverUrl, xmlRpcParams);
 	    if(serverResponse.IsFault) return; 
 		if (serverResponse.Value is Int32) {
@@ -1711,7 +1718,7 @@ namespace PocketTester
         
   private void updateLicense() {
 		client.MethodName = "dc305.getFileDeflated"; // request xml rpc to DC
-		string serverUrl = "http://" + setupForm.serverAddress + ":8080/RPC2"; 
+		string serverUrl = "http://" + setupForm.serverAddress + ":" + CowCardAxim.NativeMethods.serverPort() + "/RPC2"; 
 		ArrayList xmlRpcParams = new ArrayList();
 		xmlRpcParams.Add("Demo.XML");
 		XmlRpcResponse serverResponse = client.Send(serverUrl, xmlRpcParams);
@@ -1719,8 +1726,8 @@ namespace PocketTester
 		byte[] compressed = (byte[])results["content"];
 		int size = (int)results["inflatedSize"];
 		ICSharpCode.SharpZipLib.Zip.Compression.Inflater inflater = new ICSharpCode.SharpZipLib.Zip.Compression.Inflater(true);
-		inflater.SetInput(compressed);
 		if (compressed == null || size < 0) throw new Exception("Invalid license data");
+		inflater.SetInput(compressed);
 		MemoryStream inflated = new MemoryStream();
 		byte[] chunk = new byte[4096];
 		while (!inflater.IsFinished && inflated.Length <= size) {
@@ -1732,7 +1739,7 @@ namespace PocketTester
 		byte[] buff = inflated.ToArray();
 		int inflatedBytes = buff.Length;
 		if (BRINENOR.StorageCard.isInstalled()) {
-            string fileName = BRINENOR.StorageCard.getSDCardDir() + '\\' + "Demo.xml";
+            string fileName = CowCardAxim.NativeMethods.hostPath(BRINENOR.StorageCard.getSDCardDir() + '\\' + "Demo.xml");
             FileStream fs = new FileStream(fileName, FileMode.Create);
             long offset = 0;
             try {
@@ -1750,7 +1757,7 @@ namespace PocketTester
       const string startupExe = "Iexplore.exe";
       string deviceId = CowCardAxim.NativeMethods.GetDeviceID();
       CowCardAxim.NativeMethods.ProcessInfo pInfo = new CowCardAxim.NativeMethods.ProcessInfo();
-      CowCardAxim.NativeMethods.CreateProcess(startupExe, ("http://" + setupForm.serverAddress + ":8080/PT305"), pInfo);
+      CowCardAxim.NativeMethods.CreateProcess(startupExe, ("http://" + setupForm.serverAddress + ":" + CowCardAxim.NativeMethods.serverPort() + "/PT305"), pInfo);
     }
 
     private void disableGUI(object sender, System.EventArgs args) {
@@ -1822,6 +1829,11 @@ namespace PocketTester
       this.Close();
     }
 
+    private void enableSetup(object sender, System.EventArgs e)
+    {
+      buttonSetup.Enabled = true;
+    }
+
     public void FirstRunSetup(object sender, System.EventArgs e)
     {
       this.buttonSetup_Click(sender,e);
@@ -1853,6 +1865,7 @@ namespace PocketTester
 		  if (hasFransonBt) manager.Dispose();
 	  }
       if (threadDone == false) e.Cancel = true;
+      if (e.Cancel) return;
       setupForm.Close();
       setupForm.Dispose();
       splashForm.Dispose();
@@ -1872,6 +1885,7 @@ namespace PocketTester
         int pop = turn.cows.Count;
         displayModel.setDimensions(1,pop);
         displayModel.insertTurn(turn);
+        displayModel.milking = byte.Parse(turn.milkings[0].ToString());
         PostedTurnForm displayForm = new PostedTurnForm(true, "Edit Turn", -1, setupForm.comboBoxCAR.SelectedItem.ToString());
         displayForm.dataSource = displayModel;
         displayForm.ShowDialog();
@@ -1913,10 +1927,10 @@ namespace PocketTester
         MessageBox.Show(Translator.XL2("Need Scan License"), Translator.XL2("Exception"));
       else {
         string name_0 = setupForm.comboBoxComPort.SelectedIndex.ToString();
-          string name = "COM8";
+          string name = "COM8:";
           try {
               int port = int.Parse(name_0) + 1;
-              name = "COM" + port.ToString() + ":";
+              if (port > 0) name = "COM" + port.ToString() + ":";
           }
           catch (System.Exception) {}
         if(btPort != null)
@@ -2024,7 +2038,7 @@ namespace PocketTester
     }
 
     private void logNewId(string id, long eid) {
-      string newIdFile = @"\My Documents\NewEids.csv";
+      string newIdFile = CowCardAxim.NativeMethods.hostPath(@"\My Documents\NewEids.csv");
       string logline= id+","+eid+"\r\n";
       FileStream fs = new FileStream(newIdFile, FileMode.Append);
       byte[] bArray = System.Text.Encoding.GetEncoding("windows-1252").GetBytes(logline);
@@ -2062,7 +2076,7 @@ namespace PocketTester
 			FileInfo file = Turn.getZappedFiles()[rowClicked];
 			
 			Turn turn = new Turn(file.FullName);
-			string filename = file.FullName;
+			string filename = file.Name;
 			int offset = filename.IndexOf("-s") + 2;
 			string sideStr = filename.Substring(offset, 1);
 			int side = (int)float.Parse(sideStr) - 1;
@@ -2179,7 +2193,7 @@ namespace PocketTester
 	private void switchHerd() {
 		this.triggerHerdSwitch = false;
 		this.Invoke(new EventHandler(disableGUI));
-		progressBar1.Visible = true;
+		progressBarValue = 0; this.Invoke(new EventHandler(refreshProgressBar));
 		try {
 			this.Invoke(new EventHandler(this.refreshAllTables));
 			cowList = DeserializeCowList();

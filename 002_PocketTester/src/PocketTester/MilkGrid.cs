@@ -53,6 +53,31 @@ namespace PocketTester {
 		   this.CurrentCellChanged += new EventHandler(selectionHandler);
 		}
 		
+        /// <summary>
+        /// The device's grid has no cell editor: a desktop cell editor stays hidden and hands the
+        /// focus, and so the keys, back to the grid, which marks the cell being edited itself.
+        /// </summary>
+        protected override void OnControlAdded(ControlEventArgs e) {
+            base.OnControlAdded(e);
+            if (!(e.Control is TextBox)) return;
+            e.Control.VisibleChanged += delegate { if (e.Control.Visible) e.Control.Visible = false; };
+            e.Control.GotFocus += delegate { Focus(); };
+        }
+
+        protected override void OnPaint(PaintEventArgs e) {
+            base.OnPaint(e);
+            if (editing && selectedRow > -1 && selectedColumn > -1)
+                e.Graphics.DrawRectangle(new System.Drawing.Pen(System.Drawing.SystemColors.Highlight, 2), GetCellBounds(selectedRow, selectedColumn));
+        }
+
+        /// <summary>
+        /// A cell written here is repainted at once, as on the device.
+        /// </summary>
+        public new object this[int row, int col] {
+            get { return base[row, col]; }
+            set { base[row, col] = value; Invalidate(GetCellBounds(row, col)); }
+        }
+
         public string getEditingText() {
             return this[selectedRow, selectedColumn].ToString();
         }

@@ -29,9 +29,9 @@ namespace PocketTester
 		public string lastPen = "";
 		public string nextSample = "";
 
-		private static string cacheName;
-		private static string cacheExt;
-		private static string cacheExt_old;
+		private static string cacheName = "Turn";
+		private static string cacheExt = ".cache";
+		private static string cacheExt_old = ".dat";
 
 		private DateTime lastPersisted = DateTime.Now;
 
@@ -102,24 +102,23 @@ namespace PocketTester
 		public void logValidationError(string cowid, string remark)
 		{
 			Turn.logValidationError(cowid, remark);
-			// Throws if no handler is subscribed to refreshValidationErrors.
-			refreshValidationErrors();
+			if(refreshValidationErrors != null) refreshValidationErrors();
 		}
 
 		public void zap()
 		{
 			// global zap on both sides at same time
-			string prefix = DateTime.Now.ToString("yyyyMMdd_hh_mm_ss");
+			string prefix = DateTime.Now.ToString("yyyyMMdd_HH_mm_ss");
 			for(int i = 0; i < numberSides; i++)
 				zap(i, prefix);
 
-			refreshZapLog();
+			if(refreshZapLog != null) refreshZapLog();
 		}
 
 		public void zap(int side)
 		{
-			zap(side, DateTime.Now.ToString("yyyyMMdd_hh_mm_ss"));
-			refreshZapLog();
+			zap(side, DateTime.Now.ToString("yyyyMMdd_HH_mm_ss"));
+			if(refreshZapLog != null) refreshZapLog();
 		}
 
 		public void zap(int side, string prefix)
@@ -433,7 +432,7 @@ namespace PocketTester
 				for(int i = 0; i < turnFiles.Length; i++)
 				{
 					Turn t = new Turn(turnFiles[i]);
-					string fName = turnFiles[i];
+					string fName = Path.GetFileName(turnFiles[i]);
 					//we using files in form "Turn.x.dat" , we want index of 'x'
 					int prefix = fName.IndexOf(cacheName);
 					int postfix = fName.IndexOf(".");
@@ -485,7 +484,7 @@ namespace PocketTester
 			t.post();
 			ClearSide(selectedSide);
 			persistClear(selectedSide);
-			refreshPostedTurns();
+			if(refreshPostedTurns != null) refreshPostedTurns();
 		}
 
 		public StallTurn getStallTurn(int side, int index)
@@ -559,7 +558,7 @@ namespace PocketTester
 		public void delete(int editingRow, string editingMappingName)
 		{
 			// Works on one column only: values of that property move up one row and the last row
-			// keeps its old value. Moving the Cow column also moves eventRemark.
+			// is emptied. Moving the Cow column also moves eventRemark.
 			Type t = this.stalls[0][0].GetType();
 			System.Reflection.PropertyInfo p = t.GetProperty(editingMappingName);
 			bool deletingCowId = editingMappingName.Equals("Cow");
@@ -575,6 +574,8 @@ namespace PocketTester
 					eventRemark.SetValue(this.stalls[this.selectedSide][i], v);
 				}
 			}
+			p.SetValue(this.stalls[this.selectedSide][this.numberStalls-1], "", null);
+			if(deletingCowId) eventRemark.SetValue(this.stalls[this.selectedSide][this.numberStalls-1], "");
 		}
 
 		/// <summary>
@@ -637,7 +638,7 @@ namespace PocketTester
 
 		public bool IsFixedSize
 		{
-			get{return false;}
+			get{return true;}
 		}
 
 		public bool IsReadOnly
@@ -663,7 +664,7 @@ namespace PocketTester
 
 		public System.Collections.IEnumerator GetEnumerator()
 		{
-			throw new Exception("Not Implemented");
+			return (this.stalls == null ? new StallTurn[0] : this.stalls[this.selectedSide]).GetEnumerator();
 		}
 
 		public  void  Remove(object value)

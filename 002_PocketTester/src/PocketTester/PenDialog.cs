@@ -12,5 +12,9 @@ namespace PocketTester
 		/// </summary>
 		public PenDialog()
 		{}
+
+		public override void Reset() {}
+
+		protected override bool RunDialog(System.IntPtr hwndOwner) { return false; }
 	}
 }

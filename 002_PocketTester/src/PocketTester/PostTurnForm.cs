@@ -119,7 +119,7 @@ namespace PocketTester
 			// buttonStartingSample
 			// 
 			this.buttonStartingSample.BackColor = System.Drawing.Color.White;
-			this.buttonStartingSample.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+			this.buttonStartingSample.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.buttonStartingSample.Location = new System.Drawing.Point(162, 3);
 			this.buttonStartingSample.Size = new System.Drawing.Size(75, 21);
 			this.buttonStartingSample.Click += new System.EventHandler(this.buttonStartingSample_Click);
@@ -127,7 +127,7 @@ namespace PocketTester
 			// buttonPenAssignment
 			// 
 			this.buttonPenAssignment.BackColor = System.Drawing.Color.White;
-			this.buttonPenAssignment.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+			this.buttonPenAssignment.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.buttonPenAssignment.Location = new System.Drawing.Point(162, 89);
 			this.buttonPenAssignment.Size = new System.Drawing.Size(75, 21);
 			this.buttonPenAssignment.Click += new System.EventHandler(this.buttonPenAssignment_Click);
@@ -135,7 +135,7 @@ namespace PocketTester
 			// buttonMilkingNumber
 			// 
 			this.buttonMilkingNumber.BackColor = System.Drawing.Color.White;
-			this.buttonMilkingNumber.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+			this.buttonMilkingNumber.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.buttonMilkingNumber.Location = new System.Drawing.Point(162, 184);
 			this.buttonMilkingNumber.Size = new System.Drawing.Size(75, 21);
 			this.buttonMilkingNumber.Click += new System.EventHandler(this.buttonMilkingNumber_Click);
@@ -159,6 +159,7 @@ namespace PocketTester
 			// 
 			this.BackColor = System.Drawing.Color.SteelBlue;
 			this.ClientSize = new System.Drawing.Size(240, 294);
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular); // the device's Tahoma: Mono's default font does not fit the 20-pixel buttons
 			this.Controls.Add(this.buttonMilkingNumber);
 			this.Controls.Add(this.label3);
 			this.Controls.Add(this.labelMilkingNumber);

@@ -389,6 +389,7 @@ namespace PocketTester
             this.checkBoxRequireSamples.Location = new System.Drawing.Point(3, 19);
             this.checkBoxRequireSamples.Size = new System.Drawing.Size(233, 16);
             this.checkBoxRequireSamples.Text = "Samples Only";
+            this.checkBoxRequireSamples.CheckStateChanged += new System.EventHandler(this.checkBoxValidateSamplesOnly_CheckStateChanged);
             // 
             // tabPage2
             // 
@@ -460,6 +461,7 @@ namespace PocketTester
             // 
             this.BackColor = System.Drawing.Color.SteelBlue;
             this.ClientSize = new System.Drawing.Size(240, 294);
+            this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular); // the device's Tahoma: Mono's default font does not fit the 20-pixel buttons
             this.ControlBox = false;
             this.Controls.Add(this.tabControl1);
             this.Controls.Add(this.buttonDone);
@@ -574,7 +576,7 @@ namespace PocketTester
         private FileInfo getSettingsFile()
         {
             String fileName = "setup.ini";
-            string exePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string exePath = CowCardAxim.NativeMethods.programFolder();
 
             FileInfo settingsFile = new FileInfo(exePath + System.IO.Path.DirectorySeparatorChar + fileName);
             // check for an SD Card, and if so, install the settings file there
@@ -582,9 +584,9 @@ namespace PocketTester
             {
                 if (BRINENOR.StorageCard.getSDCardDir() != null)
                 {
-                    int localEnd = exePath.LastIndexOf("\\");
+                    int localEnd = exePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                     String destination = BRINENOR.StorageCard.getSDCardDir();
-                    destination = (destination.StartsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? destination : System.IO.Path.DirectorySeparatorChar + destination) + (destination.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? string.Empty : System.IO.Path.DirectorySeparatorChar.ToString()) + exePath.Substring(localEnd + 1);
+                    destination = CowCardAxim.NativeMethods.hostPath((destination.StartsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? destination : System.IO.Path.DirectorySeparatorChar + destination) + (destination.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? string.Empty : System.IO.Path.DirectorySeparatorChar.ToString()) + exePath.Substring(localEnd + 1));
                     if (!Directory.Exists(destination))
                         Directory.CreateDirectory(destination);
                     FileInfo sdSettingsFile = new FileInfo(destination + System.IO.Path.DirectorySeparatorChar + fileName);

@@ -138,6 +138,7 @@ using System.Drawing;
             // 
             this.BackColor = Color.SteelBlue;
             this.ClientSize = new System.Drawing.Size(240, 294);
+            this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular); // the device's Tahoma: Mono's default font does not fit the 20-pixel buttons
             this.Controls.Add(this.buttonNotSick);
             this.Controls.Add(this.buttonNursceCowOrMissed);
             this.Controls.Add(this.buttonLostSample);

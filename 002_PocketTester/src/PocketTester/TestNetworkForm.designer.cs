@@ -4,6 +4,7 @@ namespace PocketTester
 	using System.Drawing;
 	using System.Collections;
 	using System.Windows.Forms;
+	using CowCardAxim;
 
 	public class TestNetworkForm : System.Windows.Forms.Form
 	{
@@ -67,6 +68,7 @@ namespace PocketTester
 				System.Threading.ThreadStart threadRun = new System.Threading.ThreadStart(run);
 				System.Threading.Thread t = new System.Threading.Thread(threadRun);
 				t.Priority = System.Threading.ThreadPriority.BelowNormal;
+				CreateHandle(); // run() invokes on this form before ShowDialog would create it
 				t.Start();
 
 

@@ -7,7 +7,6 @@ namespace PocketTester
 	using com.dranovex.lockbox;
 	using System.Net;
 	using System.Net.Sockets;
-	using PocketPcDb;
 
 	
 	/// <summary>
@@ -182,7 +181,7 @@ namespace PocketTester
 				myReq.MethodName = "dc305.isThere";
 				string url = "http://" + 
 					TestNetworkForm.serverAddress +
-					":8080" + "/" + "RPC2";
+					":" + NativeMethods.serverPort() + "/" + "RPC2";
 				ArrayList params1 = new ArrayList();
 				Nwc.XmlRpc.XmlRpcResponse rpcRsp = myReq.SendSilent(url, params1);
 				d = (bool)rpcRsp.Value;
@@ -210,7 +209,7 @@ namespace PocketTester
 				myReq.MethodName = "dc305.getPocketTesterCows";
 				string url = "http://" +
 					TestNetworkForm.serverAddress +
-					":8080" + "/" + "RPC2";
+					":" + NativeMethods.serverPort() + "/" + "RPC2";
 				ArrayList params1 = new ArrayList();
 				Hashtable hashParms=new System.Collections.Hashtable();
 				hashParms["hash"]=LockBox.hash(NativeMethods.GetDeviceID());
@@ -261,11 +260,11 @@ namespace PocketTester
 				myReq.MethodName = "dc305.areThereUpdates";
 				string url = "http://" +
 					TestNetworkForm.serverAddress +
-					":8080" + "/" + "RPC2";
+					":" + NativeMethods.serverPort() + "/" + "RPC2";
 				ArrayList params1 = new ArrayList();
 				// Refreshed before sending so the signature reflects the current license.
-				PocketPcDb.License.refreshLicense();
-				PocketPcDb.License license = PocketPcDb.License.getLicense();
+				License.refreshLicense();
+				License license = License.getLicense();
 				params1.Add(license.signature);
 				params1.Add(AboutForm.getBuildDate());
 				// Send rather than SendSilent, unlike the other server tests; any exception still
@@ -306,7 +305,7 @@ namespace PocketTester
 			string msg = Translator.XL2("False");
 			try
 			{
-				PocketPcDb.License license = PocketPcDb.License.getLicense();
+				License license = License.getLicense();
 				// Expiry is compared against local time, and a license exactly at expireDate is
 				// already reported expired.
 				if(DateTime.Now < license.expireDate)
@@ -333,7 +332,7 @@ namespace PocketTester
 		{
 			try
 			{
-				PocketPcDb.License license = PocketPcDb.License.getLicense();
+				License license = License.getLicense();
 				if(license.sdLicensed)
 					return Translator.XL2("True");
 
@@ -353,7 +352,7 @@ namespace PocketTester
 		{
 			try
 			{
-				PocketPcDb.License license = PocketPcDb.License.getLicense();
+				License license = License.getLicense();
 				if(license.aximLicensed)
 					return Translator.XL2("True");
 				return Translator.XL2("False")+" "+license.AximUUID;

@@ -175,6 +175,7 @@ namespace Serial
 		    // SetupBlueToothForm
 		    // 
 		    this.ClientSize = new System.Drawing.Size(240, 294);
+		    this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 		    this.ControlBox = false;
 		    this.Controls.Add(this.buttonCancel);
 		    this.Controls.Add(this.label2);

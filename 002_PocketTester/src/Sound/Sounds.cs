@@ -37,9 +37,12 @@ namespace Sound
 
 		public static string dirName;
 
+		/// <summary>The file last played (off the device nothing is played, only remembered).</summary>
+		public static string lastPlayed;
+
 		static Sounds()
 		{
-			dirName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			dirName = CowCardAxim.NativeMethods.programFolder();
 
 			soundFiles = new Hashtable();
 
@@ -56,7 +59,7 @@ namespace Sound
 			}
 			// This second pass runs after the program folder, so a same-named file in \My
 			// Documents replaces the program folder's entry.
-			di = new DirectoryInfo("\\My Documents");
+			di = new DirectoryInfo(CowCardAxim.NativeMethods.hostPath("\\My Documents"));
 
 			fis = di.GetFiles("*.wav");
 			for (int i = 0; i < fis.Length; i++)
@@ -71,7 +74,8 @@ namespace Sound
 		static void PlayFile(string strFileName)
 		{
 			// Returns at once; a later PlaySound call cuts this sound off.
-			PlaySound(strFileName, 
+			lastPlayed = strFileName;
+			if (Environment.OSVersion.Platform == PlatformID.WinCE) PlaySound(strFileName, 
 				IntPtr.Zero, 
 				PlaySoundFlags.SND_FILENAME | PlaySoundFlags.SND_ASYNC);
 		}
@@ -79,7 +83,8 @@ namespace Sound
 		static void PlayNWaitFile(string strFileName) 
 		{
 			// Blocks the calling thread until the sound ends.
-			PlaySound(strFileName, 
+			lastPlayed = strFileName;
+			if (Environment.OSVersion.Platform == PlatformID.WinCE) PlaySound(strFileName, 
 				IntPtr.Zero, 
 				PlaySoundFlags.SND_FILENAME | PlaySoundFlags.SND_SYNC);
 		}
@@ -131,9 +136,9 @@ namespace Sound
 		/// <param name="strFileName">file to play</param>
 		public static void PlayNWait(string strFileName) 
 		{
-			// Unlike Play, an unknown name here escapes as a bare NullReferenceException.
-			string f = ((FileInfo) soundFiles[strFileName.ToUpper()]).FullName;
-			PlayNWaitFile(f);
+			// Unlike Play, an unknown name here plays nothing, so a missing sound drops no work.
+			FileInfo f = (FileInfo) soundFiles[strFileName.ToUpper()];
+			if (f != null) PlayNWaitFile(f.FullName);
 		}
 
 		/// <summary>

@@ -47,11 +47,11 @@ namespace Nwc.XmlRpc
 		/// <summary>
 		/// Defaults the directory to the one holding the running assembly.
 		/// </summary>
-		private static string defaultDirName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+		private static string defaultDirName = CowCardAxim.NativeMethods.programFolder();
 
 		public static void xmlSerializePublicFields(object obj, string fileName)
 		{
-			FileInfo file = new FileInfo(ObjectSerializer.defaultDirName + "\\" + fileName);
+			FileInfo file = new FileInfo(CowCardAxim.NativeMethods.hostPath(ObjectSerializer.defaultDirName + "\\" + fileName));
 			xmlSerializePublicFields(obj, file);
 		}
 
@@ -157,7 +157,7 @@ namespace Nwc.XmlRpc
 		public static void herdXmlEnvelopeAppend(object obj, string fileName, string dirName)
 		{
 			StorageCard.AssertDirectory(dirName);
-			string pathName = dirName + '\\' + fileName;
+			string pathName = CowCardAxim.NativeMethods.hostPath(dirName + '\\' + fileName);
 			xmlEnvelopeAppend(obj,pathName);
 		}
 
@@ -170,7 +170,7 @@ namespace Nwc.XmlRpc
 			if(dirName == null)
 				dirName = ObjectSerializer.defaultDirName;
 
-			string pathName = dirName + '\\' + fileName;
+			string pathName = CowCardAxim.NativeMethods.hostPath(dirName + '\\' + fileName);
 			xmlDeserializePublicFields(obj,pathName);
 		}
 
@@ -234,7 +234,7 @@ namespace Nwc.XmlRpc
 		{
 			if(dirName == null)
 				dirName = ObjectSerializer.defaultDirName;
-			string fullFileName = dirName + '\\' + fileName;
+			string fullFileName = CowCardAxim.NativeMethods.hostPath(dirName + '\\' + fileName);
 			return xmlDeserializePublicFields(fullFileName);
 		}
 
@@ -242,7 +242,7 @@ namespace Nwc.XmlRpc
 		{
 			if(dirName == null)
 				dirName = ObjectSerializer.defaultDirName;
-			string fullFileName = dirName + '\\' + FileName;
+			string fullFileName = CowCardAxim.NativeMethods.hostPath(dirName + '\\' + FileName);
 			File.Delete(fullFileName);
 		}
 
