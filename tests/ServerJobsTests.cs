@@ -367,6 +367,8 @@ sealed class PocketTesterRun : IDisposable
 			Environment.SetEnvironmentVariable("HERD_SERVER_PORT", null);
 			Environment.SetEnvironmentVariable("STORAGE_CARD_DIR", null);
 			Environment.SetEnvironmentVariable("MY_DOCUMENTS_DIR", null);
+			try { Directory.Delete(root, true); }
+			catch (Exception) { }
 		}
 	}
 }

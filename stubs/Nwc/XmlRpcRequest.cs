@@ -21,7 +21,7 @@ namespace Nwc.XmlRpc
 		public ArrayList Params = new ArrayList();
 
 		private static readonly int[] SHORT_TIMEOUTS = { 10000, 30000, 120000 };
-		private static readonly int[] LONG_TIMEOUTS = { 30000, 60000, 120000, 180000 };
+		private static readonly int[] LONG_TIMEOUTS = { 30000, 60000, 120000 };
 		/// <summary>Milliseconds allowed for each attempt, in order.</summary>
 		public static int[] TIMEOUTS = SHORT_TIMEOUTS;
 		private static bool longTimeouts;
