@@ -45,7 +45,7 @@ public class EventsTests
 	}
 
 	[Fact]
-	public void TwinsWithAKeptScannedCalfStoreTheCalvingAndTheNewCow()
+	public void TwinsWithAKeptScannedCalfStoreTheCalvingAndTheNewCowShownAsPending()
 	{
 		using (CardRun run = new CardRun())
 		{
@@ -61,6 +61,10 @@ public class EventsTests
 			Hashtable calf = run.Last("NewCow");
 			Assert.Equal(new object[] {"5001", "982000000005001"}, new object[] {calf["id"], calf["eid"]});
 			Assert.Equal("5001", run.form.cowCard.herd.getIdFromEid("982000000005001"));
+			string[] pending = null;
+			run.Step<PendingUpdatesForm>(f => { pending = ((ListBox)CardRun.Get(f, "listBox1")).Items.Cast<string>().ToArray(); CardRun.Look(f); f.Close(); });
+			run.Menu("menuItemPending");
+			Assert.Equal(new string[] {"12:00 101 12/01/26 FRESH   _", "5001 NewCow 982000000005001"}, pending);
 		}
 	}
 

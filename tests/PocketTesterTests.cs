@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Nwc.XmlRpc;
 using PocketTester;
 using Xunit;
 

@@ -111,6 +111,7 @@ namespace CowCardAxim
 		public static bool storeEvent(CowRecord cow, int evt, string remark, string remark2, string tech)
 		{
 			string remark3 = "";
+			CalfForm cf = null;
 			string name = cow.overhead.eventDescriptionList[evt].ToString().Trim();
 			if (name.Equals("ABORT"))
 			{
@@ -142,15 +143,18 @@ namespace CowCardAxim
 			}
 			else if (name.Equals("FRESH"))
 			{
-				CalfForm cf = new CalfForm();
+				cf = new CalfForm();
 				cf.setOverhead(cow.overhead);
 				cf.ShowDialog();
 				cf.Dispose();
 				remark3 = cf.getCalfInfo();
+			}
+			Prevayler.Transaction.persistAsXml(new VetEvent(cow.id, remark, remark2, remark3, evt, tech));
+			if (cf != null)
+			{
 				storeCalf(cf, cf.calf1Result, cf.calf1ID, cf.calf1EID);
 				storeCalf(cf, cf.calf2Result, cf.calf2ID, cf.calf2EID);
 			}
-			Prevayler.Transaction.persistAsXml(new VetEvent(cow.id, remark, remark2, remark3, evt, tech));
 			if (todoList != null && todoList.getListCow(cow.intId) != null)
 			{
 				todoList.setVetCheck(cow.intId, evt, remark);

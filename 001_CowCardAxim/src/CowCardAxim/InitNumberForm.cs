@@ -36,7 +36,7 @@ namespace CowCardAxim
             int ySpacing = (this.ClientSize.Height - 2*keypadTopBorder - buttonSpacing) / rows;
             int xButton = xSpacing - keypadBorder;
             int yButton = ySpacing - keypadTopBorder;
-            Font normalFont = new Font("Microsoft Sans Serif", 18, FontStyle.Bold);
+            Font normalFont = new Font("Microsoft Sans Serif", 14, FontStyle.Bold);
 
             for (int i=0; i<matrix.GetLength(0); i++)
             {

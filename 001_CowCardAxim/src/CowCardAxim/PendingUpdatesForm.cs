@@ -56,6 +56,9 @@ namespace CowCardAxim
 						DateTime pt = (DateTime) t["enteredTimestamp"];
 						s = pt.ToString("hh:mm")+ ' ' + ((int) t["cowID"]).ToString("#####") + ' '  + pt.ToString("MM/dd/yy") + ' ' +
 							Translation.Translator.XL2("PEN").PadRight(7) + ' ' + t["scanPen"];
+					} else if ("NewCow".Equals(t["ObjectType"])) {
+						// a new cow or kept calf logs only its id and eid
+						s = t["id"] + " " + t["ObjectType"] + " " + t["eid"];
 					} else {
 					DateTime wd = (DateTime) t["selectedDate"];
 					int le = (int) t["selectedEvt"];
