@@ -213,13 +213,13 @@ public class CowCardStartTests
 		using (CowCardRun run = new CowCardRun())
 		{
 			run.Start();
-			MainForm.serverAddress = "10.1.2.3";
+			MainForm.serverAddress = "127.0.0.3";
 			MainForm.setupProperties["PenMask"] = 6;
 			MainForm.setupProperties["RefreshControls"] = true;
 			run.Restart();
-			Assert.Equal("ServerAddress=10.1.2.3|RFIDPort=COM8:|LongTimeouts=False|PenMask=6|RefreshControls=True",
+			Assert.Equal("ServerAddress=127.0.0.3|RFIDPort=COM8:|LongTimeouts=False|PenMask=6|RefreshControls=True",
 				string.Join("|", File.ReadAllLines(Path.Combine(run.data, "Settings.txt"))));
-			Assert.Equal("10.1.2.3", MainForm.serverAddress);
+			Assert.Equal("127.0.0.3", MainForm.serverAddress);
 			Assert.Equal(6, MainForm.setupProperties["PenMask"]);
 			Assert.Equal(true, MainForm.setupProperties["RefreshControls"]);
 			Assert.Equal(false, MainForm.setupProperties["LongTimeouts"]);

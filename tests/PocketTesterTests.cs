@@ -569,7 +569,7 @@ sealed class Parlor : IDisposable
 	{
 		Type boxType = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic);
 		FieldInfo boxText = boxType.GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-		List<Form> answered = new List<Form>();
+		Dictionary<Form, DateTime> answered = new Dictionary<Form, DateTime>(); // answered at, re-answered after 10 s
 		while (!stop)
 		{
 			Thread.Sleep(50);
@@ -582,8 +582,8 @@ sealed class Parlor : IDisposable
 			catch (Exception) { continue; }
 			foreach (Form f in open)
 			{
-				if (f == null || !f.Modal || !f.Visible || answered.Contains(f)) continue;
-				answered.Add(f);
+				if (f == null || !f.Modal || !f.Visible || !f.IsHandleCreated || answered.ContainsKey(f)) continue;
+				answered[f] = DateTime.Now;
 				Form form = f;
 				try
 				{
@@ -606,9 +606,10 @@ sealed class Parlor : IDisposable
 						}
 					});
 				}
-				catch (Exception) { }
+				catch (Exception) { answered.Remove(form); }
 			}
-			answered.RemoveAll(f => f.IsDisposed || !f.Visible);
+			foreach (Form f in new List<Form>(answered.Keys))
+				if (f.IsDisposed || !f.Visible || answered[f] < DateTime.Now.AddSeconds(-10)) answered.Remove(f);
 		}
 	}
 

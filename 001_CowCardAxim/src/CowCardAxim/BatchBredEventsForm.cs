@@ -312,7 +312,7 @@ namespace CowCardAxim
 			// buttonId
 			// 
 			this.buttonId.BackColor = System.Drawing.Color.White;
-			this.buttonId.Font = new System.Drawing.Font("Tahoma", 10F, System.Drawing.FontStyle.Bold);
+			this.buttonId.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Bold);
 			this.buttonId.ForeColor = System.Drawing.Color.Blue;
 			this.buttonId.Location = new System.Drawing.Point(59, 66);
 			this.buttonId.Name = "buttonId";
@@ -323,7 +323,7 @@ namespace CowCardAxim
 			// buttonSire
 			// 
 			this.buttonSire.BackColor = System.Drawing.Color.White;
-			this.buttonSire.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+			this.buttonSire.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.buttonSire.Location = new System.Drawing.Point(98, 135);
 			this.buttonSire.Name = "buttonSire";
 			this.buttonSire.Size = new System.Drawing.Size(128, 21);

@@ -171,7 +171,7 @@ namespace CowCardAxim
 			// buttonId
 			// 
 			this.buttonId.BackColor = System.Drawing.Color.White;
-			this.buttonId.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+			this.buttonId.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.buttonId.Location = new System.Drawing.Point(5, 67);
 			this.buttonId.Name = "buttonId";
 			this.buttonId.Size = new System.Drawing.Size(85, 21);
@@ -343,7 +343,7 @@ namespace CowCardAxim
 			// button2ID
 			// 
 			this.button2ID.BackColor = System.Drawing.Color.White;
-			this.button2ID.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+			this.button2ID.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.button2ID.Location = new System.Drawing.Point(5, 67);
 			this.button2ID.Name = "button2ID";
 			this.button2ID.Size = new System.Drawing.Size(85, 21);

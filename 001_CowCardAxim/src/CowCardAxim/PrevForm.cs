@@ -155,7 +155,7 @@ namespace CowCardAxim
             // buttonNewDCC
             // 
             this.buttonNewDCC.BackColor = System.Drawing.Color.White;
-            this.buttonNewDCC.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+            this.buttonNewDCC.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.buttonNewDCC.Location = new System.Drawing.Point(146, 79);
             this.buttonNewDCC.Name = "buttonNewDCC";
             this.buttonNewDCC.Size = new System.Drawing.Size(64, 21);
