@@ -30,6 +30,7 @@ namespace Stubs
 
 		private const int O_RDWR = 2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800;
 		private const short POLLIN = 1;
+		private const int EINTR = 4;
 		private const uint TIOCMGET = 0x5415;
 
 		public DeviceStream(string devicePath, int baudRate, int readTimeout)
@@ -67,7 +68,9 @@ namespace Stubs
 			{
 				if (closed) throw new ObjectDisposedException("DeviceStream");
 				PollFd[] fds = new PollFd[] { new PollFd { fd = fd, events = POLLIN } };
-				int ready = poll(fds, 1, readTimeout);
+				int ready;
+				do ready = poll(fds, 1, readTimeout);
+				while (ready < 0 && Marshal.GetLastWin32Error() == EINTR);	// a signal (each GC sends one) is no error
 				if (ready == 0) throw new TimeoutException();
 				if (ready < 0) throw new IOException("poll failed");
 				byte[] tmp = new byte[count];

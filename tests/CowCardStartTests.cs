@@ -250,6 +250,7 @@ public class CowCardStartTests
 				Assert.Equal("Cow 108", shown);
 
 				shown = null;
+				GC.Collect();		// the reader must outlast a garbage collection (its signal)
 				run.Answer<InitNumberForm>(f => Keypad(f, "101"));
 				run.Answer<ViewCowForm>(f => { shown = f.Text; Press(f, "Exit"); });
 				reader.StandardInput.Write("982 000000000555\r\n");

@@ -195,12 +195,13 @@ sealed class DialogAnswerer : IDisposable
 	/// <summary>Called for a TestNetworkForm before it is closed, once its Exit is enabled.</summary>
 	public Action<Form> OnTestNetwork;
 	volatile bool stop;
+	Thread watcher;
 
 	public DialogAnswerer()
 	{
-		Thread t = new Thread(watch);
-		t.IsBackground = true;
-		t.Start();
+		watcher = new Thread(watch);
+		watcher.IsBackground = true;
+		watcher.Start();
 	}
 
 	void watch()
@@ -245,6 +246,7 @@ sealed class DialogAnswerer : IDisposable
 	public void Dispose()
 	{
 		stop = true;
+		watcher.Join();		// its last round must not answer the next test's dialogs
 	}
 }
 
