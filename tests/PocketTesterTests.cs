@@ -394,6 +394,7 @@ sealed class Parlor : IDisposable
 	public Func<Form, bool> onDialog = f => false;
 	public Dictionary<string, Queue<string>> typed = new Dictionary<string, Queue<string>>();
 	volatile bool stop;
+	Thread watcher;
 
 	/// <param name="setUp">a setup.ini (2 sides of 4 stalls) and herd folder H1 with cows 101-104, 102 dry</param>
 	public Parlor(bool setUp, string cardName = "Storage Card")
@@ -412,9 +413,9 @@ sealed class Parlor : IDisposable
 			new SetupForm(new MilkTestModel(), new MilkGrid()).persistSetupValues();
 			MasterList("H1", "101,1,2,False,0,30,0", "102,1,3,True,0,0,0", "103,2,1,False,0,25,0", "104,2,2,False,0,20,0");
 		}
-		Thread t = new Thread(watch);
-		t.IsBackground = true;
-		t.Start();
+		watcher = new Thread(watch);
+		watcher.IsBackground = true;
+		watcher.Start();
 	}
 
 	public void MasterList(string herd, params string[] cows)
@@ -628,6 +629,7 @@ sealed class Parlor : IDisposable
 		finally
 		{
 			stop = true;
+			watcher.Join();		// its last round must not answer the next test's dialogs
 			Environment.SetEnvironmentVariable("STORAGE_CARD_DIR", null);
 			Environment.SetEnvironmentVariable("MY_DOCUMENTS_DIR", null);
 			Environment.SetEnvironmentVariable("HERD_SERVER_PORT", null);

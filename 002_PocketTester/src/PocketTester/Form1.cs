@@ -1357,7 +1357,7 @@ namespace PocketTester
             if (Turn.herdcode == null) switchHerds = true;
             if (newHerdcode != null && Turn.herdcode != null && !newHerdcode.Equals(Turn.herdcode)) {
                 switchHerds = true;
-                MessageBox.Show("The incoming herd ("+newHerdcode+") is not the currently opened herd ("+Turn.herdcode+").\n\nPocketTester will switch to herd "+newHerdcode+" at the end of the refresh.", "Refresh");
+                box("The incoming herd ("+newHerdcode+") is not the currently opened herd ("+Turn.herdcode+").\n\nPocketTester will switch to herd "+newHerdcode+" at the end of the refresh.", "Refresh");
             }
         }
         else switchHerds = true;
@@ -1463,7 +1463,7 @@ namespace PocketTester
           if(serverResponse.FaultCode == 99) {
 			string msg = Translator.XL2("PTCleaner does not have any herd data loaded!\nPlease select a herd.\n\nDo you want to retry?");
 			string caption = Translator.XL2("Refresh");
-            DialogResult dr = MessageBox.Show(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+            DialogResult dr = box(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
             if (!DialogResult.Yes.Equals(dr)) {
               cowList = new ArrayList();
               if (Turn.hasMasterList()) triggerHerdSwitch = true;
@@ -1497,14 +1497,14 @@ namespace PocketTester
         string msg = e.Message;
 		msg = "Can not connect to DairyComp!\nServer IP is "+setupForm.serverAddress+"\n\nDo you want to retry?";
 		string caption = Translator.XL2("Refresh");
-        DialogResult dr = MessageBox.Show(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+        DialogResult dr = box(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
         if (!DialogResult.Yes.Equals(dr)) {
           cowList = new ArrayList();
           if (Turn.hasMasterList()) triggerHerdSwitch = true;
         }
       }
       catch(System.Exception e) {
-        MessageBox.Show("Can not connect to DairyComp!\n\n" + e.Message, "Exception");
+        box("Can not connect to DairyComp!\n\n" + e.Message, "Exception");
         cowList = new ArrayList();
         if (Turn.hasMasterList()) triggerHerdSwitch = true;
       }
@@ -1519,7 +1519,7 @@ namespace PocketTester
       FileInfo[] postedFiles = Turn.getPostedFiles();
       int n = postedFiles.Length;
 
-      if (n == 0) MessageBox.Show("There are no posted turns to deliver.", "Deliver Posts");
+      if (n == 0) box("There are no posted turns to deliver.", "Deliver Posts");
       else {
         this.Invoke(new EventHandler(disableGUI));
         string offset = DateTime.Now.ToString("zz");
@@ -1573,7 +1573,7 @@ namespace PocketTester
             }
             else if (serverResponse != null && serverResponse.IsFault && serverResponse.FaultCode == 98) {
 				string msg = Translator.XL2("PTCleaner does not have the master list for this herd!\nYou can not deliver these posts."), caption = Translator.XL2("Deliver Posts");
-				MessageBox.Show(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+				box(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
             }
             
           }// end for
@@ -1600,10 +1600,10 @@ namespace PocketTester
           }
         }
         catch (System.Net.WebException) {
-          MessageBox.Show("Can not connect to DairyComp!\nIs it running?\nAre your network settings correct?\nIs your server IP address (" + setupForm.serverAddress + ") correct?", "Deliver Posts");
+          box("Can not connect to DairyComp!\nIs it running?\nAre your network settings correct?\nIs your server IP address (" + setupForm.serverAddress + ") correct?", "Deliver Posts");
         }
         catch (System.Exception e) {
-          MessageBox.Show("Can not connect to DairyComp!\n\n" + e.Message, "While attempting to Post");
+          box("Can not connect to DairyComp!\n\n" + e.Message, "While attempting to Post");
         }
         this.Invoke(new EventHandler(enableGUI));
       }
@@ -1684,6 +1684,19 @@ namespace PocketTester
       }
     }
         
+  delegate DialogResult BoxHandler(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton button);
+
+  /// <summary>A message box asked for by the worker thread is shown by the window's thread: under Mono,
+  /// drawing from two threads at once corrupts the drawing library.</summary>
+  private DialogResult box(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton button) {
+    if (InvokeRequired) return (DialogResult)Invoke(new BoxHandler(box), new object[] {text, caption, buttons, icon, button});
+    return MessageBox.Show(text, caption, buttons, icon, button);
+  }
+
+  private DialogResult box(string text, string caption) {
+    return box(text, caption, MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+  }
+
   private void updateCheck() {
 	try {
 		ArrayList xmlRpcParams = new ArrayList();
@@ -1701,7 +1714,7 @@ namespace PocketTester
 			if ((responseBits & 1) == 1) updateLicense();
 			if ((responseBits & 2) == 2 && !updateRefused) {
 				// Ask user if they want to install
-				DialogResult prompt = MessageBox.Show(Translator.XL2("Do you want to update the program?"), Translator.XL2("There is a new version!"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+				DialogResult prompt = box(Translator.XL2("Do you want to update the program?"), Translator.XL2("There is a new version!"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 				Thread.Sleep(500);
 				if (DialogResult.Yes.Equals(prompt)) {
 					stopThread = true;
