@@ -365,26 +365,22 @@ namespace CowCardAxim
 
 		private void menuItemExpert_Click(object sender, EventArgs e)
 		{
-			if (!haveHerd())
-				return;
-			ExpertBatchCommandList form = new ExpertBatchCommandList();
-			form.setExpertCommands(cowCard.herd.overhead);
-			form.ShowDialog();
-			if (!form.canceled)
-			{
-				InitBatchItemForm value = new InitBatchItemForm(cowCard.herd);
-				EntryForm.storeCommand(form.getCommand(), value);
-				value.Dispose();
-			}
-			form.Dispose();
+			batchCommand(true);
 		}
 
 		private void menuItemAdd_Click(object sender, EventArgs e)
 		{
+			batchCommand(false);
+		}
+
+		/// <summary>Picks an expert or an add command, then its value, and stores the batch line.</summary>
+		private void batchCommand(bool expert)
+		{
 			if (!haveHerd())
 				return;
 			ExpertBatchCommandList form = new ExpertBatchCommandList();
-			form.setAddCommands(cowCard.herd.overhead);
+			if (expert) form.setExpertCommands(cowCard.herd.overhead);
+			else form.setAddCommands(cowCard.herd.overhead);
 			form.ShowDialog();
 			if (!form.canceled)
 			{
