@@ -24,6 +24,10 @@ public class CowCardStartTests
 			string serverData = Path.Combine(run.root, "server");
 			HerdFixture.MakeServerData(serverData);
 			run.StartServer(serverData);
+			// the address's own port, not the default one
+			Directory.CreateDirectory(run.data);
+			File.WriteAllText(Path.Combine(run.data, "Settings.txt"), "ServerAddress=127.0.0.1:" + Environment.GetEnvironmentVariable("HERD_SERVER_PORT"));
+			Environment.SetEnvironmentVariable("HERD_SERVER_PORT", "9");
 			run.Start();
 			Assert.Null(run.form.cowCard.herd);
 
@@ -140,6 +144,9 @@ public class CowCardStartTests
 			Assert.Equal("102 1 False|104 1 True|105 1 False|107 3 True|105 1 True|107 1 False",
 				string.Join("|", run.PenRecords()));
 			Assert.Empty(run.messages);
+			// the card's copy holds each record once
+			string[] mirror = Directory.GetFiles(Path.Combine(run.root, "Storage Card", "CowCard.BAK", "H1", "Transactions"));
+			Assert.Equal(run.Transactions().Count, mirror.Sum(file => Prevayler.Transaction.dePersistXmlFile(file).Count));
 		}
 	}
 

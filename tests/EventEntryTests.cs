@@ -97,6 +97,14 @@ public class EventEntryTests
 			ListCow cow = EntryForm.todoList.getListCow(102);
 			Assert.True(cow.Done);
 			Assert.Equal(new object[] {8, "OK"}, (object[])cow.state);
+
+			// once deleted the list is no longer open: the next event of one of its cows leaves it alone
+			run.Step<CommandsForm>(f => { CardRun.Row(f, "HEAT.WRK"); CardRun.Call(f, "buttonDelete_Click"); CardRun.Call(f, "buttonCancel_Click"); });
+			run.Menu("menuItemCommands");
+			run.Cow("101");
+			Enter(run, "VETCK", null, "OK", "9 Dr Vet");
+			Assert.Null(EntryForm.todoList);
+			Assert.False(File.Exists(list));
 		}
 	}
 

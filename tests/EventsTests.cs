@@ -50,6 +50,9 @@ public class EventsTests
 		using (CardRun run = new CardRun())
 		{
 			run.Cow("101");
+			run.Step<CalfForm>(f => CardRun.Click(f, "cancelButton"));
+			run.Menu("menuItemCalf");
+			Assert.Null(run.Last("VetEvent"));
 			run.Step<CalfForm>(f => CardRun.Click(f, "radioButtonTwins", "radioButton1F", "radioButton1Alive", "radioButton1Sold",
 				"radioButton2M", "radioButton2Alive", "radioButton2Add", "button2ID"));
 			run.Keypad("5001");

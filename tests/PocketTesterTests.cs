@@ -43,35 +43,46 @@ public class PocketTesterTests
 	}
 
 	[Fact]
-	public void SetupSamplesOnlyTakesTheWeightColumnAway()
+	public void SetupSamplesOnlyTakesTheWeightColumnAwayAndFewerSidesKeepASideThatExists()
 	{
 		using (Parlor p = new Parlor(true))
 		{
 			p.onDialog = f => {
 				if (!(f is SetupForm)) return false;
+				Parlor.Set(f, "textBoxNumberSides", "1");
 				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Parlor.Get(f, "checkBoxRequireSamples"), new object[] { EventArgs.Empty });
 				Parlor.Press(f, "Done");
 				return true;
 			};
 			p.Start();
+			p.Click("buttonNextTurn");
 			p.Click("buttonSetup");
 			Assert.True(p.Model().isSamplesOnly());
 			Assert.Equal(3, ((DataGridTableStyle)Parlor.Get(p.form, "testTableStyle")).GridColumnStyles.Count);
+			Assert.False(p.Seen("Number of Sides|"));
+			Assert.Equal(0, p.Model().getSelectedSide());
+			p.Click("buttonNextTurn");
+			Assert.Equal("1", ((StallTurn)p.Model()[0]).Stall);
 		}
 	}
 
 	[Fact]
-	public void PicksOneOfSeveralHerdsAtStart()
+	public void PicksOneOfSeveralHerdsAtStartAndSelectHerdShowsOnlyTheOthersTurns()
 	{
 		using (Parlor p = new Parlor(true))
 		{
 			p.MasterList("H2", "201,1,1,False,0,0,0", "202,1,1,False,0,0,0");
+			MilkTestModel saved = new MilkTestModel(2, 4);
+			saved.getStallTurn(0, 0).Cow = "201";
+			new Turn(saved, 0).write("Turn0.cache");
 			List<object> offered = new List<object>();
+			string pick = "H1";
 			p.onDialog = f => {
 				if (!(f is CowCardAxim.ItemSelector)) return false;
 				ListBox choices = (ListBox)Parlor.Get(f, "listBoxChoices");
+				offered.Clear();
 				foreach (object o in choices.Items) offered.Add(o);
-				choices.SelectedItem = "H1";
+				choices.SelectedItem = pick;
 				p.Shot("herd-picker");
 				Parlor.Press(f, "OK");
 				return true;
@@ -81,6 +92,17 @@ public class PocketTesterTests
 			Assert.Equal("H1", Turn.herdcode);
 			Assert.Equal(4, ((ICollection)((DataGrid)Parlor.Get(p.form, "dataGridHerd")).DataSource).Count);
 			Assert.True(((MenuItem)Parlor.Get(p.form, "menuItemSelectHerd")).Enabled);
+
+			// unfinished turns of H1 on both sides stay with H1
+			p.Keypad("101E");
+			p.Click("buttonNextTurn");
+			p.Keypad("103E");
+			string h1 = Turn.getMasterList().DirectoryName;
+			pick = "H2";
+			p.Click("menuItemSelectHerd");
+			Assert.True(p.Pump(() => "H2".Equals(Turn.herdcode) && p.Cows(0)[0] == "201"), "switched to H2");
+			Assert.Equal(new string[] { "", "", "", "" }, p.Cows(1));
+			Assert.Equal("103", new Turn(Path.Combine(h1, "Turn1.cache")).cows[0]);
 		}
 	}
 

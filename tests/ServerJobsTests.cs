@@ -41,11 +41,12 @@ public class ServerJobsTests
 	{
 		using (PocketTesterRun run = new PocketTesterRun())
 		{
-			run.Open();
-			Assert.True(run.Pump(() => run.MasterListLines() == 4), "herd loaded");
+			Turn.setHerdcode("H1");
 			string herdDir = Turn.getMasterList().DirectoryName;
-			run.WriteTurn(Path.Combine(herdDir, "20261214_06_00_00-s1.post"), "101", "102");
 			run.WriteTurn(Path.Combine(herdDir, "20261214_05_00_00-s2.zap"), "103");
+			run.Open();
+			Assert.True(run.Pump(() => run.MasterListLines() == 4 && run.Rows("dataGridZapped") == 1), "herd loaded");
+			run.WriteTurn(Path.Combine(herdDir, "20261214_06_00_00-s1.post"), "101", "102");
 			Turn.logValidationError("999", "not in herd");
 
 			run.Click("menuItemDeliverPosts");
@@ -55,6 +56,7 @@ public class ServerJobsTests
 			Assert.Equal(new ArrayList(new object[] { "101", "102" }), stored["cows"]);
 			Assert.Empty(Turn.getPostedFiles());
 			Assert.Empty(Turn.getZappedFiles());
+			Assert.True(run.Pump(() => run.Rows("dataGridZapped") == 0), "zapped tab emptied");
 			Assert.Empty(Turn.getValidationErrorsList());
 			Assert.True(File.Exists(Path.Combine(run.data, "posted", "20261214_06_00_00-s1.dlv")), "archive uploaded");
 			Assert.False(File.Exists(Path.Combine(herdDir, "20261214_06_00_00-s1.dlv")), "archive removed");
@@ -76,13 +78,14 @@ public class ServerJobsTests
 				+ "<member><name>uuid</name><value>*</value></member></struct>";
 			File.WriteAllText(Path.Combine(run.data, "Demo.XML"), served);
 			File.WriteAllText(Path.Combine(run.data, "updates.txt"), "3");
+			string opened = run.Browser();
 			run.dialogs.Answer = (caption, text) => DialogResult.Yes;
 			run.Open();
 			string card = CowCardAxim.NativeMethods.hostPath(@"\" + BRINENOR.StorageCard.getSDCardDir() + @"\Demo.xml");
 			Assert.True(run.Pump(() => run.dialogs.Seen.Exists(s => s.StartsWith("There is a new version!|"))), "update offered");
 			Assert.Equal(served, File.ReadAllText(card));
 			Assert.Equal("Certificate failed to verify", License.getLicense().FullPermission);
-			Assert.True(run.Pump(() => CowCardAxim.NativeMethods.lastCommandLine == "http://127.0.0.1:" + run.port + "/PT305"), "update page");
+			Assert.True(run.Pump(() => File.Exists(opened) && File.ReadAllText(opened) == "http://127.0.0.1:" + run.port + "/PT305\n"), "update page");
 		}
 	}
 
@@ -118,13 +121,13 @@ public class ServerJobsTests
 	{
 		using (PocketTesterRun run = new PocketTesterRun())
 		{
+			string opened = run.Browser();
 			run.Open();
 			Assert.True(run.Pump(() => run.MasterListLines() == 4), "herd loaded");
-			CowCardAxim.NativeMethods.lastCommandLine = null;
 			run.Click("menuItemWebUpdate");
 			Assert.True(run.Pump(() => run.form.IsDisposed || !run.form.Visible), "closes");
-			Assert.Equal("Iexplore.exe", CowCardAxim.NativeMethods.lastProcess);
-			Assert.NotNull(CowCardAxim.NativeMethods.lastCommandLine);
+			Assert.True(run.Pump(() => File.Exists(opened) && File.ReadAllText(opened) == "http://www.vendor.example/PT305.htm\n"), "browser started");
+			Assert.False(CowCardAxim.NativeMethods.CreateProcess("no-such-program.exe", "", new CowCardAxim.NativeMethods.ProcessInfo()));
 		}
 	}
 }
@@ -253,7 +256,7 @@ sealed class DialogAnswerer : IDisposable
 /// <summary>A PocketTester with its own storage card and a herd server holding herd H1 (3 cows).</summary>
 sealed class PocketTesterRun : IDisposable
 {
-	public string root, data;
+	public string root, data, path;
 	public int port;
 	public Stubs.HerdServer server;
 	public Form1 form;
@@ -278,6 +281,18 @@ sealed class PocketTesterRun : IDisposable
 	{
 		form = new Form1();
 		form.Show();
+	}
+
+	/// <summary>An Iexplore.exe first on the PATH that writes the address it is given to the returned file.</summary>
+	public string Browser()
+	{
+		string bin = Path.Combine(root, "bin"), exe = Path.Combine(bin, "Iexplore.exe");
+		Directory.CreateDirectory(bin);
+		File.WriteAllText(exe, "#!/bin/sh\necho \"$1\" > \"$0.txt\"\n");
+		System.Diagnostics.Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
+		path = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+		return exe + ".txt";
 	}
 
 	/// <summary>Runs the UI until the condition holds (true) or 30 s pass (false).</summary>
@@ -314,7 +329,12 @@ sealed class PocketTesterRun : IDisposable
 
 	public int HerdRows()
 	{
-		object source = ((DataGrid)Field("dataGridHerd")).DataSource;
+		return Rows("dataGridHerd");
+	}
+
+	public int Rows(string grid)
+	{
+		object source = ((DataGrid)Field(grid)).DataSource;
 		return source is ICollection ? ((ICollection)source).Count : -1;
 	}
 
@@ -369,6 +389,7 @@ sealed class PocketTesterRun : IDisposable
 			Environment.SetEnvironmentVariable("HERD_SERVER_PORT", null);
 			Environment.SetEnvironmentVariable("STORAGE_CARD_DIR", null);
 			Environment.SetEnvironmentVariable("MY_DOCUMENTS_DIR", null);
+			if (path != null) Environment.SetEnvironmentVariable("PATH", path);
 			try { Directory.Delete(root, true); }
 			catch (Exception) { }
 		}

@@ -50,6 +50,7 @@ namespace CowCardAxim
 		private System.Windows.Forms.Label label3;
 		private Overhead overhead;
 		int	numberCalves;
+		public	bool store;
 
 
 		public CalfForm()
@@ -532,6 +533,7 @@ namespace CowCardAxim
 		private void radioButtonUnknown_Click(object sender, System.EventArgs e) {
 			// close without making any changes. 
 			zapCalfInfo();
+			store = true;
 			this.Close();
 		}
 
@@ -551,6 +553,7 @@ namespace CowCardAxim
                 calf2EID = (buttonEID2.Text).Equals("SCAN EID")?"":buttonEID2.Text;
                 calf2Result = getResultCode(radioButton2F.Checked, radioButton2Alive.Checked, radioButton2Add.Checked);
             }
+			store = true;
 			this.Close();
 		}
 

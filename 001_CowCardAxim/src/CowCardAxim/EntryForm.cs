@@ -106,7 +106,7 @@ namespace CowCardAxim
 
 		/// <summary>
 		/// Stores one event for the cow; ABORT, PREV and FRESH first ask for their details and store
-		/// nothing when that form is not stored (ABORT, PREV). False when nothing was stored.
+		/// nothing when that form is cancelled. False when nothing was stored.
 		/// </summary>
 		public static bool storeEvent(CowRecord cow, int evt, string remark, string remark2, string tech)
 		{
@@ -147,6 +147,8 @@ namespace CowCardAxim
 				cf.setOverhead(cow.overhead);
 				cf.ShowDialog();
 				cf.Dispose();
+				if (!cf.store)
+					return false;
 				remark3 = cf.getCalfInfo();
 			}
 			Prevayler.Transaction.persistAsXml(new VetEvent(cow.id, remark, remark2, remark3, evt, tech));

@@ -33,6 +33,7 @@ namespace CowCardAxim
 			// 
 			// buttonOK
 			// 
+			this.buttonOK.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.buttonOK.Location = new System.Drawing.Point(131, 272);
 			this.buttonOK.Name = "buttonOK";
 			this.buttonOK.Size = new System.Drawing.Size(72, 20);
@@ -42,6 +43,7 @@ namespace CowCardAxim
 			// 
 			// buttonCancel
 			// 
+			this.buttonCancel.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.buttonCancel.Location = new System.Drawing.Point(38, 272);
 			this.buttonCancel.Name = "buttonCancel";
 			this.buttonCancel.Size = new System.Drawing.Size(72, 20);

@@ -50,7 +50,7 @@ namespace CowCardAxim
             int w = width - startX;
             int h = height - startY;
 
-            Font f = new Font("Microsoft Sans Serif", 18, FontStyle.Bold);
+            Font f = new Font("Microsoft Sans Serif", 12, FontStyle.Bold);
 
             for (int row = 0; row < matrix.GetLength(0); row++)
             {

@@ -105,8 +105,7 @@ namespace CowCardAxim
 		/// </summary>
 		public static string getServerUrl()
 		{
-			string server = serverAddress.Equals("USB") ? NativeMethods.getUSBServerAddress() : serverAddress;
-			return "http://" + server + ":" + NativeMethods.serverPort() + "/RPC2";
+			return TestNetworkForm.getServerUrl(serverAddress.Equals("USB") ? NativeMethods.getUSBServerAddress() : serverAddress, "/RPC2");
 		}
 
 		void showHerd()
@@ -358,6 +357,9 @@ namespace CowCardAxim
 			CommandsForm form = new CommandsForm(false);
 			form.setCommands(files);
 			form.ShowDialog();
+			// a list posted or deleted there is no longer open
+			if (EntryForm.todoListPath != null && !File.Exists(EntryForm.todoListPath))
+				EntryForm.todoList = null;
 			if (!form.cancelled && !form.getSelectedCommand().Equals(""))
 				EntryForm.openList(form.getSelectedCommand());
 			form.Dispose();

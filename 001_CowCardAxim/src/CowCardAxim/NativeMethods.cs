@@ -88,17 +88,23 @@ namespace CowCardAxim
 			public int dwThreadId;
 		}
 
-		public static string lastProcess;
-		public static string lastCommandLine;
-
 		/// <summary>
-		/// Records the request (e.g. the browser at an update page); starts nothing on this host.
+		/// Starts the program (found on the PATH, e.g. the browser Iexplore.exe) with the command
+		/// line; false when it can not be started.
 		/// </summary>
 		public static bool CreateProcess(string exe, string cmdLine, ProcessInfo pi)
 		{
-			lastProcess = exe;
-			lastCommandLine = cmdLine;
-			return true;
+			try
+			{
+				System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo(exe, cmdLine);
+				start.UseShellExecute = false;
+				pi.dwProcessId = System.Diagnostics.Process.Start(start).Id;
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
 		}
 
 		public static string getUSBServerAddress()

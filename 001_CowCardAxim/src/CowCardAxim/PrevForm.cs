@@ -82,6 +82,7 @@ namespace CowCardAxim
             // buttonOK
             // 
             this.buttonOK.Enabled = false;
+            this.buttonOK.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.buttonOK.Location = new System.Drawing.Point(82, 271);
             this.buttonOK.Name = "buttonOK";
             this.buttonOK.Size = new System.Drawing.Size(76, 20);
@@ -110,6 +111,7 @@ namespace CowCardAxim
             // 
             // buttonCancel
             // 
+            this.buttonCancel.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.buttonCancel.Location = new System.Drawing.Point(3, 271);
             this.buttonCancel.Name = "buttonCancel";
             this.buttonCancel.Size = new System.Drawing.Size(77, 20);
@@ -145,6 +147,7 @@ namespace CowCardAxim
             // buttonStore
             // 
             this.buttonStore.Enabled = false;
+            this.buttonStore.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.buttonStore.Location = new System.Drawing.Point(160, 271);
             this.buttonStore.Name = "buttonStore";
             this.buttonStore.Size = new System.Drawing.Size(77, 20);

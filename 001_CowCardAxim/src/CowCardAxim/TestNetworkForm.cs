@@ -85,9 +85,16 @@ namespace CowCardAxim {
 		}
 
 		public static string getServerUrl(string path) {
-			string server = serverAddress;
+			return getServerUrl(serverAddress, path);
+		}
+
+		/// <summary>
+		/// The URL of path on the server at address, "host" or "host:port".
+		/// </summary>
+		public static string getServerUrl(string address, string path) {
+			string server = address;
 			int port = NativeMethods.serverPort();
-			string[] parts = serverAddress.Split(':');
+			string[] parts = address.Split(':');
 			if (parts.Length > 1) {
 				try {
 					port = Int32.Parse(parts[1]);

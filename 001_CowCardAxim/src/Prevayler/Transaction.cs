@@ -234,11 +234,12 @@ namespace Prevayler
 			// if they're not mounted, we can't write there.  Assume they're never unmounted for now.
 			if (StorageCard.isInstalled() &&
 				!isOnSDCard(pathName)) {
-				// The card must hold an archive before the first mirrored entry is appended.
+				// The card's first archive copies the log with this entry in it; after that the
+				// entry is appended.
 				if (!Archive.isArchived()) {
 					Archive.archive();
 				}
-				try {
+				else try {
 					xmlEnvelopeAppend(fields, getTodaysArc());
 				}
 				catch (Exception e) {
@@ -261,7 +262,7 @@ namespace Prevayler
 				if (!Archive.isArchived()) {
 					Archive.archive();
 				}
-				try {
+				else try {
 					persistAsTxt(line, getTodaysBatchArc());
 				}
 				catch (Exception e) {

@@ -1589,6 +1589,7 @@ namespace PocketTester
                     Turn.delete(fileInfo);
             }
             catch (Exception) {}
+            refreshZappedTable();
             
             dataGridTesting.rebuildValidationIndex();
 
@@ -2224,6 +2225,7 @@ namespace PocketTester
 	private void menuItemSelectHerd_Click(object sender, System.EventArgs e)
 	{
 		string oldHerdcode = Turn.herdcode;
+		persistTestingTable();
 		this.selectHerd();
 		if (oldHerdcode != null && Turn.herdcode != null && oldHerdcode.Equals(Turn.herdcode)) return;
 		if (oldHerdcode == null && Turn.herdcode == null) return;

@@ -97,6 +97,8 @@ namespace PocketTester
 					}
 				}
 			}
+			// A side past the new last side is gone: the selection wraps to side 0.
+			setSelectedSide(selectedSide);
 		}
 
 		public void logValidationError(string cowid, string remark)
@@ -408,9 +410,12 @@ namespace PocketTester
 
 		public void refresh()
 		{
+			// Every side is emptied first, so a side with no persisted turn holds no rows of
+			// another herd.
+			for(int i = 0; i < numberSides; i++)
+				ClearSide(i);
 			//check for persisted turns
-			if(!retrievePersistedSides(numberSides, numberStalls))
-				this.Clear();
+			retrievePersistedSides(numberSides, numberStalls);
 
 		}
 

@@ -61,6 +61,7 @@ namespace PocketTester
 			this.buttonDelete = new System.Windows.Forms.Button();
 
 			this.turnTableStyle.MappingName = "MilkTestModel";
+			this.turnTableStyle.RowHeadersVisible = false;
 			addColumn("Stall", "Stall", 30, true);
 			addColumn("Cow", "Cow", 50, !editable);
 			addColumn("Weight", "Weight", 43, !editable);
