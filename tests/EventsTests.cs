@@ -166,7 +166,7 @@ public class EventsTests
 				CardRun.Look(f);
 				CardRun.Click(f, "buttonOK");
 			});
-			run.Step<InitBatchItemForm>(f => { ((TextBox)CardRun.Get(f, "textBoxKeypadID")).Text = "300"; CardRun.Press(f, "Ent"); });
+			run.Step<InitBatchItemForm>(f => { ((TextBox)CardRun.Get(f, "textBoxKeypadID")).Text = "300"; CardRun.Look(f); CardRun.Press(f, "Ent"); });
 			run.Step<InitBatchItemForm>(f => { ((TextBox)CardRun.Get(f, "textBoxKeypadID")).Text = "2;3;8"; CardRun.Press(f, "Ent"); });
 			run.Menu("menuItemExpert");
 			Assert.True(run.Seen("Invalid value: 300"));
