@@ -208,6 +208,12 @@ public class CowCardStartTests
 			Assert.Equal("True", results["Parses Overhead"]);
 			Assert.Equal("True", results["Newest License"]);
 
+			// an address with its own port
+			MainForm.serverAddress = "127.0.0.1:" + Environment.GetEnvironmentVariable("HERD_SERVER_PORT");
+			Environment.SetEnvironmentVariable("HERD_SERVER_PORT", "9");
+			results = NetworkResults(run);
+			Assert.Equal(new object[] {"True", "True", "True"}, new object[] {results["Pings Server"], results["Parses Overhead"], results["Newest License"]});
+
 			File.WriteAllText(Path.Combine(serverData, "busy"), "");
 			Assert.Equal("False - DC305 Busy", NetworkResults(run)["Parses Overhead"]);
 			Assert.Empty(run.messages);

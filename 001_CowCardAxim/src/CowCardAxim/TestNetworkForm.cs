@@ -357,7 +357,7 @@ namespace CowCardAxim {
 		public SeesServer() { }
 		public string testIt() {
 			try {
-				if (NativeMethods.ping(TestNetworkForm.serverAddress)) {
+				if (NativeMethods.ping(TestNetworkForm.serverAddress.Split(':')[0])) {
 					return Translation.Translator.XL2("True");
 				}
 			} catch (Exception e) {

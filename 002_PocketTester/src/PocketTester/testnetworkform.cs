@@ -258,9 +258,7 @@ namespace PocketTester
 			{
 				Nwc.XmlRpc.XmlRpcRequest myReq = new Nwc.XmlRpc.XmlRpcRequest();
 				myReq.MethodName = "dc305.areThereUpdates";
-				string url = "http://" +
-					TestNetworkForm.serverAddress +
-					":" + NativeMethods.serverPort() + "/" + "RPC2";
+				string url = CowCardAxim.TestNetworkForm.getServerUrl(TestNetworkForm.serverAddress, "/RPC2");
 				ArrayList params1 = new ArrayList();
 				// Refreshed before sending so the signature reflects the current license.
 				License.refreshLicense();
