@@ -12,42 +12,11 @@ namespace PocketTester
 		private System.Windows.Forms.Label labelEid;
 		private System.Windows.Forms.Panel panelKeypad;
 		private System.Windows.Forms.TextBox textBoxKeypadID;
-		static private object[,] matrix = {
-										   {7, 8, 9},
-										   {4, 5, 6},
-										   {1, 2, 3},
-										   {"Del", 0, "Ent"}};
 
 		public InitEidForm()
 		{
 			InitializeComponent();
-
-			int cols = matrix.GetLength(1);
-			int rows = matrix.GetLength(0);
-			int border = 2;
-			int xSpacing = (panelKeypad.Width - 2 * border) / cols;
-			int ySpacing = (panelKeypad.Height - 2 * border) / rows;
-			Font normalFont = new Font("Microsoft Sans Serif", 18, FontStyle.Bold);
-
-			for (int i = 0; i < rows; i++)
-			{
-				for (int j = 0; j < cols; j++)
-				{
-					Object buttonText = matrix[i, j];
-					Button button = new Button();
-					button.Font = normalFont;
-					button.Size = new Size(xSpacing - border, ySpacing - border);
-					button.Text = buttonText.ToString();
-					button.Location = new Point(border + xSpacing * j, border + ySpacing * i);
-					panelKeypad.Controls.Add(button);
-					if (buttonText is int)
-						button.Click += new EventHandler(NumberButton_Click);
-					else if (buttonText.Equals("Del"))
-						button.Click += new EventHandler(DeleteButton_Click);
-					else
-						button.Click += new EventHandler(EnterButton_Click);
-				}
-			}
+			InitIdForm.addKeys(panelKeypad, NumberButton_Click, DeleteButton_Click, EnterButton_Click);
 		}
 
 		public void setEid(long eid)

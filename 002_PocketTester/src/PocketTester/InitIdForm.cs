@@ -28,7 +28,14 @@ namespace PocketTester
 		public InitIdForm(bool unused)
 		{
 			InitializeComponent();
+			addKeys(panelKeypad, NumberButton_Click, DeleteButton_Click, EnterButton_Click);
+		}
 
+		/// <summary>
+		/// Lays the keypad's keys over the panel: the digits call number, Del delete, Ent enter.
+		/// </summary>
+		internal static void addKeys(Panel panelKeypad, EventHandler number, EventHandler delete, EventHandler enter)
+		{
 			int cols = matrix.GetLength(1);
 			int rows = matrix.GetLength(0);
 			int border = 2;
@@ -48,11 +55,11 @@ namespace PocketTester
 					button.Location = new Point(border + xSpacing * j, border + ySpacing * i);
 					panelKeypad.Controls.Add(button);
 					if (buttonText is int)
-						button.Click += new EventHandler(NumberButton_Click);
+						button.Click += number;
 					else if (buttonText.Equals("Del"))
-						button.Click += new EventHandler(DeleteButton_Click);
+						button.Click += delete;
 					else
-						button.Click += new EventHandler(EnterButton_Click);
+						button.Click += enter;
 				}
 			}
 		}
