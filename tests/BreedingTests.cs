@@ -54,7 +54,7 @@ public class BreedingTests
 		using (Barn b = new Barn())
 		{
 			b.Open();
-			((CheckBox)Barn.Get(b.form, "checkBoxScreenCow")).CheckState = CheckState.Checked;   // as a tap does
+			((CheckBox)Ui.Get(b.form, "checkBoxScreenCow")).CheckState = CheckState.Checked;   // as a tap does
 			b.screen = "Breed";
 			b.Keypad("101E");
 			b.screen = "Don't Breed";
@@ -124,7 +124,7 @@ public class BreedingTests
 			Assert.Equal(new object[] { "8", "8" }, set.techs.ToArray());
 			Assert.Equal(when, (DateTime)set.eventDates[1]);
 			Assert.Equal("", b.Model().getBreeding(0).ID);
-			Assert.Equal(1, ((FileInfo[])((DataGrid)Barn.Get(b.form, "gridPostedBreedings")).DataSource).Length);
+			Assert.Equal(1, ((FileInfo[])((DataGrid)Ui.Get(b.form, "gridPostedBreedings")).DataSource).Length);
 		}
 	}
 
@@ -137,7 +137,7 @@ public class BreedingTests
 			b.Keypad("101E");
 			b.sire = "7HO777";
 			b.Click("buttonFillSire");
-			b.onDialog = f => { if (!(f is BreedingPostForm)) return false; Barn.Press(f, "Post"); f.Close(); return true; };
+			b.onDialog = f => { if (!(f is BreedingPostForm)) return false; Ui.Press(f, "Post"); f.Close(); return true; };
 			b.Click("buttonPost");                                          // refused (no technician), then closed
 			Assert.True(b.Seen("Must select technician!"));
 			Assert.Empty(BreedingSet.getPostedFiles());
@@ -156,10 +156,10 @@ public class BreedingTests
 			b.text = "7HO999";
 			b.onDialog = f => {
 				if (!(f is BreedingSetViewForm)) return false;
-				BreedingGridRaw raw = (BreedingGridRaw)Barn.Get(f, "grid");
+				BreedingGridRaw raw = (BreedingGridRaw)Ui.Get(f, "grid");
 				raw.CurrentCell = new DataGridCell(0, 2);                   // Sire: the text editor
 				raw.clickHandler(raw, EventArgs.Empty);
-				Barn.Press(f, "Zap");
+				Ui.Press(f, "Zap");
 				return true;
 			};
 			b.Click("gridPostedBreedings", 0);
@@ -180,12 +180,12 @@ public class BreedingTests
 			b.Click("buttonZap");
 			Assert.True(b.Seen("Are you sure you want to zap the unposted breedings?"));
 			Assert.Equal(",", b.Ids(2));
-			b.onDialog = f => { if (!(f is BreedingSetViewForm)) return false; Barn.Press(f, "Unzap"); return true; };
+			b.onDialog = f => { if (!(f is BreedingSetViewForm)) return false; Ui.Press(f, "Unzap"); return true; };
 			b.Click("dataGridZap", 0);
 			Assert.Equal("101,106", b.Ids(2));
 			Assert.Empty(BreedingSet.getZappedFiles());
 			b.Click("buttonZap");
-			b.onDialog = f => { if (!(f is BreedingSetViewForm)) return false; Barn.Press(f, "Delete"); return true; };
+			b.onDialog = f => { if (!(f is BreedingSetViewForm)) return false; Ui.Press(f, "Delete"); return true; };
 			b.Click("dataGridZap", 0);
 			Assert.Empty(BreedingSet.getZappedFiles());
 			Assert.Equal(",", b.Ids(2));
@@ -245,8 +245,8 @@ public class BreedingTests
 				Nwc.XmlRpc.ObjectSerializer.xmlEnvelopeAppend(new ArrayList(new object[] { 103, DateTime.Now, 1, "T", true }), zb);
 			b.main.cowCard.herd.currentPen = 1;
 			b.Open();
-			ComboBox pens = (ComboBox)Barn.Get(b.form, "comboBoxPens");
-			ListBox todo = (ListBox)Barn.Get(b.form, "listBoxTodo");
+			ComboBox pens = (ComboBox)Ui.Get(b.form, "comboBoxPens");
+			ListBox todo = (ListBox)Ui.Get(b.form, "listBoxTodo");
 			Assert.Equal("1", pens.SelectedItem);
 			Assert.Equal("101,102,106", b.Items(todo));
 			b.Keypad("101E");
@@ -255,7 +255,7 @@ public class BreedingTests
 			Assert.Equal(-1, b.main.cowCard.herd.currentPen);
 			Assert.Equal("102,104,105,106", b.Items(todo));
 			Assert.Equal(2, WorklistUtils.GetWorklistInfo(zb).DoneCows);
-			((TabControl)Barn.Get(b.form, "tabControl1")).SelectedIndex = 4;
+			((TabControl)Ui.Get(b.form, "tabControl1")).SelectedIndex = 4;
 			b.Shot("breeding-todo");
 		}
 	}
@@ -310,8 +310,8 @@ sealed class Barn : IDisposable
 		Pump();
 	}
 
-	public BreedingGridModel Model() { return (BreedingGridModel)Get(form, "breedingGridModel"); }
-	public BreedingGrid Grid() { return (BreedingGrid)Get(form, "gridUnpostedBreedings"); }
+	public BreedingGridModel Model() { return (BreedingGridModel)Ui.Get(form, "breedingGridModel"); }
+	public BreedingGrid Grid() { return (BreedingGrid)Ui.Get(form, "gridUnpostedBreedings"); }
 
 	public string Ids(int rows)
 	{
@@ -339,10 +339,10 @@ sealed class Barn : IDisposable
 		Click("buttonFillSire");
 		onDialog = f => {
 			if (!(f is BreedingPostForm)) return false;
-			ComboBox c = (ComboBox)Get(f, "comboBoxTechnician");
+			ComboBox c = (ComboBox)Ui.Get(f, "comboBoxTechnician");
 			c.SelectedItem = technician;
-			((DateTimePicker)Get(f, "m_picker")).Value = date;
-			Press(f, "Post");
+			((DateTimePicker)Ui.Get(f, "m_picker")).Value = date;
+			Ui.Press(f, "Post");
 			return true;
 		};
 		Click("buttonPost");
@@ -353,11 +353,11 @@ sealed class Barn : IDisposable
 	public void Click(string name, int row = -1)
 	{
 		if (row < 0)
-			((Button)Get(form, name)).PerformClick();
+			((Button)Ui.Get(form, name)).PerformClick();
 		else
 		{
-			DataGrid grid = (DataGrid)Get(form, name == "dataGridZap" ? "gridZappedBreedings" : name);
-			((TabControl)Get(form, "tabControl1")).SelectedTab = (TabPage)grid.Parent;
+			DataGrid grid = (DataGrid)Ui.Get(form, name == "dataGridZap" ? "gridZappedBreedings" : name);
+			((TabControl)Ui.Get(form, "tabControl1")).SelectedTab = (TabPage)grid.Parent;
 			Pump();
 			grid.CurrentCell = new DataGridCell(row, 0);
 			form.GetType().GetMethod(name + "_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { form, EventArgs.Empty });
@@ -377,21 +377,6 @@ sealed class Barn : IDisposable
 		for (int i = 0; i < 5; i++) { Application.DoEvents(); Thread.Sleep(5); }
 	}
 
-	public static object Get(object o, string name)
-	{
-		return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	}
-
-	public static bool Press(Control c, string text)
-	{
-		foreach (Control child in c.Controls)
-		{
-			if (child is Button && child.Text == text && child.Visible) { ((Button)child).PerformClick(); return true; }
-			if (Press(child, text)) return true;
-		}
-		return false;
-	}
-
 	static ListBox list(Control c)
 	{
 		foreach (Control child in c.Controls)
@@ -401,10 +386,8 @@ sealed class Barn : IDisposable
 
 	public void Shot(string name)
 	{
-		string shots = Environment.GetEnvironmentVariable("SHOT_DIR");
-		if (shots == null) return;
 		Pump();
-		System.Diagnostics.Process.Start("import", "-window root " + Path.Combine(shots, name + ".png")).WaitForExit();
+		Ui.Shot(name);
 	}
 
 	void answer(Form f)
@@ -417,11 +400,11 @@ sealed class Barn : IDisposable
 			f.DialogResult = msg.EndsWith("?") || msg.Contains("Are you sure") ? DialogResult.Yes : DialogResult.OK;
 		}
 		else if (onDialog(f)) { }
-		else if (f is InitSireIDForm) { ((TextBox)Get(f, "textBoxSire")).Text = sire; Press(f, "OK"); }
-		else if (f is BreedingCodesForm) Press(f, code == "A" ? "A AI" : "N Natural");
-		else if (f is ItemSelector) { list(f).SelectedItem = tech; Press(f, "OK"); }
-		else if (f is InitTextForm) { ((InitTextForm)f).setText(text); Press(f, "OK"); }
-		else if (f is ViewCowForm) { screened.Add(screen); Press(f, screen); }
+		else if (f is InitSireIDForm) { ((TextBox)Ui.Get(f, "textBoxSire")).Text = sire; Ui.Press(f, "OK"); }
+		else if (f is BreedingCodesForm) Ui.Press(f, code == "A" ? "A AI" : "N Natural");
+		else if (f is ItemSelector) { list(f).SelectedItem = tech; Ui.Press(f, "OK"); }
+		else if (f is InitTextForm) { ((InitTextForm)f).setText(text); Ui.Press(f, "OK"); }
+		else if (f is ViewCowForm) { screened.Add(screen); Ui.Press(f, screen); }
 		else f.Close();
 	}
 
@@ -432,13 +415,8 @@ sealed class Barn : IDisposable
 		while (!stop)
 		{
 			Thread.Sleep(50);
-			Form[] open;
-			try
-			{
-				open = new Form[Application.OpenForms.Count];
-				((ICollection)Application.OpenForms).CopyTo(open, 0);
-			}
-			catch (Exception) { continue; }
+			Form[] open = Ui.OpenForms();
+			if (open == null) continue;
 			foreach (Form f in open)
 			{
 				if (f == null || !f.Modal || !f.Visible) continue;

@@ -49,7 +49,7 @@ public class CowCardStartTests
 			string lists = Path.Combine(run.data, "H1", "Lists");
 			Directory.CreateDirectory(lists);
 			File.WriteAllText(Path.Combine(lists, "HEAT.WRK"), "");
-			run.Answer<CommandsForm>(f => Press(f, "Cancel"));
+			run.Answer<CommandsForm>(f => Ui.Press(f, "Cancel"));
 			run.Click("menuItemRefresh");
 			Assert.Same(reopened, run.form.cowCard.herd);
 			Assert.Empty(run.messages);
@@ -71,9 +71,9 @@ public class CowCardStartTests
 				events = Get<ListBox>(f, "listBoxEvents").Items.Count;
 				tests = ((IList)Get<DataGrid>(f, "dataGridTests").DataSource).Count;
 				weekly = ((IList)Get<DataGrid>(f, "dataGridWeekly").DataSource).Count;
-				run.Shot("cowcard-card");
+				Ui.Shot("cowcard-card");
 
-				Press(f, "Exit");
+				Ui.Press(f, "Exit");
 			});
 			run.Click("menuItemCowId");
 			Assert.Equal("106", run.form.cowCard.cowRecord.id);
@@ -113,7 +113,7 @@ public class CowCardStartTests
 				foreach (PickCow pc in list.Items)
 					if (pc.id == "102") list.SelectedItem = pc;
 			});
-			run.Answer<ViewCowForm>(f => Press(f, "Exit"));
+			run.Answer<ViewCowForm>(f => Ui.Press(f, "Exit"));
 			run.Click("menuItemCowId");
 			Assert.Equal(2, offered);
 			Assert.Equal("102", run.form.cowCard.cowRecord.id);
@@ -133,7 +133,7 @@ public class CowCardStartTests
 			run.Cow("104", "Assign DC305 Pen as 1");
 			run.Cow("105", "Keep DC305 Pen as 3");
 			run.Answer<InitNumberForm>(f => Keypad(f, "107"));
-			run.Answer<ValidatePenDialog>(f => Press(f, "Reassign DC305 Pen"));
+			run.Answer<ValidatePenDialog>(f => Ui.Press(f, "Reassign DC305 Pen"));
 			run.Answer<PenListForm>(f => Get<ListBox>(f, "listBoxPens").SelectedIndex = 2);	// pens 1, 2, 3, 90
 			run.Click("menuItemCowId");
 			run.Cow("104", "Expert, assign all to current pen");
@@ -183,7 +183,7 @@ public class CowCardStartTests
 			run.Answer<AboutForm>(f => {
 				licence = Rows(Get<DataGrid>(f, "dataGridLicense"));
 				device = Rows(Get<DataGrid>(f, "dataGridSDCard"));
-				run.Shot("cowcard-about");
+				Ui.Shot("cowcard-about");
 				f.Close();
 			});
 			run.Click("menuItemAbout");
@@ -256,7 +256,7 @@ public class CowCardStartTests
 				run.StartWithHerd();
 				run.Click("menuItemRFID");
 				string shown = null;
-				run.Answer<ViewCowForm>(f => { shown = f.Text; Press(f, "Exit"); });
+				run.Answer<ViewCowForm>(f => { shown = f.Text; Ui.Press(f, "Exit"); });
 				reader.StandardInput.Write("982000000000108\r\n");
 				reader.StandardInput.Flush();
 				Assert.True(run.Pump(() => shown != null), "card of the scanned cow");
@@ -265,7 +265,7 @@ public class CowCardStartTests
 				shown = null;
 				GC.Collect();		// the reader must outlast a garbage collection (its signal)
 				run.Answer<InitNumberForm>(f => Keypad(f, "101"));
-				run.Answer<ViewCowForm>(f => { shown = f.Text; Press(f, "Exit"); });
+				run.Answer<ViewCowForm>(f => { shown = f.Text; Ui.Press(f, "Exit"); });
 				reader.StandardInput.Write("982 000000000555\r\n");
 				reader.StandardInput.Flush();
 				Assert.True(run.Pump(() => shown != null), "card of the cow given the tag");
@@ -292,7 +292,7 @@ public class CowCardStartTests
 		run.Answer<TestNetworkForm>(f => {
 			foreach (NetworkTest t in (IList)Get<DataGrid>(f, "dataGrid1").DataSource)
 				results[t.Description] = t.Result;
-			Press(f, "Exit");
+			Ui.Press(f, "Exit");
 		}, f => Get<Button>(f, "buttonExit").Enabled);
 		run.Click("menuItemTestNetwork");
 		return results;
@@ -309,32 +309,15 @@ public class CowCardStartTests
 
 	public static T Get<T>(object o, string field)
 	{
-		return (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	}
-
-	/// <summary>Clicks the button (at any depth) with this text.</summary>
-	public static void Press(Control c, string text)
-	{
-		find(c, text).PerformClick();
-	}
-
-	static Button find(Control c, string text)
-	{
-		foreach (Control child in c.Controls)
-		{
-			if (child is Button && child.Text == text) return (Button)child;
-			Button b = find(child, text);
-			if (b != null) return b;
-		}
-		return null;
+		return (T)Ui.Get(o, field);
 	}
 
 	/// <summary>Types the digits on the keypad of an InitNumberForm, then Ent.</summary>
 	public static void Keypad(Form f, string digits)
 	{
 		foreach (char c in digits)
-			Press(f, c.ToString());
-		Press(f, "Ent");
+			Ui.Press(f, c.ToString());
+		Ui.Press(f, "Ent");
 	}
 }
 
@@ -415,7 +398,7 @@ sealed class CowCardRun : IDisposable
 	{
 		Answer<InitNumberForm>(f => CowCardStartTests.Keypad(f, id));
 		if (penButton != null)
-			Answer<ValidatePenDialog>(f => CowCardStartTests.Press(f, penButton));
+			Answer<ValidatePenDialog>(f => Ui.Press(f, penButton));
 		Click("menuItemCowId");
 		Assert.Empty(answers);
 	}
@@ -441,14 +424,7 @@ sealed class CowCardRun : IDisposable
 	/// <summary>Runs the UI until the condition holds (true) or 30 s pass (false).</summary>
 	public bool Pump(Func<bool> until)
 	{
-		DateTime deadline = DateTime.Now.AddSeconds(30);
-		while (DateTime.Now < deadline)
-		{
-			Application.DoEvents();
-			if (until()) return true;
-			Thread.Sleep(20);
-		}
-		return false;
+		return Ui.Pump(until);
 	}
 
 	void answer(object sender, EventArgs e)
@@ -493,15 +469,6 @@ sealed class CowCardRun : IDisposable
 			messages.Add("unanswered|" + top.GetType().Name);
 			top.Close();
 		}
-	}
-
-	/// <summary>With env COWCARD_SHOTS set, a screenshot of the screen into that folder.</summary>
-	public void Shot(string name)
-	{
-		string dir = Environment.GetEnvironmentVariable("COWCARD_SHOTS");
-		if (dir == null) return;
-		Application.DoEvents();
-		Process.Start("import", "-window root " + Path.Combine(dir, name + ".png")).WaitForExit();
 	}
 
 	public void Dispose()

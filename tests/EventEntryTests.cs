@@ -15,18 +15,18 @@ public class EventEntryTests
 	static void Enter(CardRun run, string evt, string protocol, string remark, string tech)
 	{
 		run.Step<EntryForm>(f => {
-			ComboBox events = (ComboBox)CardRun.Get(f, "comboBoxEvent");
+			ComboBox events = (ComboBox)Ui.Get(f, "comboBoxEvent");
 			foreach (object o in events.Items)
 				if (o.ToString().Trim() == evt) events.SelectedItem = o;
-			ComboBox protocols = (ComboBox)CardRun.Get(f, "comboBoxProtocol");
+			ComboBox protocols = (ComboBox)Ui.Get(f, "comboBoxProtocol");
 			Assert.Equal(protocol != null, protocols.Visible);
 			if (protocol != null)
 			{
 				Assert.Equal(protocol, string.Join(",", new ArrayList(protocols.Items).ToArray()));
 				protocols.SelectedIndex = 0;
 			}
-			((TextBox)CardRun.Get(f, "textBoxRemark")).Text = remark;
-			((ComboBox)CardRun.Get(f, "comboBoxTech")).SelectedItem = tech;
+			((TextBox)Ui.Get(f, "textBoxRemark")).Text = remark;
+			((ComboBox)Ui.Get(f, "comboBoxTech")).SelectedItem = tech;
 			CardRun.Look(f);
 			CardRun.Click(f, "buttonStore");
 		});
@@ -71,11 +71,11 @@ public class EventEntryTests
 			run.Cow("105");
 			Enter(run, "VETCK", "HVAC", "CHK", "9 Dr Vet");
 			string[] pending = null;
-			run.Step<PendingUpdatesForm>(f => { pending = new ArrayList(((ListBox)CardRun.Get(f, "listBox1")).Items).ToArray(typeof(string)) as string[]; CardRun.Look(f); f.Close(); });
+			run.Step<PendingUpdatesForm>(f => { pending = new ArrayList(((ListBox)Ui.Get(f, "listBox1")).Items).ToArray(typeof(string)) as string[]; CardRun.Look(f); f.Close(); });
 			run.Menu("menuItemPending");
 			Assert.Equal(new string[] {"12:00 105 12/01/26 VETCK   CHK"}, pending);
 			run.Step<NewTransactionForm>(f => {
-				((ListView)CardRun.Get(f, "listView1")).Items[0].Checked = true;
+				((ListView)Ui.Get(f, "listView1")).Items[0].Checked = true;
 				CardRun.Click(f, "buttonAccept");
 			});
 			run.Menu("menuItemZap");
@@ -125,7 +125,7 @@ public class EventEntryTests
 
 	static void Choose(HerdSelectorForm f, string herdId)
 	{
-		DataGrid grid = (DataGrid)CardRun.Get(f, "dataGridHerds");
+		DataGrid grid = (DataGrid)Ui.Get(f, "dataGridHerds");
 		HerdGridModel herds = (HerdGridModel)grid.DataSource;
 		for (int i = 0; i < herds.Count; i++)
 			if (((HerdSelectorItem)herds[i]).Herdcode == herdId) grid.CurrentRowIndex = i;

@@ -23,7 +23,7 @@ public class EventsTests
 			run.Keypad("170");
 			run.Step<AbortForm>(f => CardRun.Click(f, "buttonNewDCC"));
 			run.Keypad("10");
-			run.Step<AbortForm>(f => { ((ListBox)CardRun.Get(f, "listBoxReproCode")).SelectedIndex = 3; CardRun.Look(f); CardRun.Click(f, "buttonStore"); });
+			run.Step<AbortForm>(f => { ((ListBox)Ui.Get(f, "listBoxReproCode")).SelectedIndex = 3; CardRun.Look(f); CardRun.Click(f, "buttonStore"); });
 			run.Menu("menuItemAbort");
 			Assert.True(run.Seen("precedes the conception date"));
 			Hashtable ev = run.Last("VetEvent");
@@ -37,7 +37,7 @@ public class EventsTests
 		using (CardRun run = new CardRun())
 		{
 			run.Cow("101");
-			run.Step<PrevForm>(f => { ((ListBox)CardRun.Get(f, "listBox1")).SelectedIndex = 1; CardRun.Look(f); CardRun.Click(f, "buttonStore"); });
+			run.Step<PrevForm>(f => { ((ListBox)Ui.Get(f, "listBox1")).SelectedIndex = 1; CardRun.Look(f); CardRun.Click(f, "buttonStore"); });
 			run.Menu("menuItemPrev");
 			Hashtable ev = run.Last("VetEvent");
 			Assert.Equal(new object[] {101, 7, CardRun.DaysAgo(40)}, new object[] {ev["CowId"], ev["selectedEvt"], ev["remark"]});
@@ -65,7 +65,7 @@ public class EventsTests
 			Assert.Equal(new object[] {"5001", "982000000005001"}, new object[] {calf["id"], calf["eid"]});
 			Assert.Equal("5001", run.form.cowCard.herd.getIdFromEid("982000000005001"));
 			string[] pending = null;
-			run.Step<PendingUpdatesForm>(f => { pending = ((ListBox)CardRun.Get(f, "listBox1")).Items.Cast<string>().ToArray(); CardRun.Look(f); f.Close(); });
+			run.Step<PendingUpdatesForm>(f => { pending = ((ListBox)Ui.Get(f, "listBox1")).Items.Cast<string>().ToArray(); CardRun.Look(f); f.Close(); });
 			run.Menu("menuItemPending");
 			Assert.Equal(new string[] {"12:00 101 12/01/26 FRESH   _", "5001 NewCow 982000000005001"}, pending);
 		}
@@ -79,16 +79,16 @@ public class EventsTests
 			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonId"));
 			run.Keypad("101");
 			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonSire"));
-			run.Step<InitSireIDForm>(f => { ((TextBox)CardRun.Get(f, "textBoxSire")).Text = "7HO500"; CardRun.Click(f, "buttonOK"); });
-			run.Step<BatchBredEventsForm>(f => { ((ComboBox)CardRun.Get(f, "techCombobox")).SelectedIndex = 0; CardRun.Click(f, "buttonStore", "buttonId"); });
+			run.Step<InitSireIDForm>(f => { ((TextBox)Ui.Get(f, "textBoxSire")).Text = "7HO500"; CardRun.Click(f, "buttonOK"); });
+			run.Step<BatchBredEventsForm>(f => { ((ComboBox)Ui.Get(f, "techCombobox")).SelectedIndex = 0; CardRun.Click(f, "buttonStore", "buttonId"); });
 			run.Keypad("102");
 			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonSire"));
 			run.Step<InitSireIDForm>(f => CardRun.Click(f, "buttonHeat"));
-			run.Step<BatchBredEventsForm>(f => { CardRun.Click(f, "buttonStore"); ((ComboBox)CardRun.Get(f, "comboBoxLists")).SelectedIndex = 1; CardRun.Click(f, "buttonId"); });
+			run.Step<BatchBredEventsForm>(f => { CardRun.Click(f, "buttonStore"); ((ComboBox)Ui.Get(f, "comboBoxLists")).SelectedIndex = 1; CardRun.Click(f, "buttonId"); });
 			run.Keypad("105");
 			run.Step<BatchBredEventsForm>(f => {
-				((ComboBox)CardRun.Get(f, "bredCodeCombobox")).SelectedIndex = 1;
-				((ComboBox)CardRun.Get(f, "bredCodeCombobox")).SelectedIndex = 0;
+				((ComboBox)Ui.Get(f, "bredCodeCombobox")).SelectedIndex = 1;
+				((ComboBox)Ui.Get(f, "bredCodeCombobox")).SelectedIndex = 0;
 				CardRun.Click(f, "buttonStore", "buttonId");
 			});
 			run.Keypad("101");
@@ -108,13 +108,13 @@ public class EventsTests
 		using (CardRun run = new CardRun())
 		{
 			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonReview"));
-			run.Step<CowCardAxim.OpenFileDialog>(f => { ((ListBox)CardRun.Get(f, "listBoxFiles")).SelectedIndex = 0; CardRun.Click(f, "buttonOpen"); });
+			run.Step<CowCardAxim.OpenFileDialog>(f => { ((ListBox)Ui.Get(f, "listBoxFiles")).SelectedIndex = 0; CardRun.Click(f, "buttonOpen"); });
 			run.Step<EditListForm>(f => {
-				ListBox lines = (ListBox)CardRun.Get(f, "listBoxLines");
+				ListBox lines = (ListBox)Ui.Get(f, "listBoxLines");
 				lines.SelectedIndex = 1;
 				CardRun.Click(f, "buttonDelete");
 				lines.SelectedIndex = 0;
-				((TextBox)CardRun.Get(f, "textBoxLine")).Text = "ENTER #19=4 FOR #1=102";
+				((TextBox)Ui.Get(f, "textBoxLine")).Text = "ENTER #19=4 FOR #1=102";
 				CardRun.Click(f, "buttonChange");
 				CardRun.Look(f);
 				CardRun.Click(f, "buttonOK");
@@ -144,7 +144,7 @@ public class EventsTests
 				CardRun.Call(f, "buttonDelete_Click");
 				CardRun.Call(f, "buttonCancel_Click");
 			}, f => {
-				foreach (CommandFile cf in (ArrayList)CardRun.Get(f, "commandFiles"))
+				foreach (CommandFile cf in (ArrayList)Ui.Get(f, "commandFiles"))
 					if (cf.fileName != "BAD.WRK" && cf.Progress == "loading...") return false;
 				return true;
 			});
@@ -160,14 +160,14 @@ public class EventsTests
 		using (CardRun run = new CardRun())
 		{
 			run.Step<ExpertBatchCommandList>(f => {
-				ListView lv = (ListView)CardRun.Get(f, "listViewCommands");
+				ListView lv = (ListView)Ui.Get(f, "listViewCommands");
 				lv.Items[0].Selected = false;
 				lv.Items[1].Selected = true;
 				CardRun.Look(f);
 				CardRun.Click(f, "buttonOK");
 			});
-			run.Step<InitBatchItemForm>(f => { ((TextBox)CardRun.Get(f, "textBoxKeypadID")).Text = "300"; CardRun.Look(f); CardRun.Press(f, "Ent"); });
-			run.Step<InitBatchItemForm>(f => { ((TextBox)CardRun.Get(f, "textBoxKeypadID")).Text = "2;3;8"; CardRun.Press(f, "Ent"); });
+			run.Step<InitBatchItemForm>(f => { ((TextBox)Ui.Get(f, "textBoxKeypadID")).Text = "300"; CardRun.Look(f); Ui.Press(f, "Ent"); });
+			run.Step<InitBatchItemForm>(f => { ((TextBox)Ui.Get(f, "textBoxKeypadID")).Text = "2;3;8"; Ui.Press(f, "Ent"); });
 			run.Menu("menuItemExpert");
 			Assert.True(run.Seen("Invalid value: 300"));
 			Assert.Equal(new string[] {"VET 2;3;8"}, run.BatchLines());
@@ -187,7 +187,7 @@ public class EventsTests
 			Prevayler.Transaction.persistAsXml(new VetEvent("102", "B", "", "", 8, ""));
 			List<string> rows = new List<string>();
 			run.Step<NewTransactionForm>(f => {
-				foreach (ListViewItem lvi in ((ListView)CardRun.Get(f, "listView1")).Items)
+				foreach (ListViewItem lvi in ((ListView)Ui.Get(f, "listView1")).Items)
 				{
 					rows.Add(lvi.SubItems[0].Text + " " + lvi.SubItems[1].Text);
 					lvi.Checked = lvi.SubItems[0].Text == "5001";
@@ -278,14 +278,14 @@ sealed class CardRun : IDisposable
 	/// <summary>Queues entering digits on the next keypad (InitNumberForm and its kin).</summary>
 	public void Keypad(string digits)
 	{
-		Step<InitNumberForm>(f => { foreach (char c in digits) Press(f, c.ToString()); Press(f, "Ent"); });
+		Step<InitNumberForm>(f => { foreach (char c in digits) Ui.Press(f, c.ToString()); Ui.Press(f, "Ent"); });
 	}
 
 	/// <summary>Clicks a menu item of the window; returns when its dialogs are closed and all steps were used.</summary>
 	public void Menu(string item)
 	{
 		Open();
-		((MenuItem)Get(form, item)).PerformClick();
+		((MenuItem)Ui.Get(form, item)).PerformClick();
 		Application.DoEvents();
 		Assert.True(steps.Count == 0 && DateTime.Now < deadline, "dialog steps left: " + steps.Count);
 		deadline = DateTime.Now.AddSeconds(20);
@@ -356,11 +356,6 @@ sealed class CardRun : IDisposable
 		return Overhead.asDC305DateString(Overhead.dateForDays(HerdFixture.T), -n);
 	}
 
-	public static object Get(object o, string name)
-	{
-		return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	}
-
 	public static void Call(object o, string method)
 	{
 		o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, new object[] {null, EventArgs.Empty});
@@ -371,38 +366,24 @@ sealed class CardRun : IDisposable
 	{
 		foreach (string name in names)
 		{
-			object c = Get(f, name);
+			object c = Ui.Get(f, name);
 			c.GetType().GetMethod("PerformClick").Invoke(c, null);
 		}
-	}
-
-	/// <summary>Clicks the button (at any depth) with this text.</summary>
-	public static bool Press(Control c, string text)
-	{
-		foreach (Control child in c.Controls)
-		{
-			if (child is Button && child.Text == text) { ((Button)child).PerformClick(); return true; }
-			if (Press(child, text)) return true;
-		}
-		return false;
 	}
 
 	/// <summary>Makes the row of the command list file current in CommandsForm.</summary>
 	public static void Row(Form f, string fileName)
 	{
-		ArrayList files = (ArrayList)Get(f, "commandFiles");
+		ArrayList files = (ArrayList)Ui.Get(f, "commandFiles");
 		int row = files.IndexOf(((IList)files).Cast<CommandFile>().First(cf => cf.fileName == fileName));
-		((DataGrid)Get(f, "commandsGrid")).CurrentCell = new DataGridCell(row, 0);
+		((DataGrid)Ui.Get(f, "commandsGrid")).CurrentCell = new DataGridCell(row, 0);
 	}
 
 	/// <summary>With env SHOT_DIR set, a screenshot of the screen as it is now, named after the form.</summary>
 	public static void Look(Form f)
 	{
-		string dir = Environment.GetEnvironmentVariable("SHOT_DIR");
-		if (dir == null) return;
 		f.Refresh();
-		Application.DoEvents();
-		System.Diagnostics.Process.Start("import", "-window root " + Path.Combine(dir, f.GetType().Name + "-" + DateTime.Now.Ticks + ".png")).WaitForExit();
+		Ui.Shot(f.GetType().Name + "-" + DateTime.Now.Ticks);
 	}
 
 	public void Dispose()

@@ -24,16 +24,16 @@ public class PocketTesterTests
 				if (!(f is SetupForm)) return false;
 				Parlor.Set(f, "textBoxNumberSides", "3");
 				Parlor.Set(f, "textBoxNumberStalls", "6");
-				((ComboBox)Parlor.Get(f, "comboBoxServer")).SelectedIndex = 1;
+				((ComboBox)Ui.Get(f, "comboBoxServer")).SelectedIndex = 1;
 				Parlor.Set(f, "textBoxCustom", "127.0.0.2");
-				((ComboBox)Parlor.Get(f, "comboBoxComPort")).SelectedIndex = 2;
-				p.Shot("setup");
-				Parlor.Press(f, "Done");
+				((ComboBox)Ui.Get(f, "comboBoxComPort")).SelectedIndex = 2;
+				Ui.Shot("setup");
+				Ui.Press(f, "Done");
 				return true;
 			};
 			p.Open();
 			Assert.True(p.Pump(() => p.Model().getNumberSides() == 3 && p.Seen("Can not connect to DairyComp!\nServer IP is 127.0.0.2")), "set up");
-			p.Shot("first-run");
+			Ui.Shot("first-run");
 			SetupForm again = new SetupForm(new MilkTestModel(), new MilkGrid());
 			Assert.False(again.firstRun);
 			Assert.Equal("6", again.getNumberOfStalls());
@@ -50,15 +50,15 @@ public class PocketTesterTests
 			p.onDialog = f => {
 				if (!(f is SetupForm)) return false;
 				Parlor.Set(f, "textBoxNumberSides", "1");
-				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Parlor.Get(f, "checkBoxRequireSamples"), new object[] { EventArgs.Empty });
-				Parlor.Press(f, "Done");
+				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ui.Get(f, "checkBoxRequireSamples"), new object[] { EventArgs.Empty });
+				Ui.Press(f, "Done");
 				return true;
 			};
 			p.Start();
 			p.Click("buttonNextTurn");
 			p.Click("buttonSetup");
 			Assert.True(p.Model().isSamplesOnly());
-			Assert.Equal(3, ((DataGridTableStyle)Parlor.Get(p.form, "testTableStyle")).GridColumnStyles.Count);
+			Assert.Equal(3, ((DataGridTableStyle)Ui.Get(p.form, "testTableStyle")).GridColumnStyles.Count);
 			Assert.False(p.Seen("Number of Sides|"));
 			Assert.Equal(0, p.Model().getSelectedSide());
 			p.Click("buttonNextTurn");
@@ -79,19 +79,19 @@ public class PocketTesterTests
 			string pick = "H1";
 			p.onDialog = f => {
 				if (!(f is CowCardAxim.ItemSelector)) return false;
-				ListBox choices = (ListBox)Parlor.Get(f, "listBoxChoices");
+				ListBox choices = (ListBox)Ui.Get(f, "listBoxChoices");
 				offered.Clear();
 				foreach (object o in choices.Items) offered.Add(o);
 				choices.SelectedItem = pick;
-				p.Shot("herd-picker");
-				Parlor.Press(f, "OK");
+				Ui.Shot("herd-picker");
+				Ui.Press(f, "OK");
 				return true;
 			};
 			p.Start();
 			Assert.Equal(new object[] { "H1", "H2" }, offered.ToArray());
 			Assert.Equal("H1", Turn.herdcode);
-			Assert.Equal(4, ((ICollection)((DataGrid)Parlor.Get(p.form, "dataGridHerd")).DataSource).Count);
-			Assert.True(((MenuItem)Parlor.Get(p.form, "menuItemSelectHerd")).Enabled);
+			Assert.Equal(4, ((ICollection)((DataGrid)Ui.Get(p.form, "dataGridHerd")).DataSource).Count);
+			Assert.True(((MenuItem)Ui.Get(p.form, "menuItemSelectHerd")).Enabled);
 
 			// unfinished turns of H1 on both sides stay with H1
 			p.Keypad("101E");
@@ -126,7 +126,7 @@ public class PocketTesterTests
 			p.answer = (caption, text) => text.Contains("already entered") ? DialogResult.No : text.Contains("not in herd") ? DialogResult.Yes : DialogResult.OK;
 			p.onDialog = f => {
 				if (!(f is SickCodesForm)) return false;
-				Parlor.Press(f, "5 - Heat");
+				Ui.Press(f, "5 - Heat");
 				return true;
 			};
 			p.Start();
@@ -140,7 +140,7 @@ public class PocketTesterTests
 			Assert.True(p.Seen("45.2 > 25"));
 			p.Keypad("C245E");
 			p.Grid().CurrentCell = new DataGridCell(0, 3);
-			p.Shot("entered");
+			Ui.Shot("entered");
 			StallTurn first = p.Model().getStallTurn(0, 0), second = p.Model().getStallTurn(0, 1);
 			Assert.Equal(new string[] { "101", "24.5", "5" }, new string[] { first.Cow, first.Weight, first.SickCode });
 			Assert.Equal(new string[] { "999", "Add" }, new string[] { second.Cow, second.eventRemark });
@@ -158,7 +158,7 @@ public class PocketTesterTests
 			for (int i = 0; i < 4; i++)
 			{
 				p.Click("buttonDirection");
-				modes.Add(((Button)Parlor.Get(p.form, "buttonDirection")).Text);
+				modes.Add(((Button)Ui.Get(p.form, "buttonDirection")).Text);
 			}
 			Assert.Equal(new string[] { "Advance Up", "Advance O-E", "Advance Id-Wt", "Advance Down" }, modes.ToArray());
 			p.Click("buttonDirection");
@@ -215,9 +215,9 @@ public class PocketTesterTests
 			p.onDialog = f => {
 				if (!(f is PostTurnForm)) return false;
 				foreach (string b in new string[] { "buttonStartingSample", "buttonPenAssignment", "buttonMilkingNumber" })
-					((Button)Parlor.Get(f, b)).PerformClick();
-				p.Shot("post-dialog");
-				Parlor.Press(f, "Post Turn");
+					((Button)Ui.Get(f, b)).PerformClick();
+				Ui.Shot("post-dialog");
+				Ui.Press(f, "Post Turn");
 				return true;
 			};
 			p.Start();
@@ -226,7 +226,7 @@ public class PocketTesterTests
 			p.Keypad("245E200E");
 			p.Click("buttonPostTurn");
 			Assert.Single(Turn.getPostedList());
-			Assert.Equal(1, ((ICollection)((DataGrid)Parlor.Get(p.form, "dataGridPosted")).DataSource).Count);
+			Assert.Equal(1, ((ICollection)((DataGrid)Ui.Get(p.form, "dataGridPosted")).DataSource).Count);
 			Turn posted = new Turn(Turn.getPostedFiles()[0].FullName);
 			Assert.Equal(new object[] { "101", "103", "", "" }, posted.cows.ToArray());
 			Assert.Equal(new object[] { "100", "101", "", "" }, posted.samples.ToArray());
@@ -246,20 +246,20 @@ public class PocketTesterTests
 			p.answer = (caption, text) => caption == "Zap Active Turn" ? DialogResult.Yes : DialogResult.OK;
 			p.onDialog = f => {
 				if (!(f is PostedTurnForm)) return false;
-				p.Shot("zapped-turn");
-				Parlor.Press(f, button);
+				Ui.Shot("zapped-turn");
+				Ui.Press(f, button);
 				return true;
 			};
 			p.Start();
 			p.Keypad("101E");
 			p.Click("menuItemZapTurn");
-			Assert.True(p.Pump(() => p.Cows(0)[0] == "" && ((ICollection)((DataGrid)Parlor.Get(p.form, "dataGridZapped")).DataSource).Count == 1), "zapped");
+			Assert.True(p.Pump(() => p.Cows(0)[0] == "" && ((ICollection)((DataGrid)Ui.Get(p.form, "dataGridZapped")).DataSource).Count == 1), "zapped");
 			p.Handler("dataGridZap_Click");
 			Assert.Equal("101", p.Cows(0)[0]);
 			button = "Delete";
 			p.Handler("dataGridZap_Click");
 			Assert.Empty(Turn.getZappedFiles());
-			Assert.Equal(0, ((ICollection)((DataGrid)Parlor.Get(p.form, "dataGridZapped")).DataSource).Count);
+			Assert.Equal(0, ((ICollection)((DataGrid)Ui.Get(p.form, "dataGridZapped")).DataSource).Count);
 		}
 	}
 
@@ -275,11 +275,11 @@ public class PocketTesterTests
 			new Turn(m, 0).post();
 			p.onDialog = f => {
 				if (!(f is PostedTurnForm)) return false;
-				DataGrid grid = (DataGrid)Parlor.Get(f, "dataGridTurn");
+				DataGrid grid = (DataGrid)Ui.Get(f, "dataGridTurn");
 				grid.CurrentCell = new DataGridCell(0, 4);
 				p.Keys("7");
-				p.Shot("edit-turn");
-				Parlor.Press(f, "Done");
+				Ui.Shot("edit-turn");
+				Ui.Press(f, "Done");
 				return true;
 			};
 			p.Start();
@@ -295,10 +295,10 @@ public class PocketTesterTests
 		using (Parlor p = new Parlor(true))
 		{
 			p.Start();
-			TabControl tabs = (TabControl)Parlor.Get(p.form, "tabControl1");
-			tabs.SelectedTab = (TabPage)Parlor.Get(p.form, "tabPageHerd");
-			p.Shot("herd-tab");
-			DataGrid herd = (DataGrid)Parlor.Get(p.form, "dataGridHerd");
+			TabControl tabs = (TabControl)Ui.Get(p.form, "tabControl1");
+			tabs.SelectedTab = (TabPage)Ui.Get(p.form, "tabPageHerd");
+			Ui.Shot("herd-tab");
+			DataGrid herd = (DataGrid)Ui.Get(p.form, "dataGridHerd");
 			Assert.Equal(4, ((ICollection)herd.DataSource).Count);
 			Assert.Equal(new object[] { "1", "3", "102", "True" }, new object[] { herd[1, 0].ToString(), herd[1, 1].ToString(), herd[1, 2].ToString(), herd[1, 3].ToString() });
 		}
@@ -312,10 +312,10 @@ public class PocketTesterTests
 			p.answer = (caption, text) => DialogResult.No;
 			p.Start();
 			p.Keypad("999E");
-			TabControl tabs = (TabControl)Parlor.Get(p.form, "tabControl1");
-			tabs.SelectedTab = (TabPage)Parlor.Get(p.form, "tabErrors");
-			p.Shot("errors-tab");
-			DataGrid errors = (DataGrid)Parlor.Get(p.form, "dataGridErrors");
+			TabControl tabs = (TabControl)Ui.Get(p.form, "tabControl1");
+			tabs.SelectedTab = (TabPage)Ui.Get(p.form, "tabErrors");
+			Ui.Shot("errors-tab");
+			DataGrid errors = (DataGrid)Ui.Get(p.form, "dataGridErrors");
 			Assert.Equal(new string[] { "999", "Not in Herd (Not Added)" }, new string[] { errors[0, 0].ToString(), errors[0, 1].ToString() });
 		}
 	}
@@ -328,10 +328,10 @@ public class PocketTesterTests
 			List<string> rows = new List<string>();
 			p.onDialog = f => {
 				if (!(f is AboutForm)) return false;
-				DataGrid sd = (DataGrid)Parlor.Get(f, "dataGridSDCard");
+				DataGrid sd = (DataGrid)Ui.Get(f, "dataGridSDCard");
 				for (int i = 0; i < 2; i++) rows.Add(sd[i, 0] + "=" + sd[i, 1]);
-				p.Shot("about");
-				Parlor.Press(f, "OK");
+				Ui.Shot("about");
+				Ui.Press(f, "OK");
 				return true;
 			};
 			p.Start();
@@ -462,7 +462,7 @@ sealed class Parlor : IDisposable
 	public void Start()
 	{
 		Open();
-		Assert.True(Pump(() => ((Button)Get(form, "buttonPostTurn")).Enabled), "started");
+		Assert.True(Pump(() => ((Button)Ui.Get(form, "buttonPostTurn")).Enabled), "started");
 	}
 
 	public bool Seen(string start)
@@ -473,23 +473,12 @@ sealed class Parlor : IDisposable
 	/// <summary>Runs the UI until the condition holds (true) or 20 s pass (false).</summary>
 	public bool Pump(Func<bool> until)
 	{
-		DateTime deadline = DateTime.Now.AddSeconds(20);
-		while (DateTime.Now < deadline)
-		{
-			Application.DoEvents();
-			try
-			{
-				if (until()) return true;
-			}
-			catch (Exception) { }
-			Thread.Sleep(20);
-		}
-		return false;
+		return Ui.Pump(until, 20);
 	}
 
 	public MilkTestModel Model()
 	{
-		return (MilkTestModel)Get(form, "milkTestingModel");
+		return (MilkTestModel)Ui.Get(form, "milkTestingModel");
 	}
 
 	public string[] Cows(int side)
@@ -516,13 +505,13 @@ sealed class Parlor : IDisposable
 
 	public MilkGrid Grid()
 	{
-		return (MilkGrid)Get(form, "dataGridTesting");
+		return (MilkGrid)Ui.Get(form, "dataGridTesting");
 	}
 
 	/// <summary>Clicks a button or menu item of the window by its field name.</summary>
 	public void Click(string name)
 	{
-		object c = Get(form, name);
+		object c = Ui.Get(form, name);
 		if (c is MenuItem) ((MenuItem)c).PerformClick();
 		else ((Button)c).PerformClick();
 		Application.DoEvents();
@@ -552,40 +541,9 @@ sealed class Parlor : IDisposable
 		}
 	}
 
-	public static object Get(object o, string name)
-	{
-		return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	}
-
 	public static void Set(Form f, string textBox, string text)
 	{
-		((TextBox)Get(f, textBox)).Text = text;
-	}
-
-	/// <summary>Clicks the buttons of a form (at any depth) with these texts, in order.</summary>
-	public static void Press(Control f, params string[] texts)
-	{
-		foreach (string text in texts)
-			find(f, text).PerformClick();
-	}
-
-	static Button find(Control c, string text)
-	{
-		foreach (Control child in c.Controls)
-		{
-			if (child is Button && child.Text == text) return (Button)child;
-			Button b = find(child, text);
-			if (b != null) return b;
-		}
-		return null;
-	}
-
-	public void Shot(string name)
-	{
-		string dir = Environment.GetEnvironmentVariable("SHOT_DIR");
-		if (dir == null) return;
-		Application.DoEvents();
-		System.Diagnostics.Process.Start("import", "-window root " + Path.Combine(dir, name + ".png")).WaitForExit();
+		((TextBox)Ui.Get(f, textBox)).Text = text;
 	}
 
 	void watch()
@@ -596,13 +554,8 @@ sealed class Parlor : IDisposable
 		while (!stop)
 		{
 			Thread.Sleep(50);
-			Form[] open;
-			try
-			{
-				open = new Form[Application.OpenForms.Count];
-				((ICollection)Application.OpenForms).CopyTo(open, 0);
-			}
-			catch (Exception) { continue; }
+			Form[] open = Ui.OpenForms();
+			if (open == null) continue;
 			foreach (Form f in open)
 			{
 				if (f == null || !f.Modal || !f.Visible || !f.IsHandleCreated || answered.ContainsKey(f)) continue;
@@ -622,8 +575,8 @@ sealed class Parlor : IDisposable
 							if (form is InitIdForm && typed.ContainsKey(form.Text) && typed[form.Text].Count > 0)
 							{
 								foreach (char k in typed[form.Text].Dequeue())
-									Press(form, k.ToString());
-								Press(form, "Ent");
+									Ui.Press(form, k.ToString());
+								Ui.Press(form, "Ent");
 							}
 							else form.DialogResult = DialogResult.OK;
 						}

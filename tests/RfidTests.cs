@@ -26,7 +26,7 @@ public class RfidTests
 			Enable(p);
 			r.Send("982 000000000101");
 			Assert.True(p.Pump(() => Cow(p, 0) == "101"), "tag entered");
-			p.Shot("rfid-known-cow");
+			Ui.Shot("rfid-known-cow");
 			Assert.Equal("", Cow(p, 1));
 		}
 	}
@@ -56,8 +56,8 @@ public class RfidTests
 			p.onDialog = f => {
 				if (!(f is InitEidForm)) return false;
 				asked++;
-				p.Shot("rfid-unknown-eid");
-				Parlor.Press(f, "5", "5", "5", "Ent");
+				Ui.Shot("rfid-unknown-eid");
+				Ui.Press(f, "5", "5", "5", "Ent");
 				return true;
 			};
 			p.answer = (caption, text) => text.Contains("not in herd") ? DialogResult.Yes : DialogResult.OK;
@@ -111,8 +111,8 @@ public class RfidTests
 		{
 			Enable(p);
 			p.Click("menuItemDisableRFID");
-			Assert.True(p.Pump(() => RfidMenu(p) == "Enable RFID" && Parlor.Get(p.form, "btPort") == null), "disabled");
-			Assert.False(((MenuItem)Parlor.Get(p.form, "menuItemDisableRFID")).Enabled);
+			Assert.True(p.Pump(() => RfidMenu(p) == "Enable RFID" && Ui.Get(p.form, "btPort") == null), "disabled");
+			Assert.False(((MenuItem)Ui.Get(p.form, "menuItemDisableRFID")).Enabled);
 			r.Send("982 000000000101");
 			DateTime until = DateTime.Now.AddSeconds(1.5);
 			p.Pump(() => DateTime.Now > until);
@@ -143,9 +143,9 @@ public class RfidTests
 		{
 			p.Click("menuItemRFID");
 			Environment.SetEnvironmentVariable("COM_PORT_MAP", null);
-			Assert.True(p.Pump(() => Parlor.Get(p.form, "btPort") == null), "port dropped");
+			Assert.True(p.Pump(() => Ui.Get(p.form, "btPort") == null), "port dropped");
 			Assert.Equal("Enable RFID", RfidMenu(p));
-			Assert.True(((MenuItem)Parlor.Get(p.form, "menuItemRFID")).Enabled);
+			Assert.True(((MenuItem)Ui.Get(p.form, "menuItemRFID")).Enabled);
 		}
 	}
 
@@ -169,7 +169,7 @@ public class RfidTests
 		Parlor p = new Parlor(true);
 		p.MasterList("H1", "101,1,2,False,982000000000101,30,0", "102,1,3,False,0,0,0", "103,2,1,False,982000000000103,25,0");
 		p.Start();
-		((SetupForm)Parlor.Get(p.form, "setupForm")).comboBoxComPort.SelectedIndex = comPort;
+		((SetupForm)Ui.Get(p.form, "setupForm")).comboBoxComPort.SelectedIndex = comPort;
 		return p;
 	}
 
@@ -188,9 +188,9 @@ public class RfidTests
 		p.onDialog = f => {
 			if (!(f is Serial.SetupBlueToothForm)) return false;
 			chosen[0]++;
-			ListBox devices = (ListBox)Parlor.Get(f, "deviceList");
+			ListBox devices = (ListBox)Ui.Get(f, "deviceList");
 			p.Pump(() => devices.Items.Count == 2);
-			p.Shot("rfid-choose-scanner");
+			Ui.Shot("rfid-choose-scanner");
 			devices.SelectedIndex = 1;
 			return true;
 		};
@@ -209,7 +209,7 @@ public class RfidTests
 
 	static string RfidMenu(Parlor p)
 	{
-		return ((MenuItem)Parlor.Get(p.form, "menuItemRFID")).Text;
+		return ((MenuItem)Ui.Get(p.form, "menuItemRFID")).Text;
 	}
 }
 

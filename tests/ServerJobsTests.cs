@@ -22,12 +22,12 @@ public class ServerJobsTests
 		using (PocketTesterRun run = new PocketTesterRun())
 		{
 			run.Open();
-			Assert.True(run.Pump(() => run.MasterListLines() == 4 && run.HerdRows() == 3), "herd loaded at start");
+			Assert.True(run.Pump(() => run.MasterListLines() == 4 && run.Rows("dataGridHerd") == 3), "herd loaded at start");
 			Assert.Equal("H1", Turn.herdcode);
 
 			File.WriteAllText(Path.Combine(run.data, "herdcode.txt"), "H2");
 			run.Click("menuItemRefresh");
-			Assert.True(run.Pump(() => "H2".Equals(Turn.herdcode) && run.MasterListLines() == 4 && run.HerdRows() == 3), "switched to H2");
+			Assert.True(run.Pump(() => "H2".Equals(Turn.herdcode) && run.MasterListLines() == 4 && run.Rows("dataGridHerd") == 3), "switched to H2");
 			Assert.Contains(run.dialogs.Seen, s => s.Contains("incoming herd (H2) is not the currently opened herd (H1)"));
 
 			run.server.Stop();
@@ -215,13 +215,8 @@ sealed class DialogAnswerer : IDisposable
 		while (!stop)
 		{
 			Thread.Sleep(100);
-			Form[] open;
-			try
-			{
-				open = new Form[Application.OpenForms.Count];
-				((ICollection)Application.OpenForms).CopyTo(open, 0);
-			}
-			catch (Exception) { continue; }
+			Form[] open = Ui.OpenForms();
+			if (open == null) continue;
 			foreach (Form f in open)
 			{
 				if (f == null || !f.Modal || !f.Visible || answered.Contains(f)) continue;
@@ -298,23 +293,12 @@ sealed class PocketTesterRun : IDisposable
 	/// <summary>Runs the UI until the condition holds (true) or 30 s pass (false).</summary>
 	public bool Pump(Func<bool> until)
 	{
-		DateTime deadline = DateTime.Now.AddSeconds(30);
-		while (DateTime.Now < deadline)
-		{
-			Application.DoEvents();
-			try
-			{
-				if (until()) return true;
-			}
-			catch (Exception) { }
-			Thread.Sleep(20);
-		}
-		return false;
+		return Ui.Pump(until);
 	}
 
 	public object Field(string name)
 	{
-		return typeof(Form1).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
+		return Ui.Get(form, name);
 	}
 
 	public void Click(string menuItem)
@@ -325,11 +309,6 @@ sealed class PocketTesterRun : IDisposable
 	public int MasterListLines()
 	{
 		return Turn.hasMasterList() ? File.ReadAllLines(Turn.getMasterList().FullName).Length : -1;
-	}
-
-	public int HerdRows()
-	{
-		return Rows("dataGridHerd");
 	}
 
 	public int Rows(string grid)
