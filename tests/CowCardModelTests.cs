@@ -71,6 +71,9 @@ public class CowCardModelTests
 		Assert.Equal(25500, latest.me);
 		Assert.Equal(2.3f, latest.ls);
 		Assert.Equal(102, latest.relv);
+		CowRecord untested = herd.getCow("101");
+		untested.load();
+		Assert.Equal("-", new TestDays(herd.overhead, untested.Bytes, fresh, herd.overhead.herdAverage).getItem(2, 50, 0));
 		WeeklyMilkWeights weights = new WeeklyMilkWeights(herd.overhead, cow.Bytes);
 		Assert.Equal(5, weights.Count);
 		Assert.Equal(35, ((WeeklyMilkWeight)weights[0]).dim);

@@ -71,45 +71,47 @@ public class TestDays : System.Collections.ArrayList, ITypedList
                 }
                 return result;
             }
+            // With no test days there is no average, minimum or maximum to show.
+            if (alen == 0) return null;
             switch (rowSelector)
             {
                 case 50:
                     {
-                        int val = 0;
-                        int tval = 0;
+                        double val = 0;
+                        double tval = 0;
                         for (int i = 0; i < alen; i++)
                         {
-                            tval = int.Parse(((TestDay)this[i]).getColumn(column).ToString());
+                            tval = Convert.ToDouble(((TestDay)this[i]).getColumn(column));
                             val += tval;
                         }
-                        val = (int)Math.Round((val / (float)alen));
-                        ob = Convert.ToString(val);
+                        val = val / alen;
+                        ob = Convert.ChangeType(val, fields[column].FieldType);
                         break;
                     }
                 case 98:
                     {
-                        int val = Int32.MaxValue;
-                        int tval = 0;
+                        double val = Double.MaxValue;
+                        double tval = 0;
                         for (int i = 0; i < alen; i++)
                         {
-                            tval = int.Parse(((TestDay)this[i]).getColumn(column).ToString());
+                            tval = Convert.ToDouble(((TestDay)this[i]).getColumn(column));
                             if (tval < val)
                                 val = tval;
                         }
-                        ob = Convert.ToString(val);
+                        ob = Convert.ChangeType(val, fields[column].FieldType);
                         break;
                     }
                 case 99:
                     {
-                        int val = 0;
-                        int tval = 0;
+                        double val = 0;
+                        double tval = 0;
                         for (int i = 0; i < alen; i++)
                         {
-                            tval = int.Parse(((TestDay)this[i]).getColumn(column).ToString());
+                            tval = Convert.ToDouble(((TestDay)this[i]).getColumn(column));
                             if (tval > val)
                                 val = tval;
                         }
-                        ob = Convert.ToString(val);
+                        ob = Convert.ChangeType(val, fields[column].FieldType);
                         break;
                     }
                 default:
