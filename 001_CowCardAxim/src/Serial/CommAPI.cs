@@ -52,7 +52,7 @@ namespace Serial
             bool flag;
             if (FullFramework)
             {
-                flag = Convert.ToBoolean(WinEventModify(hEvent, 3));
+                flag = Convert.ToBoolean(WinSetEvent(hEvent));
             }
             else
             {
@@ -71,7 +71,7 @@ namespace Serial
             bool flag;
             if (FullFramework)
             {
-                flag = Convert.ToBoolean(WinEventModify(hEvent, 2));
+                flag = Convert.ToBoolean(WinResetEvent(hEvent));
             }
             else
             {
@@ -88,7 +88,7 @@ namespace Serial
             bool flag;
             if (FullFramework)
             {
-                flag = Convert.ToBoolean(WinEventModify(hEvent, 1));
+                flag = Convert.ToBoolean(WinPulseEvent(hEvent));
             }
             else
             {
@@ -97,8 +97,12 @@ namespace Serial
             return flag;
         }
 
-        [DllImport("coredll.dll", EntryPoint="EventModify", SetLastError=true)]
-        private static extern int WinEventModify(IntPtr hEvent, uint function);
+        [DllImport("kernel32.dll", EntryPoint="SetEvent", SetLastError=true)]
+        private static extern int WinSetEvent(IntPtr hEvent);
+        [DllImport("kernel32.dll", EntryPoint="ResetEvent", SetLastError=true)]
+        private static extern int WinResetEvent(IntPtr hEvent);
+        [DllImport("kernel32.dll", EntryPoint="PulseEvent", SetLastError=true)]
+        private static extern int WinPulseEvent(IntPtr hEvent);
         [DllImport("coredll.dll", EntryPoint="CreateEvent", SetLastError=true)]
         private static extern IntPtr CECreateEvent(IntPtr lpEventAttributes, int bManualReset, int bInitialState, string lpName);
         /// <summary>
