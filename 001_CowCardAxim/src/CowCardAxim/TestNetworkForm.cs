@@ -296,6 +296,7 @@ namespace CowCardAxim {
 
 	public class HasRouterIp : TestRoutine {
 		public string testIt() {
+			IntPtr ptrInfo = IntPtr.Zero;
 			try {
 				TestNetworkForm.adapters = new Hashtable();
 				Int32 sizeInfo = 0;
@@ -303,7 +304,7 @@ namespace CowCardAxim {
 				int ret = NativeMethods.GetAdaptersInfo(
 					IntPtr.Zero,
 					ref sizeInfo);
-				IntPtr ptrInfo = NativeMethods.LocalAlloc(64, sizeInfo);
+				ptrInfo = NativeMethods.LocalAlloc(64, sizeInfo);
 				ret = NativeMethods.GetAdaptersInfo(
 					ptrInfo,
 					ref sizeInfo);
@@ -320,13 +321,14 @@ namespace CowCardAxim {
 													 ai.GatewayList.IpAddress.String);
 					}
 				}
-				NativeMethods.LocalFree(ptrInfo);
 				if (TestNetworkForm.adapters.Count > 0) {
 					return Translation.Translator.XL2 ("True");
 				} else {
 					return Translation.Translator.XL2 ("False");
 				}
 			} catch (Exception e) {
+			} finally {
+				NativeMethods.LocalFree(ptrInfo);
 			}
 			return Translation.Translator.XL2("False");
 		}

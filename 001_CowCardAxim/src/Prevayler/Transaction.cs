@@ -410,8 +410,12 @@ namespace Prevayler
 			FileStream fs = new FileStream(pathName, FileMode.Append);
 			// The character count is used as the byte count, so the line must encode to one byte
 			// per character.
-			fs.Write(Overhead.encoding.GetBytes(line), 0, line.Length);
-			fs.Close();
+			try {
+				fs.Write(Overhead.encoding.GetBytes(line), 0, line.Length);
+			}
+			finally {
+				fs.Close();
+			}
 			return;
 		}
 

@@ -399,6 +399,7 @@ namespace Nwc.XmlRpc
 			{
 				// Build Types
 				string s = sr.ReadLine();
+				if (s == null) return new ArrayList();
 				string[] fields = s.Split(delimiter);
 				// Get the types of fields
 				string[] types = new string[fields.Length];
