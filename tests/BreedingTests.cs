@@ -19,7 +19,9 @@ public class BreedingTests
 	{
 		using (Barn b = new Barn())
 		{
+			b.main.cowCard.herd.overhead.techList.Add("9");                // a technician with no name
 			b.Open();
+			Assert.True(b.Grid().Right <= b.Grid().Parent.ClientSize.Width && b.Grid().Bottom <= b.Grid().Parent.ClientSize.Height);
 			for (int i = 0; i < 3; i++) b.Click("buttonDirection");        // Id>Sire>BC>TC
 			b.Keypad("101EEEE");
 			b.Keypad("999EEEE");                                            // not in herd: Add? Yes
@@ -44,6 +46,9 @@ public class BreedingTests
 			Assert.True(b.Seen("Cow 106 freshened 40 days ago!"));
 			Assert.True(b.Seen("Cow 105 is 300 days old which is younger than minimum age of 365 days!"));
 			Assert.Equal(5, b.seen.Count);
+			b.tech = "9";
+			b.Grid().CurrentCell = new DataGridCell(0, 4);
+			Assert.Equal("9", b.Model().getBreeding(0).Tech);
 			b.Shot("breeding-entered");
 		}
 	}

@@ -460,8 +460,8 @@ namespace CowCardAxim
 					if (tsf.pickedChoice != null)
 					{
 						// Only the text before the first space is stored. For example, "12 AB"
-						// stores "12".
-						string t = tsf.pickedChoice.ToString().Substring(0,tsf.pickedChoice.ToString().IndexOf(" ")).Trim();
+						// stores "12", and "12" stores "12".
+						string t = tsf.pickedChoice.ToString().Split(' ')[0].Trim();
 						this[selectedRow,selectedColumn] = t;
 					}
 				}

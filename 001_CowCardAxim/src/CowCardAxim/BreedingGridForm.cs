@@ -89,11 +89,11 @@ namespace CowCardAxim
 		{
 			InitializeComponent();
 		
-			// Both factors are the form's client size divided by its auto-scale dimensions. Every
-			// width below is a design-time number times one of these, truncated to int. If scale_x
-			// were 1.25, the 25-unit Row column would become 31 pixels.
-			float scale_x = (float)base.ClientSize.Width/base.CurrentAutoScaleDimensions.Width;
-			float scale_y = (float)base.ClientSize.Height/base.CurrentAutoScaleDimensions.Height;
+			// Both factors are the screen's auto-scale dimensions divided by the design-time 96 DPI.
+			// Every width below is a design-time number times one of these, truncated to int. If
+			// scale_x were 1.25, the 25-unit Row column would become 31 pixels.
+			float scale_x = base.CurrentAutoScaleDimensions.Width/96F;
+			float scale_y = base.CurrentAutoScaleDimensions.Height/96F;
 			
 			// do whatever we can to dump control scaling and let me do my own					
 			int gridWidth = (int)(scale_x*192);

@@ -90,8 +90,8 @@ namespace CowCardAxim
 					tsf.ShowDialog();
 					if (tsf.pickedChoice != null)
 					{
-						// Only the text before the first space is kept.
-						string t = tsf.pickedChoice.ToString().Substring(0,tsf.pickedChoice.ToString().IndexOf(" ")).Trim();
+						// Only the text before the first space is kept, or all of a text without one.
+						string t = tsf.pickedChoice.ToString().Split(' ')[0].Trim();
 						s = t;
 					}
 					tsf.Dispose ();
