@@ -171,6 +171,11 @@ public class EventsTests
 			run.Menu("menuItemExpert");
 			Assert.True(run.Seen("Invalid value: 300"));
 			Assert.Equal(new string[] {"VET 2;3;8"}, run.BatchLines());
+			run.form.cowCard.herd.overhead.addTitleList = null;                 // add commands without titles
+			string add = null;
+			run.Step<ExpertBatchCommandList>(f => { add = ((ListView)Ui.Get(f, "listViewCommands")).Items[0].Text; CardRun.Click(f, "buttonCancel"); });
+			run.Menu("menuItemAdd");
+			Assert.Equal("ADD", add);
 		}
 	}
 
