@@ -100,6 +100,10 @@ namespace CowCardAxim
 				sf.Dispose();
 			if (bcf != null)
 				bcf.Dispose();
+			if (tsf != null)
+				tsf.Dispose();
+			if (vcf != null)
+				vcf.Dispose();
 			base.Dispose (disposing);
 		}
 

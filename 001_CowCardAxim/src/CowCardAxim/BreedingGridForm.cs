@@ -380,8 +380,8 @@ namespace CowCardAxim
 					refreshTodoList();
 																
 				}
-				catch(Exception)	{
-					// do nothing!
+				catch(Exception x)	{
+					MessageBox.Show(x.Message, Translation.Translator.XL2("ToDo"));
 				}
 			}
 			tabControl1.SelectedIndex = 0;

@@ -67,6 +67,7 @@ namespace CowCardAxim
 				{
 					s = bcf.getBreedingCode();
 				}
+				bcf.Dispose();
 			}
 			// Technician guided selection.
 			else if (columnMappingName != null && columnMappingName.Equals("tech"))

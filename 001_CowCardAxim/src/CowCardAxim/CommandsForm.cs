@@ -285,6 +285,9 @@ namespace CowCardAxim
         private void backGroundRun()
         {
             int num;
+            // The loader walks its own copy, so a list deleted meanwhile does not shift the ones
+            // still to load.
+            ArrayList files = (ArrayList) this.commandFiles.Clone();
             this.stopThread = false;
             this.threadDone = false;
             num = 0;
@@ -292,9 +295,9 @@ namespace CowCardAxim
             {
                 try
                 {
-                    if (num < this.commandFiles.Count)
+                    if (num < files.Count)
                     {
-                        CommandFile file = (CommandFile) this.commandFiles[num];
+                        CommandFile file = (CommandFile) files[num];
                         file.load();
                         num++;
                         Thread.Sleep(10);

@@ -59,6 +59,8 @@ namespace CowCardAxim
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+				plf.Dispose();
 			base.Dispose(disposing);
 		}
 
