@@ -349,9 +349,12 @@ public class PocketTesterTests
 			p.Keypad("101E");
 			p.Click("buttonNextTurn");
 			p.Keypad("103E");
+			string backup = Path.Combine(p.card + CowCardAxim.NativeMethods.programFolder(), "Tests.dll");
+			File.Move(backup, backup + ".tmp");	// a backup of it cut off before its last step
 			p.Restart();
 			Assert.Equal("101", p.Model().getStallTurn(0, 0).Cow);
 			Assert.Equal("103", p.Model().getStallTurn(1, 0).Cow);
+			Assert.True(File.Exists(backup), "backed up again");
 		}
 	}
 

@@ -1158,7 +1158,7 @@ namespace PocketTester
 				if (doCopy) {
 					this.Invoke(new EventHandler(backupStart));
 					FileInfo tmp = new FileInfo(target.FullName + ".tmp");
-					cur.CopyTo(tmp.FullName);
+					cur.CopyTo(tmp.FullName, true);
 					target.Delete();
 					tmp.MoveTo(target.FullName);
 				}
@@ -1196,7 +1196,7 @@ namespace PocketTester
     private void run() {
 		archive("PT305.CAB");
 		archive("PT305-Spanish.CAB");
-		backupApplication();
+		try { backupApplication(); } catch (Exception) {}
 		this.Invoke(new System.EventHandler(backupEnd));
 
       if(firstRun) {
