@@ -1321,7 +1321,7 @@ namespace PocketTester
     private void IndexList() {
       int total = cowList == null ? 0 : cowList.Count;
       idCowIndex = new Hashtable();
-      eidCowIndex = new Hashtable();
+      eidCowIndex = Hashtable.Synchronized(new Hashtable()); // a scan on the window's thread adds to it while this fills it
       for(int i = 0; i < total; i++)  {
         Cow cow = ((Cow)cowList[i]);
         uint key = cow.Id;
@@ -1617,6 +1617,8 @@ namespace PocketTester
         string ErrMsg = "";
 
         for( int nTimeouts = 0; nTimeouts < XmlRpcRequest.TIMEOUTS.Length; nTimeouts++) {
+          FileStream fs = null;
+          System.Net.HttpWebResponse response = null;
           try {
             // Create a new HttpWebRequest object.
             System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(postURI);
@@ -1631,7 +1633,7 @@ namespace PocketTester
             int postDataLength = 65536;
             
 			System.IO.Stream newStream = request.GetRequestStream();
-			FileStream fs = new FileStream(fileInfo.FullName, FileMode.Open) ;
+			fs = new FileStream(fileInfo.FullName, FileMode.Open) ;
 			byte[] readBuffer = new Byte[postDataLength];
 			int count = -1 ;
 			while ( ( count = fs.Read( readBuffer,0,postDataLength ) ) > 0 )  {
@@ -1643,7 +1645,7 @@ namespace PocketTester
 			CowCardAxim.NativeMethods.SystemIdleTimerReset();
 
             // Get the response.
-            System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse() ;
+            response = (System.Net.HttpWebResponse)request.GetResponse() ;
                         
             // Get a stream for reading data from the HttpWebResponse.
             int contentLength = (int) response.ContentLength ;
@@ -1668,6 +1670,10 @@ namespace PocketTester
 			else throw new Exception (xrsp);
           }
           catch (Exception e) {ErrMsg = e.Message;}
+          finally {
+            if (fs != null) fs.Close();
+            if (response != null) response.Close();
+          }
         } // end for(each timeout)
         if (!ErrMsg.Equals(""))  throw new Nwc.XmlRpc.XmlRpcException(-32300, ErrMsg);
       }
@@ -1905,7 +1911,8 @@ namespace PocketTester
         displayForm.ShowDialog();
         Turn editedTurn = new Turn(displayModel,0);
         displayForm.Dispose();
-        editedTurn.write(file.Name);
+        try { editedTurn.write(file.Name); }
+        catch (System.Exception ex) { MessageBox.Show(ex.Message, "Exception"); }
         }
       catch (System.Exception) {
         }

@@ -213,7 +213,7 @@ namespace PocketTester
 				// Throws on a non-numeric start; the block does not catch it.
 				int startingIndex = (int)float.Parse(startingSample);
 				// Checks the block the next numbers would take, e.g. start 100 with 5 filled
-				// stalls checks 100 to 104; the message shows the end as 105.
+				// stalls checks 100 to 104, the range the message shows.
 				int endingIndex = startingIndex + this.numberOfFilledStalls;
 				for(int i = startingIndex; i < endingIndex; i++)
 				{
@@ -221,7 +221,7 @@ namespace PocketTester
 					{
 						//Found a duplicate!!!
 						if(((DialogResult)(DialogResult.Yes)).Equals(MessageBox.Show("One or more sample numbers in the range\n\n[" +
-							startingSample + " - " + endingIndex.ToString() + "]\n\nhave already been assigned!\n\nAre you sure you want to post records with duplicate sample numbers?",
+							startingSample + " - " + (endingIndex - 1).ToString() + "]\n\nhave already been assigned!\n\nAre you sure you want to post records with duplicate sample numbers?",
 							"Duplicate Sample", MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2)))
 						{
 							//They say yes, but are they really really sure?

@@ -69,7 +69,7 @@ namespace PocketTester
 		{
 			int array_len;
 			int rtn;
-			IntPtr buf;
+			IntPtr buf = IntPtr.Zero;
 			IP_ADAPTER_INFO pAdapterInfo;
 			IP_ADDR_STRING pAddrStr;
 
@@ -97,8 +97,6 @@ namespace PocketTester
 						pAdapterInfo = pAdapterInfo.Next;
 					}
 				}
-				// Runs only when nothing above throws; an exception skips the free.
-				NativeMethods.LocalFree(buf);
 				   if(TestNetworkForm.adapters.Count > 0)
 					   return Translator.XL2("True");
 					else
@@ -108,6 +106,10 @@ namespace PocketTester
 			catch(Exception)
 			{
 				return Translator.XL2("False");
+			}
+			finally
+			{
+				NativeMethods.LocalFree(buf);
 			}
 
 		}
