@@ -724,8 +724,7 @@ namespace CowCardAxim
 
 		/// <summary>
 		/// scMethod "T" marks an id tapped in by hand. Other values come from scanning. cowId is
-		/// set only when the herd lookup succeeds, and otherwise it is parsed from shortId when no
-		/// list is active.
+		/// set from the herd lookup when it succeeds, and otherwise it is parsed from shortId.
 		/// </summary>
 		public void processScan(String shortId, String scMethod)
 		{
@@ -763,7 +762,12 @@ namespace CowCardAxim
 							MessageBoxDefaultButton.Button2);
 
 						if(result.Equals(DialogResult.No))
+						{
+							buttonId.Text = "";
+							cowId = 0;
+							buttonStore.Enabled = false;
 							return;
+						}
 					}
 					// An id not in the herd is still stored under its numeric value. Int32.Parse
 					// throws if shortId is not numeric.
@@ -779,11 +783,12 @@ namespace CowCardAxim
 			{
 				// With a list selected, an id outside the list stops here and is cleared, so
 				// Store cannot store it. List ids may be strings or ints.
-				cowFound = cows.Contains(shortId) || (cowRec != null && cows.Contains(cowRec.intId));
+				cowFound = cows.Contains(shortId) || (cowRec != null && cows.Contains(cowRec.intId)) || cows.Contains(WorklistUtils.cowKey(shortId));
 				if (!cowFound)
 				{
 					buttonId.Text = "";
 					cowId = 0;
+					buttonStore.Enabled = false;
 					labelSearchStatus.Text = "Cow Not In List";
 					labelSearchStatus.BackColor = notInHerdColor;
 					Sound.Sounds.PlayIfPresent("NoNotThisCow");
@@ -791,6 +796,7 @@ namespace CowCardAxim
 				}
 				else
 				{
+					if (cowRec == null) cowId = Int32.Parse(shortId);
 					labelSearchStatus.Text = "Cow In List";
 					labelSearchStatus.BackColor = foundColor;
 				}
@@ -807,9 +813,7 @@ namespace CowCardAxim
 				{
 					if (cowRec != null)
 					{
-						// This overwrites the list status with "Cow In List" even when no list is
-						// active.
-						labelSearchStatus.Text = "Cow In List";
+						labelSearchStatus.Text = cows == null ? "Cow In Herd" : "Cow In List";
 						labelSearchStatus.BackColor = foundColor;
 						Sound.Sounds.PlayIfPresent("CowFound");
 						pccResult = Overhead.getPCCItems(cowRec);
