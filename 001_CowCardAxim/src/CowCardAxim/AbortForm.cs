@@ -297,11 +297,12 @@ namespace CowCardAxim
 				int daysAgo = 0;
 				try
 				{
-					// Text that does not parse leaves daysAgo at 0, which is treated as today.
+					// Text that does not parse gives -1, so OK and Store stay disabled.
 					daysAgo = System.Convert.ToInt32(buttonNewDCC.Text);
 				}
 				catch (Exception )
 				{
+					daysAgo = -1;
 				}
 
 				if (daysAgo >= 0)

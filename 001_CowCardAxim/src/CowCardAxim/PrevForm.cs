@@ -330,7 +330,7 @@ namespace CowCardAxim
 		/// <summary>
 		/// Digits typed anywhere on the form build the new DCC; the first digit replaces the
 		/// starting "0", later ones append. Backspace removes the last digit, Enter stores when
-		/// there is text.
+		/// Store is enabled.
 		/// </summary>
 		private void PrevForm_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
@@ -354,7 +354,7 @@ namespace CowCardAxim
 				}		
 				else 
 				{
-					if (e.KeyChar.Equals ('\r') && buttonNewDCC.Text.Length > 0)
+					if (e.KeyChar.Equals ('\r') && buttonStore.Enabled)
 					{
 						// Returns before validateDCC, relying on the value already validated by
 						// the earlier key presses.
@@ -415,7 +415,7 @@ namespace CowCardAxim
 				{
 					days = Convert.ToInt32 (buttonNewDCC.Text);
 				}
-				catch (Exception) {}
+				catch (Exception) {days = -1;}
 				if (days >= 0) 
 				{
 					DateTime nn = Overhead.dateForDays (Overhead.Today);
