@@ -167,13 +167,13 @@ namespace CowCardAxim
             try
             {
                 // The code is the button text up to its first space. Text with no space makes
-                // Substring throw; the warning is shown, selectedCode keeps its old value, and the
-                // form still closes with canceled false.
+                // Substring throw; the warning is shown and the form closes as canceled.
                 selectedCode = ((Button)sender).Text.Substring(0, ((Button)sender).Text.IndexOf(" "));
             }
             catch (Exception x)
             {
                 Translation.MsgBox.Show(x.Message, Translation.Translator.XL2("Warning"));
+                canceled = true;
             }
             this.Close();
         }
