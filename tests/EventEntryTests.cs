@@ -73,7 +73,7 @@ public class EventEntryTests
 			string[] pending = null;
 			run.Step<PendingUpdatesForm>(f => { pending = new ArrayList(((ListBox)Ui.Get(f, "listBox1")).Items).ToArray(typeof(string)) as string[]; CardRun.Look(f); f.Close(); });
 			run.Menu("menuItemPending");
-			Assert.Equal(new string[] {"12:00 105 12/01/26 VETCK   CHK"}, pending);
+			Assert.Equal(new string[] {"00:00 105 12/01/26 VETCK   CHK"}, pending);
 			run.Step<NewTransactionForm>(f => {
 				((ListView)Ui.Get(f, "listView1")).Items[0].Checked = true;
 				CardRun.Click(f, "buttonAccept");

@@ -54,7 +54,7 @@ namespace CowCardAxim
 					if ("PenRecord".Equals(t["ObjectType"])) {
 						// a pen check (ValidatePenDialog) logs cowID, enteredTimestamp and scanPen
 						DateTime pt = (DateTime) t["enteredTimestamp"];
-						s = pt.ToString("hh:mm")+ ' ' + ((int) t["cowID"]).ToString("#####") + ' '  + pt.ToString("MM/dd/yy") + ' ' +
+						s = pt.ToString("HH:mm")+ ' ' + ((int) t["cowID"]).ToString("#####") + ' '  + pt.ToString("MM/dd/yy") + ' ' +
 							Translation.Translator.XL2("PEN").PadRight(7) + ' ' + t["scanPen"];
 					} else if ("NewCow".Equals(t["ObjectType"])) {
 						// a new cow or kept calf logs only its id and eid
@@ -63,7 +63,7 @@ namespace CowCardAxim
 					DateTime wd = (DateTime) t["selectedDate"];
 					int le = (int) t["selectedEvt"];
 					int cid = (int) t["CowId"];
-					s = wd.ToString("hh:mm")+ ' ' + cid.ToString("#####") + ' '  + wd.ToString("MM/dd/yy") + ' ' +
+					s = wd.ToString("HH:mm")+ ' ' + cid.ToString("#####") + ' '  + wd.ToString("MM/dd/yy") + ' ' +
 						Services.herd.overhead.eventDescriptionList[le].ToString().PadRight(7) + ' ' +t["remark"];
 					}
 				}
