@@ -36,6 +36,14 @@ public class EventsTests
 	{
 		using (CardRun run = new CardRun())
 		{
+			run.Cow("102");
+			run.Step<PrevForm>(f => {
+				f.GetType().GetMethod("PrevForm_KeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] {f, new KeyPressEventArgs('\r')});
+				CardRun.Look(f);
+				CardRun.Click(f, "buttonCancel");
+			});
+			run.Menu("menuItemPrev");
+			Assert.Null(run.Last("VetEvent"));
 			run.Cow("101");
 			run.Step<PrevForm>(f => { ((ListBox)Ui.Get(f, "listBox1")).SelectedIndex = 1; CardRun.Look(f); CardRun.Click(f, "buttonStore"); });
 			run.Menu("menuItemPrev");
@@ -67,7 +75,7 @@ public class EventsTests
 			string[] pending = null;
 			run.Step<PendingUpdatesForm>(f => { pending = ((ListBox)Ui.Get(f, "listBox1")).Items.Cast<string>().ToArray(); CardRun.Look(f); f.Close(); });
 			run.Menu("menuItemPending");
-			Assert.Equal(new string[] {"12:00 101 12/01/26 FRESH   _", "5001 NewCow 982000000005001"}, pending);
+			Assert.Equal(new string[] {"00:00 101 12/01/26 FRESH   _", "5001 NewCow 982000000005001"}, pending);
 		}
 	}
 
@@ -76,6 +84,7 @@ public class EventsTests
 	{
 		using (CardRun run = new CardRun())
 		{
+			run.List("HEAT.WRK", "Heat check", 101, 102, 999);
 			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonId"));
 			run.Keypad("101");
 			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonSire"));
@@ -84,21 +93,33 @@ public class EventsTests
 			run.Keypad("102");
 			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonSire"));
 			run.Step<InitSireIDForm>(f => CardRun.Click(f, "buttonHeat"));
-			run.Step<BatchBredEventsForm>(f => { CardRun.Click(f, "buttonStore"); ((ComboBox)Ui.Get(f, "comboBoxLists")).SelectedIndex = 1; CardRun.Click(f, "buttonId"); });
+			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonStore", "buttonId"));
+			run.Keypad("101");
+			run.Step<BatchBredEventsForm>(f => { run.answerNo = true; CardRun.Click(f, "buttonId"); });
+			run.Keypad("999");
+			bool storeOn = true;
+			run.Step<BatchBredEventsForm>(f => { run.answerNo = false; CardRun.Click(f, "buttonStore"); ((ComboBox)Ui.Get(f, "comboBoxLists")).SelectedIndex = 1; CardRun.Click(f, "buttonId"); });
+			run.Keypad("101");
+			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonId"));
 			run.Keypad("105");
 			run.Step<BatchBredEventsForm>(f => {
+				storeOn = ((Button)Ui.Get(f, "buttonStore")).Enabled;
 				((ComboBox)Ui.Get(f, "bredCodeCombobox")).SelectedIndex = 1;
 				((ComboBox)Ui.Get(f, "bredCodeCombobox")).SelectedIndex = 0;
 				CardRun.Click(f, "buttonStore", "buttonId");
 			});
 			run.Keypad("101");
+			run.Step<BatchBredEventsForm>(f => CardRun.Click(f, "buttonStore", "buttonId"));
+			run.Keypad("999");
 			run.Step<BatchBredEventsForm>(f => { CardRun.Look(f); CardRun.Click(f, "buttonStore", "buttonExit"); });
 			run.Menu("menuItemBatchBred");
 			string[] lines = run.BatchLines();
-			Assert.Equal(3, lines.Length);
+			Assert.False(storeOn);
+			Assert.Equal(4, lines.Length);
 			Assert.Matches("^ENTER #19=5 #18=12/1/2026 #25=\"7HO500\" #89=7 #12=\\d{8} #13=[0-9:]{8} #14=\"T\" FOR #1=101$", lines[0]);
 			Assert.Matches("^ENTER #19=4 #18=12/1/2026 #21=\"7\" #89=7 .* FOR #1=102$", lines[1]);
 			Assert.EndsWith("FOR #1=101", lines[2]);
+			Assert.EndsWith("FOR #1=999", lines[3]);
 		}
 	}
 
@@ -212,13 +233,15 @@ public class EventsTests
 /// A CowCard window (new MainForm()) on a temp data folder holding herd H1 of HerdFixture (with
 /// protocol 3 as "HVAC", VETCK for heifers only) and the command list Lists\HEAT.WRK of cows 101
 /// and 102, with Overhead.Today pinned to HerdFixture.T. A timer on the UI thread answers the
-/// modal dialogs: message boxes are recorded as "caption|text" and answered Yes, other dialogs
-/// get the scripted steps in order. A step that never comes up fails the test after 20 s.
+/// modal dialogs: message boxes are recorded as "caption|text" and answered Yes (No while
+/// answerNo), other dialogs get the scripted steps in order. A step that never comes up fails
+/// the test after 20 s.
 /// </summary>
 sealed class CardRun : IDisposable
 {
 	public string root, data, lists;
 	public MainForm form;
+	public bool answerNo;
 	List<string> seen = new List<string>();
 	Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> steps = new Queue<KeyValuePair<Func<Form, bool>, Action<Form>>>();
 	Timer timer = new Timer();
@@ -319,7 +342,7 @@ sealed class CardRun : IDisposable
 		if (boxType.IsInstanceOfType(top))
 		{
 			lock (seen) seen.Add(top.Text + "|" + boxType.GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(top));
-			top.DialogResult = DialogResult.Yes;
+			top.DialogResult = answerNo ? DialogResult.No : DialogResult.Yes;
 		}
 		else if (steps.Count > 0 && steps.Peek().Key(top))
 		{
