@@ -113,6 +113,7 @@ public class BreedingTests
 	{
 		using (Barn b = new Barn())
 		{
+			b.main.cowCard.herd.overhead.techList.Add("9");                // a technician with no name
 			b.Open();
 			b.Keypad("101E");
 			b.Click("buttonPost");
@@ -120,13 +121,13 @@ public class BreedingTests
 			Assert.Empty(BreedingSet.getPostedFiles());
 			DateTime when = DateTime.Today.AddDays(5);
 			b.Keypad("106E");
-			b.Post("8 Smith", when);
+			b.Post("9", when);
 			Assert.True(b.Seen("is in the future"));
 			FileInfo[] posted = BreedingSet.getPostedFiles();
 			Assert.Single(posted);
 			BreedingSet set = new BreedingSet(posted[0].FullName);
 			Assert.Equal(new object[] { "101", "106" }, set.ids.ToArray());
-			Assert.Equal(new object[] { "8", "8" }, set.techs.ToArray());
+			Assert.Equal(new object[] { "9", "9" }, set.techs.ToArray());
 			Assert.Equal(when, (DateTime)set.eventDates[1]);
 			Assert.Equal("", b.Model().getBreeding(0).ID);
 			Assert.Equal(1, ((FileInfo[])((DataGrid)Ui.Get(b.form, "gridPostedBreedings")).DataSource).Length);

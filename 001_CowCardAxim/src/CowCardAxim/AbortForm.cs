@@ -542,10 +542,9 @@ namespace CowCardAxim
                 if (techComboBox.SelectedIndex != -1)
                 {
                     string sv = techComboBox.SelectedItem.ToString();
-                    // tech takes the text before the first space. An item with no space throws,
-                    // the exception is swallowed, and tech keeps its previous value.
+                    // tech takes the text before the first space, or all of an item without one.
                     int p = sv.IndexOf(" ");
-                    tech = sv.Substring(0, p);
+                    tech = p < 0 ? sv : sv.Substring(0, p);
                 }
             }
             catch (System.Exception)

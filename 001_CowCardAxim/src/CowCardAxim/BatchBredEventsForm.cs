@@ -511,9 +511,9 @@ namespace CowCardAxim
 				if (herd.overhead.scanMethodItem > 0)
 					s2 = " #" + herd.overhead.scanMethodItem + "=\"" + scMethod + "\"";
 				String tech = null;
-				// The technician is the text before the first space of the selected item. With no
-				// selection, or no space in the text, the call throws, and tech becomes empty.
-				try {tech = techCombobox.SelectedItem.ToString().Substring(0, techCombobox.SelectedItem.ToString().IndexOf(" ")).Trim();}
+				// The technician is the text before the first space of the selected item, or all of
+				// a text without one. With no selection the call throws, and tech becomes empty.
+				try {tech = techCombobox.SelectedItem.ToString().Split(' ')[0].Trim();}
 					catch (Exception) {}
 				if (tech == null) tech = String.Empty;
 				String bredItem = bredCodeCombobox.SelectedItem.ToString();

@@ -208,9 +208,8 @@ namespace CowCardAxim
                 {
                     try
                     {
-                        // The code is the text before the first space. With no space, IndexOf
-                        // returns -1, Substring throws, and techCode stays null.
-                        techCode = comboBoxTechnician.SelectedItem.ToString().Substring(0, comboBoxTechnician.SelectedItem.ToString().IndexOf(" ")).Trim();
+                        // The code is the text before the first space, or all of a text without one.
+                        techCode = comboBoxTechnician.SelectedItem.ToString().Split(' ')[0].Trim();
                     }
                     catch (Exception)
                     {

@@ -463,10 +463,9 @@ namespace CowCardAxim
 				if (techComboBox.SelectedIndex != -1)
 					{   
 					string s = techComboBox.SelectedItem.ToString();
-					// tech is the text before the first space; an item with no space makes
-					// Substring throw, which is swallowed and leaves tech unchanged.
+					// tech is the text before the first space, or all of an item without one.
 					int pos =  s.IndexOf(" ");
-                    tech = s.Substring(0,pos);
+                    tech = pos < 0 ? s : s.Substring(0,pos);
 					}
 			}
 			catch (Exception)  
