@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -388,6 +389,15 @@ public class PocketTesterTests
 			Assert.Equal(new string[] { "H1" }, Turn.getHerds());
 			Turn.writeMasterList(new ArrayList(new Cow[] { new Cow(1, false, 1, 1, 0, 0, 0) }));
 			Assert.Equal(new string[] { "H1", Turn.LEGACY_HERD }, Turn.getHerds());
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");	// a comma for decimals
+			try
+			{
+				Turn.writeMasterList(new ArrayList(new Cow[] { new Cow(1, false, 1, 1, 0, 24.5, 0) }));
+				Cow back = new Cow(File.ReadAllLines(Turn.getMasterList().FullName)[1]);
+				Assert.Equal(new object[] { 24.5, false }, new object[] { back.LastWeight, back.Flagged });
+			}
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace PocketTester
@@ -118,7 +119,7 @@ namespace PocketTester
 			dry = Boolean.Parse(bits[3]);
 			setEIDs(bits[4]);
 			if(bits.Length > 5)
-				lastWeight = Double.Parse(bits[5]);
+				lastWeight = Double.Parse(bits[5], CultureInfo.InvariantCulture);
 			else
 				lastWeight = 0;
 			if(bits.Length > 6)
@@ -192,7 +193,7 @@ namespace PocketTester
 			buf.Append(',');
 			buf.Append(getEIDstring());
 			buf.Append(',');
-			buf.Append(lastWeight);
+			buf.Append(lastWeight.ToString(CultureInfo.InvariantCulture));
 			buf.Append(',');
 			buf.Append(flag);
 			buf.Append('\r');
