@@ -28,6 +28,14 @@ public class RfidTests
 			Assert.True(p.Pump(() => Cow(p, 0) == "101"), "tag entered");
 			Ui.Shot("rfid-known-cow");
 			Assert.Equal("", Cow(p, 1));
+			p.Grid().CurrentCell = new DataGridCell(0, 2);
+			p.Keypad("452");
+			r.Send("982 000000000103");		// a tag while the weight is too high
+			Assert.True(p.Pump(() => p.Seen("45.2 > 25")), "weight refused");
+			DateTime until = DateTime.Now.AddSeconds(1);
+			p.Pump(() => DateTime.Now > until);
+			Ui.Shot("rfid-weight-refused");
+			Assert.Equal("45.2", p.Model().getStallTurn(0, 0).Weight);
 		}
 	}
 
@@ -43,6 +51,8 @@ public class RfidTests
 			r.Send("982 000000000103");
 			Assert.True(p.Pump(() => Cow(p, 1) == "103"), "second cow entered");
 			Assert.Equal(new string[] { "101", "103", "" }, new string[] { Cow(p, 0), Cow(p, 1), Cow(p, 2) });
+			r.Send("982 000000000101");
+			Assert.True(p.Pump(() => p.Seen("Cow 101 already entered")), "duplicate asked");
 		}
 	}
 
@@ -78,6 +88,15 @@ public class RfidTests
 		using (TagReader r = new TagReader())
 		using (Parlor p = Start(AUTO, null))
 		{
+			Franson.BlueTools.Manager.GetManager().Networks = new Franson.BlueTools.Network[0];	// Bluetooth off
+			p.onDialog = f => {
+				if (!(f is Serial.SetupBlueToothForm)) return false;
+				Ui.Shot("rfid-no-bluetooth");
+				Ui.Press(f, "Cancel");
+				return true;
+			};
+			p.Click("menuItemRFID");
+			Assert.True(p.Pump(() => p.Seen("Index was outside") && RfidMenu(p) == "Enable RFID"), "no network, cancelled");
 			int[] chosen = Bluetooth(p, r);
 			Enable(p);
 			Assert.Equal(1, chosen[0]);

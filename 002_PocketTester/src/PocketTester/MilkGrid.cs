@@ -88,21 +88,21 @@ namespace PocketTester {
 
         /// <summary>
         /// An RFID read fills the cow column of the current row and advances only when the cow
-        /// passes validation.
+        /// passes validation. A read is dropped while the cell being left fails validation.
         /// </summary>
         public void setRFIDCow(string cowId) {
             if (selectedRow == -1) { return; }
             selectCell(selectedRow, 1);
+            if (selectedColumn != 1) { return; }
             setEditingText(cowId);
-            if (isValidCow(selectedRow, 1)) {
+            if (isValid(selectedRow, 1)) {
                 autoAdvance = true;
                 advanceCellSelection();
             }
         }
 
         /// <summary>
-        /// Hashtable.Add throws on a sample that is already present, and the catch then ends the
-        /// loop, so the keys after it are not added.
+        /// A sample that is already present is given the new cow.
         /// </summary>
         public void addSamples(Hashtable newSamples) {
             if (newSamples == null || newSamples.Count == 0 ) { return; }
@@ -117,7 +117,7 @@ namespace PocketTester {
                     if (sampleIndex == null) {
                         sampleIndex = new Hashtable();
                     }
-                    sampleIndex.Add(sample, cow);
+                    sampleIndex[sample] = cow;
                 }
             } catch (Exception) { }
         }
@@ -622,7 +622,7 @@ namespace PocketTester {
 	            this[row, col] = text;
             }
             try {
-                float weight = (float) double.Parse(text);
+                float weight = (float) double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
                 if (maxWtLimit > 0.0f && weight > maxWtLimit) {
                     Sound.Sounds.PlayIfPresent("NoNotThisCow");
 					MessageBox.Show(text+" > "+maxWtLimit, caption);
