@@ -58,6 +58,8 @@ namespace PocketTester
 
         private bool updatedStallNumbering = false;
 
+        private bool loading = false;
+
         public Label label6;
         public ComboBox comboBoxCAR;
 
@@ -69,8 +71,8 @@ namespace PocketTester
         {
             InitializeComponent();
 
-            comboBoxServer.Items.Add(defaultServers[0]);
-            comboBoxServer.Items.Add(defaultServers[1]);
+            comboBoxServer.Items.Add(Translator.XL2(defaultServers[0]));
+            comboBoxServer.Items.Add(Translator.XL2(defaultServers[1]));
             this.comboBoxServer.SelectedIndex = 0;
 
             comboBoxComPort.SelectedIndex = 8;
@@ -570,7 +572,8 @@ namespace PocketTester
             grid.setValidatingCows(this.checkBoxValidateCows.Checked);
             grid.setCAR(comboBoxCAR.SelectedItem.ToString());
             model.setSamplesOnly(checkBoxRequireSamples.Checked);
-            persistSetupValues();
+            if (!loading)
+                persistSetupValues();
         }
 
         private FileInfo getSettingsFile()
@@ -648,6 +651,7 @@ namespace PocketTester
             {
                 return;
             }
+            loading = true;
             try
             {
                 comboBoxServer.SelectedIndex = int.Parse(fields[0]);
@@ -711,6 +715,7 @@ namespace PocketTester
             {
                 MessageBox.Show("Could not parse your settings file!\nUsing default values.\n\nPlease check your settings in Setup before entering data or refreshing.", "Error!", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
             }
+            loading = false;
         }
 
         private bool validateTextSettings()
