@@ -89,6 +89,13 @@ namespace Serial
 		//****************************************************************
 		protected override void Dispose( bool disposing )
 		{
+			if (m_network != null)
+			{
+				m_network.DeviceDiscovered -= new BlueToolsEventHandler(network_DeviceDiscovered);
+				m_network.DeviceDiscoveryStarted -= new BlueToolsEventHandler(network_DeviceDiscoveryStarted);
+				m_network.DeviceDiscoveryCompleted -= new BlueToolsEventHandler(network_DeviceDiscoveryCompleted);
+				m_network.DeviceLost -= new BlueToolsEventHandler(m_network_DeviceLost);
+			}
 		    base.Dispose(disposing);
 		}
 		#region Windows Form Designer generated code
@@ -216,6 +223,7 @@ namespace Serial
 		private void network_DeviceDiscoveryStarted(object sender, BlueToolsEventArgs eventArgs)
 		{
 			serviceList.Items.Clear();
+			deviceList.Items.Clear();
 			lStatus.Text = "Discovering devices...";
 		}
 		//****************************************************************
@@ -246,13 +254,14 @@ namespace Serial
 				{
 					// The device list stays disabled while this device's services are searched.
 					// device_ServiceDiscoveryCompleted unlocks it again unless it auto-selects the
-					// only service.
+					// only service; a search that cannot start unlocks it at once.
 					deviceList.Enabled = false;
 					serviceList.Items.Clear();
 					// These handlers are added on every selection, and the completion handler
-					// removes the first two. The Error handler stays attached to the device.
+					// removes the first two. The Error handler stays attached to the device, once.
 					currentDevice.ServiceDiscovered += new BlueToolsEventHandler(device_ServiceDiscovered);
 					currentDevice.ServiceDiscoveryCompleted += new BlueToolsEventHandler(device_ServiceDiscoveryCompleted);
+					currentDevice.Error -= new BlueToolsEventHandler(device_Error);
 					currentDevice.Error +=new BlueToolsEventHandler(device_Error);
 					// Device discovery is stopped before the service search on the chosen device
 					// starts.
@@ -273,6 +282,7 @@ namespace Serial
 				}
 				catch(Exception ex)
 				{
+					deviceList.Enabled = true;
                     MessageBox.Show(ex.Message);
 				}
 			}
@@ -369,7 +379,8 @@ namespace Serial
 			}
 			// A discovery may still be running. It is stopped here so it does not go on after the
 			// dialog closes.
-			m_network.CancelDeviceDiscovery();
+			if (m_network != null)
+				m_network.CancelDeviceDiscovery();
 			serviceList.Enabled = true;
 			lStatus.Text = "OK";
             Close();
@@ -393,7 +404,8 @@ namespace Serial
 		{
 			try
 			{
-				m_network.DiscoverDevicesAsync();
+				if (m_network != null)
+					m_network.DiscoverDevicesAsync();
 			}
 			catch(BlueToolsException ex)
 			{
