@@ -95,7 +95,7 @@ namespace PocketTester {
             selectCell(selectedRow, 1);
             if (selectedColumn != 1) { return; }
             setEditingText(cowId);
-            if (isValid(selectedRow, 1)) {
+            if (validatingCows ? isValid(selectedRow, 1) : isValidCow(selectedRow, 1)) {
                 autoAdvance = true;
                 advanceCellSelection();
             }
