@@ -32,8 +32,7 @@ public class RfidTests
 			p.Keypad("452");
 			r.Send("982 000000000103");		// a tag while the weight is too high
 			Assert.True(p.Pump(() => p.Seen("45.2 > 25")), "weight refused");
-			DateTime until = DateTime.Now.AddSeconds(1);
-			p.Pump(() => DateTime.Now > until);
+			Ui.Pump(() => false, 1);		// a second for the read to be dealt with
 			Ui.Shot("rfid-weight-refused");
 			Assert.Equal("45.2", p.Model().getStallTurn(0, 0).Weight);
 		}
