@@ -32,8 +32,8 @@ namespace CowCardAxim
 
             // With the 240x294 client size at 96 dpi this gives 2.5 and about 3.06. These are
             // ratios of form size to DPI, not a DPI scale factor.
-            float scaleWidth = (float)this.ClientSize.Width / CurrentAutoScaleDimensions.Width;
-            float scaleHeight = (float)this.ClientSize.Height / CurrentAutoScaleDimensions.Height;
+            float scaleWidth = this.ClientSize.Width / CurrentAutoScaleDimensions.Width;
+            float scaleHeight = this.ClientSize.Height / CurrentAutoScaleDimensions.Height;
 
             int startX = (int)(scaleWidth * 2);
             int startY = (int)(scaleHeight * 2);
@@ -210,7 +210,7 @@ namespace CowCardAxim
             this.Controls.Add(this.textBoxKeypadID);
             this.Name = "InitBatchItemForm";
             this.Text = "Enter Value 0-255";
-            this.Load += new System.EventHandler(this.InitEidForm_Load);
+            this.Load += new System.EventHandler(this.InitBatchItemForm_Load);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.InitBatchItemForm_KeyDown);
             this.ResumeLayout(false);
 
@@ -223,7 +223,7 @@ namespace CowCardAxim
             this.Close();
         }
 
-        private void InitEidForm_Load(object sender, EventArgs e)
+        private void InitBatchItemForm_Load(object sender, EventArgs e)
         {
             this.ControlBox = false;
             this.MaximizeBox = false;
@@ -281,13 +281,13 @@ namespace CowCardAxim
             
             // Trailing or doubled delimiters such as "2;" or "2;;3" yield empty entries, and these
             // are checked like any other value.
-            string[] ids = text.Split(delimiters);
+            string[] values = text.Split(delimiters);
 
-            for (int count = 0; count < ids.Length; count++)
+            for (int i = 0; i < values.Length; i++)
             {
-                string id = ids[count];
+                string value = values[i];
 
-                if (Overhead.isValidData(itemType, id) == false)
+                if (Overhead.isValidData(itemType, value) == false)
                 {
                     return false;
                 }

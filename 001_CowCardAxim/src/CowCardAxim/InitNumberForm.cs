@@ -183,7 +183,7 @@ namespace CowCardAxim
             this.Controls.Add(this.textBoxKeypadID);
             this.Name = "InitNumberForm"; 
             this.Text = "Enter Text";
-            this.Load += new System.EventHandler(this.InitEidForm_Load);
+            this.Load += new System.EventHandler(this.InitNumberForm_Load);
             this.ResumeLayout(false);
         }
         #endregion
@@ -193,7 +193,7 @@ namespace CowCardAxim
             Close();
         }
 
-        private void InitEidForm_Load(object sender, System.EventArgs e)
+        private void InitNumberForm_Load(object sender, System.EventArgs e)
         {
             // With no control box, the dialog is dismissed through Ent or the Enter key.
             ControlBox = false;

@@ -7,8 +7,8 @@ namespace CowCardAxim
 
 	public class NewTransactionForm : System.Windows.Forms.Form
 	{
-		private System.Windows.Forms.ColumnHeader id;
-		private System.Windows.Forms.ColumnHeader Eid;
+		private System.Windows.Forms.ColumnHeader columnId;
+		private System.Windows.Forms.ColumnHeader columnData;
 		private System.Windows.Forms.Button buttonAccept;
 		private System.Windows.Forms.Button button2;
 		private System.Windows.Forms.ListView listView1;
@@ -41,8 +41,8 @@ namespace CowCardAxim
 		private void InitializeComponent()
 		{
             this.listView1 = new System.Windows.Forms.ListView();
-            this.id = new System.Windows.Forms.ColumnHeader();
-            this.Eid = new System.Windows.Forms.ColumnHeader();
+            this.columnId = new System.Windows.Forms.ColumnHeader();
+            this.columnData = new System.Windows.Forms.ColumnHeader();
             this.buttonAccept = new System.Windows.Forms.Button();
             this.button2 = new System.Windows.Forms.Button();
             this.label1 = new System.Windows.Forms.Label();
@@ -51,8 +51,8 @@ namespace CowCardAxim
             // listView1
             // 
             this.listView1.CheckBoxes = true;
-            this.listView1.Columns.Add(this.id);
-            this.listView1.Columns.Add(this.Eid);
+            this.listView1.Columns.Add(this.columnId);
+            this.listView1.Columns.Add(this.columnData);
             this.listView1.FullRowSelect = true;
             this.listView1.Location = new System.Drawing.Point(0, 32);
             this.listView1.Name = "listView1";
@@ -60,15 +60,15 @@ namespace CowCardAxim
             this.listView1.TabIndex = 3;
             this.listView1.View = System.Windows.Forms.View.Details;
             // 
-            // id
+            // columnId
             // 
-            this.id.Text = "Id";
-            this.id.Width = 54;
+            this.columnId.Text = "Id";
+            this.columnId.Width = 54;
             // 
-            // Eid
+            // columnData
             // 
-            this.Eid.Text = "TX Data";
-            this.Eid.Width = 178;
+            this.columnData.Text = "TX Data";
+            this.columnData.Width = 178;
             // 
             // buttonAccept
             // 
@@ -115,8 +115,8 @@ namespace CowCardAxim
         }
 		#endregion
 		/// <summary>
-		/// setCowCard must be called first; otherwise the EntryForm lookup fails and those rows
-		/// show only the object type.
+		/// setCowCard must be called first; otherwise the event description lookup fails and VetEvent
+		/// rows show only the object type.
 		/// </summary>
 		public void setList(System.Collections.ArrayList inList)
 		{
@@ -166,7 +166,7 @@ namespace CowCardAxim
 		/// </summary>
 		public System.Collections.ArrayList getList()
 		{
-			ArrayList k = new ArrayList();
+			ArrayList kept = new ArrayList();
 			for (int i = 0; i < list.Count; i++)
 			{
 				ListViewItem lvi = listView1.Items[i];
@@ -179,10 +179,10 @@ namespace CowCardAxim
 				}
 				else
 				{
-					k.Insert(0, list[list.Count - 1 - i]);
+					kept.Insert(0, list[list.Count - 1 - i]);
 				}
 			}//end for
-			return k;
+			return kept;
 		}
 		public void setCowCard(CowCard cowCard)
 		{

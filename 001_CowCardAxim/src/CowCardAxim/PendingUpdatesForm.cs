@@ -53,18 +53,18 @@ namespace CowCardAxim
 					// dropping it.
 					if ("PenRecord".Equals(t["ObjectType"])) {
 						// a pen check (ValidatePenDialog) logs cowID, enteredTimestamp and scanPen
-						DateTime pt = (DateTime) t["enteredTimestamp"];
-						s = pt.ToString("HH:mm")+ ' ' + ((int) t["cowID"]).ToString("#####") + ' '  + pt.ToString("MM/dd/yy") + ' ' +
+						DateTime entered = (DateTime) t["enteredTimestamp"];
+						s = entered.ToString("HH:mm")+ ' ' + ((int) t["cowID"]).ToString("#####") + ' '  + entered.ToString("MM/dd/yy") + ' ' +
 							Translation.Translator.XL2("PEN").PadRight(7) + ' ' + t["scanPen"];
 					} else if ("NewCow".Equals(t["ObjectType"])) {
 						// a new cow or kept calf logs only its id and eid
 						s = t["id"] + " " + t["ObjectType"] + " " + t["eid"];
 					} else {
-					DateTime wd = (DateTime) t["selectedDate"];
-					int le = (int) t["selectedEvt"];
-					int cid = (int) t["CowId"];
-					s = wd.ToString("HH:mm")+ ' ' + cid.ToString("#####") + ' '  + wd.ToString("MM/dd/yy") + ' ' +
-						Services.herd.overhead.eventDescriptionList[le].ToString().PadRight(7) + ' ' +t["remark"];
+					DateTime selectedDate = (DateTime) t["selectedDate"];
+					int evt = (int) t["selectedEvt"];
+					int cowId = (int) t["CowId"];
+					s = selectedDate.ToString("HH:mm")+ ' ' + cowId.ToString("#####") + ' '  + selectedDate.ToString("MM/dd/yy") + ' ' +
+						Services.herd.overhead.eventDescriptionList[evt].ToString().PadRight(7) + ' ' +t["remark"];
 					}
 				}
 				catch (Exception e) {

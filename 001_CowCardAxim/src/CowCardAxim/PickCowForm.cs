@@ -12,24 +12,24 @@ using System.Windows.Forms;
 public class VetChoice
 {
     /// <summary>
-    /// Must hold an int, since getDescription casts it to index vlist.
+    /// Must hold an int, since getDescription casts it to index eventDescriptionList.
     /// </summary>
     public System.Object eventCode;
     public System.Object remark;
-    public System.Collections.ArrayList vlist;
+    public System.Collections.ArrayList eventDescriptionList;
     public string getDescription()
     {
 
-        return vlist[(int)eventCode].ToString();
+        return eventDescriptionList[(int)eventCode].ToString();
 
 
     }
-    public VetChoice(System.Object eventCode, System.Object remark, System.Collections.ArrayList vlist)
+    public VetChoice(System.Object eventCode, System.Object remark, System.Collections.ArrayList eventDescriptionList)
     {
 
 
         this.eventCode = eventCode;
-        this.vlist = vlist;
+        this.eventDescriptionList = eventDescriptionList;
         this.remark = remark;
         // A "~" remark means none. It becomes "", so ToString then ends with the description and a
         // trailing space.

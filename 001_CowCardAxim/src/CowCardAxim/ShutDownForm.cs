@@ -47,12 +47,12 @@ namespace CowCardAxim
             this.MinimizeBox = false;
             this.Name = "ShutDownForm";
             this.Text = "Closing!";
-            this.Load += new System.EventHandler(this.Loading);
+            this.Load += new System.EventHandler(this.ShutDownForm_Load);
             this.ResumeLayout(false);
 
         }
 
-        private void Loading(object sender, EventArgs e)
+        private void ShutDownForm_Load(object sender, EventArgs e)
         {
 
         }

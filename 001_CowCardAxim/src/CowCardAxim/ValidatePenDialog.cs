@@ -18,7 +18,7 @@ namespace CowCardAxim
 		private bool expertMode;
 		public ValidationMode validationMode;
 
-		PenListForm plf = new PenListForm();
+		PenListForm penListForm = new PenListForm();
 
 		private string pathname;
 
@@ -50,7 +50,7 @@ namespace CowCardAxim
 			this.expertMode = expertMode;
 			if (pens != null && pens.Count > 0) 
 			{
-				plf.setPens(pens, penLabels);
+				penListForm.setPens(pens, penLabels);
 				buttonReassignPen.Enabled = true;
 			} 
 			else
@@ -60,7 +60,7 @@ namespace CowCardAxim
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
-				plf.Dispose();
+				penListForm.Dispose();
 			base.Dispose(disposing);
 		}
 
@@ -87,12 +87,12 @@ namespace CowCardAxim
 			// Log the user's choice in a file
 			if (validationMode == ValidationMode.DontAsk)
 			{
-				object[] tags1 = new object[] {intId,
+				object[] tags = new object[] {intId,
 												  System.DateTime.Now,
 												  herd.currentPen,
 												  false,
 												  "PenRecord"};
-				Prevayler.Transaction.persistAsXml(headers, tags1);	// Use tags1 here because need to pass an array
+				Prevayler.Transaction.persistAsXml(headers, tags);
 				return true;
 			}
 			if (validationMode == ValidationMode.Expert)
@@ -101,18 +101,18 @@ namespace CowCardAxim
 				// later calls too, and the dialog is used.
 				if (herd.currentPen != -1)
 				{
-					object[] tags1 = new object[] {intId,
+					object[] tags = new object[] {intId,
 													  System.DateTime.Now,
 													  herd.currentPen,
 													  true,
 													  "PenRecord"};
-					Prevayler.Transaction.persistAsXml(headers, tags1);
+					Prevayler.Transaction.persistAsXml(headers, tags);
 					return true;
 				} 
 				else				// expert mode not allowed
 					validationMode = ValidationMode.Normal;
 			} 
-			cowCard.assignedPen = (int) cowCard.cowRecord.getItemAsNumber(Overhead.NPEN);
+			cowCard.assignedPen = cowCard.cowRecord.getItemAsNumber(Overhead.NPEN);
 			// True means the sighting was logged here and no choice is needed; false means the
 			// buttons below are set up for the user to choose.
 			bool bMatch = (cowCard.assignedPen == herd.currentPen);
@@ -140,12 +140,12 @@ namespace CowCardAxim
 				// Pens Match -- but we still need to record sightings of cows even if
 				// they don't need to be in a new pen. Cow visits table shows pen in which animal
 				// was sighted.
-				object[] tags1 = new object[] {intId,
+				object[] tags = new object[] {intId,
 												    System.DateTime.Now,
 												    herd.currentPen,
 												    false,
 												    "PenRecord"};
-				Prevayler.Transaction.persistAsXml(headers, tags1);
+				Prevayler.Transaction.persistAsXml(headers, tags);
 			}
 
 			return (bMatch); 
@@ -178,7 +178,7 @@ namespace CowCardAxim
 			this.buttonChangeDC305.Size = new System.Drawing.Size(208, 31);
 			this.buttonChangeDC305.TabIndex = 5;
 			this.buttonChangeDC305.Text = "Assign DC305 Pen as ";
-			this.buttonChangeDC305.Click += new System.EventHandler(this.buttonBadPen_Click);
+			this.buttonChangeDC305.Click += new System.EventHandler(this.buttonChangeDC305_Click);
 			// 
 			// buttonNewPen
 			// 
@@ -198,7 +198,7 @@ namespace CowCardAxim
 			this.buttonLeaveDc305.Size = new System.Drawing.Size(208, 31);
 			this.buttonLeaveDc305.TabIndex = 6;
 			this.buttonLeaveDc305.Text = "Keep DC305 Pen as";
-			this.buttonLeaveDc305.Click += new System.EventHandler(this.buttonID_Click);
+			this.buttonLeaveDc305.Click += new System.EventHandler(this.buttonLeaveDc305_Click);
 			// 
 			// buttonDontAsk
 			// 
@@ -208,7 +208,7 @@ namespace CowCardAxim
 			this.buttonDontAsk.Size = new System.Drawing.Size(208, 31);
 			this.buttonDontAsk.TabIndex = 3;
 			this.buttonDontAsk.Text = "Don\'t ask me again";
-			this.buttonDontAsk.Click += new System.EventHandler(this.button1_Click);
+			this.buttonDontAsk.Click += new System.EventHandler(this.buttonDontAsk_Click);
 			// 
 			// buttonViewRecord
 			// 
@@ -261,20 +261,20 @@ namespace CowCardAxim
 
 		}
 
-		private void buttonID_Click(object sender, System.EventArgs e)
+		private void buttonLeaveDc305_Click(object sender, System.EventArgs e)
 		{
 			// moveFlag false records a sighting only, while the assign and reassign buttons log
 			// true.
-			object[] tags1 = new object[] {intId,
+			object[] tags = new object[] {intId,
 											  System.DateTime.Now,
 											  herd.currentPen,
 											  false, 
 											    "PenRecord"};
-			Prevayler.Transaction.persistAsXml(headers, tags1);	// Use tags1 here because need to pass an array
+			Prevayler.Transaction.persistAsXml(headers, tags);
 			Close();
 		}
 
-		private void buttonBadPen_Click(object sender, System.EventArgs e)
+		private void buttonChangeDC305_Click(object sender, System.EventArgs e)
 		{
 			object[] tags = new object[5] {intId,
 											    System.DateTime.Now,
@@ -293,7 +293,7 @@ namespace CowCardAxim
 		}
 
 		// Don't ask user again -- goes to ignore mode.
-		private void button1_Click(object sender, System.EventArgs e)
+		private void buttonDontAsk_Click(object sender, System.EventArgs e)
 		{
 			// This cow is not logged; the mode applies from the next validate call.
 			validationMode = ValidationMode.DontAsk;
@@ -316,14 +316,14 @@ namespace CowCardAxim
 
 		private void buttonReassignPen_Click(object sender, System.EventArgs e)
 		{
-			plf.ShowDialog();			
+			penListForm.ShowDialog();			
 			// On cancel nothing is logged and this dialog stays open.
-			if (plf.canceled) 
+			if (penListForm.canceled) 
 				return;
 
 			object[] tags = new object[5] {intId,
 											    System.DateTime.Now,
-											    plf.getPen(),
+											    penListForm.getPen(),
 											    true,
 											    "PenRecord"};
 
