@@ -17,7 +17,7 @@ namespace CowCardAxim
 	public class BatchBredEventsForm : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Label DateLabel;
-		private System.Windows.Forms.Label RemLabel;
+		private System.Windows.Forms.Label sireLabel;
 		private System.Windows.Forms.Button buttonStore;
 		private System.Windows.Forms.Button buttonExit;
 		private int selectedEvt;
@@ -109,7 +109,7 @@ namespace CowCardAxim
 			Text = Translation.Translator.XL2(Text);
 			buttonStore.Text = Translation.Translator.XL2(buttonStore.Text);
 			DateLabel.Text = Translation.Translator.XL2(DateLabel.Text);
-			RemLabel.Text = Translation.Translator.XL2(RemLabel.Text);
+			sireLabel.Text = Translation.Translator.XL2(sireLabel.Text);
 			buttonExit.Text = Translation.Translator.XL2(buttonExit.Text);
 			techLabel.Text = Translation.Translator.XL2(techLabel.Text);
 			bredcodeLabel.Text = Translation.Translator.XL2(bredcodeLabel.Text);
@@ -140,7 +140,7 @@ namespace CowCardAxim
 		{
 			this.buttonStore = new System.Windows.Forms.Button();
 			this.DateLabel = new System.Windows.Forms.Label();
-			this.RemLabel = new System.Windows.Forms.Label();
+			this.sireLabel = new System.Windows.Forms.Label();
 			this.buttonExit = new System.Windows.Forms.Button();
 			this.techCombobox = new System.Windows.Forms.ComboBox();
 			this.techLabel = new System.Windows.Forms.Label();
@@ -187,13 +187,13 @@ namespace CowCardAxim
 			this.DateLabel.Size = new System.Drawing.Size(86, 17);
 			this.DateLabel.Text = "Date";
 			// 
-			// RemLabel
+			// sireLabel
 			// 
-			this.RemLabel.ForeColor = System.Drawing.Color.White;
-			this.RemLabel.Location = new System.Drawing.Point(6, 135);
-			this.RemLabel.Name = "RemLabel";
-			this.RemLabel.Size = new System.Drawing.Size(86, 17);
-			this.RemLabel.Text = "ServSire";
+			this.sireLabel.ForeColor = System.Drawing.Color.White;
+			this.sireLabel.Location = new System.Drawing.Point(6, 135);
+			this.sireLabel.Name = "sireLabel";
+			this.sireLabel.Size = new System.Drawing.Size(86, 17);
+			this.sireLabel.Text = "ServSire";
 			// 
 			// buttonExit
 			// 
@@ -202,7 +202,7 @@ namespace CowCardAxim
 			this.buttonExit.Size = new System.Drawing.Size(77, 24);
 			this.buttonExit.TabIndex = 19;
 			this.buttonExit.Text = "Exit";
-			this.buttonExit.Click += new System.EventHandler(this.buttonCancel_Click);
+			this.buttonExit.Click += new System.EventHandler(this.buttonExit_Click);
 			// 
 			// techCombobox
 			// 
@@ -438,7 +438,7 @@ namespace CowCardAxim
 			this.Controls.Add(this.techLabel);
 			this.Controls.Add(this.techCombobox);
 			this.Controls.Add(this.buttonExit);
-			this.Controls.Add(this.RemLabel);
+			this.Controls.Add(this.sireLabel);
 			this.Controls.Add(this.DateLabel);
 			this.Controls.Add(this.buttonStore);
 			this.Name = "BatchBredEventsForm";
@@ -457,18 +457,18 @@ namespace CowCardAxim
 		/// </summary>
 		private bool needsMoreData()
 		{
-			bool a = buttonId.Text.Equals(String.Empty);
+			bool noCowId = buttonId.Text.Equals(String.Empty);
 			
-			bool b;
+			bool noTechnician;
 			if (techCombobox.Items.Count == 0)
-				b = false;
+				noTechnician = false;
 			else
-				b = techCombobox.SelectedIndex == -1;
-			bool c = buttonId.Text.Equals(String.Empty) || buttonSire.Text.Equals(String.Empty) || b;
-			bool r;
-			if (a) r = true;
-			else r = c;
-		return r;
+				noTechnician = techCombobox.SelectedIndex == -1;
+			bool incomplete = buttonId.Text.Equals(String.Empty) || buttonSire.Text.Equals(String.Empty) || noTechnician;
+			bool result;
+			if (noCowId) result = true;
+			else result = incomplete;
+		return result;
 		}
 
 		private static long lastTime = 0;
@@ -486,30 +486,30 @@ namespace CowCardAxim
 			}
 			if (License.getLicense().FullPermission.Equals(true))
 			{
-				long how = System.DateTime.Now.Ticks;
+				long ticks = System.DateTime.Now.Ticks;
 				// Each stored event gets a timestamp at least four seconds after the previous one,
 				// even when Store is pressed faster. FOURSEC is 4 * 10,000 * 1,000 ticks, which is
 				// 40,000,000 ticks of 100 ns, so 4 seconds. The static keeps this spacing across
 				// every instance of the form.
-				long now = Math.Max(how, lastTime + FOURSEC);
+				long now = Math.Max(ticks, lastTime + FOURSEC);
 				lastTime = now;
 				DateTime t = new DateTime(now);
-				String s = "";
+				String scanDateField = "";
 				if (herd.overhead.scanDateItem > 0)
 				{
 					// scanDateItem is 1-based, so subtract one to index itemDefs. An item of type
 					// 41 takes its own date format, and every other type takes the universal date
 					// string.
-					int ty = herd.overhead.itemDefs[herd.overhead.scanDateItem - 1].iType;
-					if (ty != 41) s = " #" + herd.overhead.scanDateItem + "=" + Overhead.asDC305UniversalDateString(t);
-					else s = " #" + herd.overhead.scanDateItem + "=" + Overhead.asType41DateString(t);
+					int itemType = herd.overhead.itemDefs[herd.overhead.scanDateItem - 1].iType;
+					if (itemType != 41) scanDateField = " #" + herd.overhead.scanDateItem + "=" + Overhead.asDC305UniversalDateString(t);
+					else scanDateField = " #" + herd.overhead.scanDateItem + "=" + Overhead.asType41DateString(t);
 				}
 				String tm = Overhead.asHiResDC305TimeString(t);
-				String s1 = "";
-				if (herd.overhead.scanTimeItem > 0) s1 = " #" + herd.overhead.scanTimeItem + "=" + tm;
-				String s2 = "";
+				String scanTimeField = "";
+				if (herd.overhead.scanTimeItem > 0) scanTimeField = " #" + herd.overhead.scanTimeItem + "=" + tm;
+				String scanMethodField = "";
 				if (herd.overhead.scanMethodItem > 0)
-					s2 = " #" + herd.overhead.scanMethodItem + "=\"" + scMethod + "\"";
+					scanMethodField = " #" + herd.overhead.scanMethodItem + "=\"" + scMethod + "\"";
 				String tech = null;
 				// The technician is the text before the first space of the selected item, or all of
 				// a text without one. With no selection the call throws, and tech becomes empty.
@@ -556,12 +556,12 @@ namespace CowCardAxim
 				// The transaction has the form "ENTER <fields> FOR #1=<cowId>" and ends with CRLF.
 				// The scan date, time and method fields are added only when their item numbers are
 				// configured above zero.
-				String s3 = line + s + s1 + s2 + " FOR #1=" + cowId + "\r\n";
+				String transaction = line + scanDateField + scanTimeField + scanMethodField + " FOR #1=" + cowId + "\r\n";
 				// countedCows is keyed by cow id, so storing the same cow twice does not raise the
 				// displayed count.
 				countedCows[cowId] = true;
 				labelCount.Text = countedCows.Count.ToString();
-				Prevayler.Transaction.persistAsTxt(s3);
+				Prevayler.Transaction.persistAsTxt(transaction);
 				buttonId.Text = "";
 				labelEidNumber.Text = "";
 				labelSearchStatus.Text = "";
@@ -584,7 +584,7 @@ namespace CowCardAxim
 		{
 		}
 
-		private void buttonCancel_Click(object sender, System.EventArgs e)
+		private void buttonExit_Click(object sender, System.EventArgs e)
 		{
 			Close();
 		}
@@ -617,51 +617,51 @@ namespace CowCardAxim
 				fi.DirectoryName + '\\' +
 				herd.overhead.herdId + "\\Lists"));
 			StorageCard.AssertDirectory(di);
-			FileInfo[] fia = di.GetFiles("*.XML");
-			ArrayList al = new ArrayList();
-			al.AddRange(fia);
-			System.IO.FileInfo[] fia2 = di.GetFiles("*.WRK");
-			al.AddRange(fia2);
-			System.Collections.ArrayList sl = new ArrayList();
-			for (int i = 0; i < al.Count; i++)
+			FileInfo[] xmlFiles = di.GetFiles("*.XML");
+			ArrayList listFiles = new ArrayList();
+			listFiles.AddRange(xmlFiles);
+			System.IO.FileInfo[] wrkFiles = di.GetFiles("*.WRK");
+			listFiles.AddRange(wrkFiles);
+			System.Collections.ArrayList listPaths = new ArrayList();
+			for (int i = 0; i < listFiles.Count; i++)
 			{
-				System.IO.FileInfo thisfile = (System.IO.FileInfo)al[i];
-				sl.Add(thisfile.FullName);
+				System.IO.FileInfo listFile = (System.IO.FileInfo)listFiles[i];
+				listPaths.Add(listFile.FullName);
 			}
 			// List files are sorted by full path. Index 0 is the fixed "ALL" entry, which
 			// comboBoxLists_SelectedIndexChanged treats as no list filter.
-			sl.Sort();
+			listPaths.Sort();
 			comboBoxLists.Items.Clear();
 			comboBoxLists.Items.Add("ALL");
-			for (int j = 0; j < sl.Count; j ++)
+			for (int j = 0; j < listPaths.Count; j ++)
 			{
-				comboBoxLists.Items.Add(new CommandFile((String)sl[j]));
+				comboBoxLists.Items.Add(new CommandFile((String)listPaths[j]));
 			}
 			comboBoxLists.SelectedIndex = 0;
 		}
 
-		public void setTechList(ArrayList events)
+		public void setTechList(ArrayList techs)
 		{
 			techCombobox.Items.Clear();
-			if (events == null || events.Count == 0) return;
+			if (techs == null || techs.Count == 0) return;
 			// The second Clear has no effect, because the list was already emptied above.
 			// Entry 0 is the list's header.
 			techCombobox.Items.Clear();
-			for (int j = 1; j < events.Count; j ++)
+			for (int j = 1; j < techs.Count; j ++)
 			{
-				techCombobox.Items.Add(events[j]);
+				techCombobox.Items.Add(techs[j]);
 			}
 		}
 
-		public void setBredCodeList(ArrayList events)
+		public void setBredCodeList(ArrayList codes)
 		{
 			bredCodeCombobox.Items.Clear();
 			bredCodeCombobox.Items.Add("-");
-			if (events != null && events.Count != 0)
+			if (codes != null && codes.Count != 0)
 			{
-				for (int j = 1; j < events.Count; j ++)
+				for (int j = 1; j < codes.Count; j ++)
 				{
-					bredCodeCombobox.Items.Add(events[j]);
+					bredCodeCombobox.Items.Add(codes[j]);
 				}
 			}
 			bredCodeCombobox.SelectedIndex = 0;
@@ -708,10 +708,10 @@ namespace CowCardAxim
 				// The list file holds a serialized ArrayList. Its first element is a Hashtable
 				// whose "cows" entry is the list of cow ids. The ids are sorted here, and lookups
 				// below use Contains.
-				ArrayList o = (ArrayList) ObjectSerializer.xmlEnvelopeDeserialize
+				ArrayList listContents = (ArrayList) ObjectSerializer.xmlEnvelopeDeserialize
 					(((CommandFile)comboBoxLists.SelectedItem).fullName);
-				Hashtable h = (Hashtable) o[0];
-				cows = (ArrayList)h["cows"];
+				Hashtable listHeader = (Hashtable) listContents[0];
+				cows = (ArrayList)listHeader["cows"];
 				cows.Sort();
 			}
 
@@ -862,12 +862,12 @@ namespace CowCardAxim
 		private void buttonReview_Click(object sender, System.EventArgs e)
 		{
 			FileInfo fi = new FileInfo(herd.getFileName());
-			String name = NativeMethods.hostPath(fi.DirectoryName + '\\' + herd.overhead.herdId + '\\' + "Batch");
-			DirectoryInfo di = new DirectoryInfo(name);
+			String batchDir = NativeMethods.hostPath(fi.DirectoryName + '\\' + herd.overhead.herdId + '\\' + "Batch");
+			DirectoryInfo di = new DirectoryInfo(batchDir);
 			if (!di.Exists) return;
-			FileInfo[] fia2 = di.GetFiles("*.TXT");
+			FileInfo[] batchFiles = di.GetFiles("*.TXT");
 			OpenFileDialog openFileDialog = new OpenFileDialog();
-			openFileDialog.setFiles(fia2);
+			openFileDialog.setFiles(batchFiles);
 			openFileDialog.ShowDialog();
 			FileInfo selectedFileInfo = openFileDialog.selectedFileInfo;
 
@@ -878,31 +878,31 @@ namespace CowCardAxim
 			StreamReader streamReaderWorkFile = selectedFileInfo.OpenText();
 			String line = null;
 
-			ArrayList al = new ArrayList();
+			ArrayList lines = new ArrayList();
 			while ((line = streamReaderWorkFile.ReadLine()) != null)
 			{
-				al.Add(line);
+				lines.Add(line);
 			}
 			streamReaderWorkFile.Close();
 
 			EditListForm editListForm = new EditListForm();
-			editListForm.setList(al);
+			editListForm.setList(lines);
 			editListForm.ShowDialog();
 			if (editListForm.accepted)
 			{
-			ArrayList newlist = editListForm.getList();
-				String p = selectedFileInfo.FullName;
-				String d = Prevayler.Transaction.getTodaysBatchBak();
+			ArrayList editedLines = editListForm.getList();
+				String batchPath = selectedFileInfo.FullName;
+				String backupPath = Prevayler.Transaction.getTodaysBatchBak();
 
 				// The original batch file is moved to today's backup path first. The edited lines
 				// are then written to a new file at the original path.
-				selectedFileInfo.MoveTo(d);
-				FileInfo fo = new FileInfo(p);
-				StreamWriter sw = fo.CreateText();
+				selectedFileInfo.MoveTo(backupPath);
+				FileInfo newFile = new FileInfo(batchPath);
+				StreamWriter sw = newFile.CreateText();
 
-				for (int i=0; i<newlist.Count; i++)
+				for (int i=0; i<editedLines.Count; i++)
 				{
-					sw.WriteLine(newlist[i].ToString());
+					sw.WriteLine(editedLines[i].ToString());
 				}
 				sw.Close();
 			}
@@ -950,13 +950,13 @@ namespace CowCardAxim
 
 		private void buttonSire_Click(object sender, System.EventArgs e)
 		{
-			InitSireIDForm initIDForm = new InitSireIDForm();
-			initIDForm.cowId = cowId;
-			initIDForm.SortedSireList = sortedSireList;
-			initIDForm.SiresQuickList = siresQuickList;
-			initIDForm.ShowDialog();
-			String id = initIDForm.getId();
-			bool canceled = initIDForm.canceled;
+			InitSireIDForm sireForm = new InitSireIDForm();
+			sireForm.cowId = cowId;
+			sireForm.SortedSireList = sortedSireList;
+			sireForm.SiresQuickList = siresQuickList;
+			sireForm.ShowDialog();
+			String id = sireForm.getId();
+			bool canceled = sireForm.canceled;
 			if (!canceled)
 			{
 				// Either the translated "Heat Only" entry or a typed "HEAT", in any case, selects
@@ -980,7 +980,7 @@ namespace CowCardAxim
 					buttonStore.Enabled = true;
 				}
 			}
-			initIDForm.Dispose();
+			sireForm.Dispose();
 		}
 	}
 }

@@ -13,13 +13,13 @@ namespace CowCardAxim
         private string selectedCode;
         public bool canceled;
 
-        public BreedingCodesForm(System.Collections.ArrayList codeslist)
+        public BreedingCodesForm(System.Collections.ArrayList codes)
         {
             //
             // Required for Windows Form Designer support
             //
             InitializeComponent();
-            codesList = codeslist;
+            codesList = codes;
         }
 
         /// <summary>
@@ -85,11 +85,11 @@ namespace CowCardAxim
             // Margins scale with the client size over the scaling DPI. For a 240x294 client at 96
             // the ratios are 2.5 and 3.0625, giving margins of 5 and 6, a row height of
             // (294-12)/15 = 18 and 225x12 buttons.
-            float XDPI = displaySizeWidth / CurrentAutoScaleDimensions.Width;
-            float YDPI = displaySizeHeight / CurrentAutoScaleDimensions.Height;
-            int leftMargin = (int)((float)2 * XDPI);
-            int topMargin = (int)((float)2 * YDPI);
-            int gutterMargin = (int)((float)0 * YDPI); //between form bottom and last button
+            float xScale = displaySizeWidth / CurrentAutoScaleDimensions.Width;
+            float yScale = displaySizeHeight / CurrentAutoScaleDimensions.Height;
+            int leftMargin = (int)(2 * xScale);
+            int topMargin = (int)(2 * yScale);
+            int gutterMargin = (int)(0 * yScale); //between form bottom and last button
             int columnWidth = ((displaySizeWidth - (2 * leftMargin)) / FormColumns);
             int rowHeight = (displaySizeHeight - (2 * topMargin) - gutterMargin) / FormRows;
             int buttonWidth = columnWidth - leftMargin;
@@ -100,7 +100,7 @@ namespace CowCardAxim
             MinimizeBox = false;
             canceled = false;
             // This threshold matches FormRows, so the single column never needs more than 15 rows.
-            if (codesList.Count <= 15)
+            if (codesList.Count <= FormRows)
             {
                 // Create Keypad
                 System.Drawing.Font fontButtons = new Font("Microsoft Sans Serif", 8, FontStyle.Bold);

@@ -49,10 +49,10 @@ namespace CowCardAxim
 		protected int selectedColumn = -1;
 		protected bool validatingCows = true;
 		protected bool overwrite = true;
-		protected InitSireIDForm sf = null;
-		protected BreedingCodesForm bcf = null;
-		protected ItemSelector tsf = null;
-		protected ViewCowForm vcf = null;
+		protected InitSireIDForm sireForm = null;
+		protected BreedingCodesForm codesForm = null;
+		protected ItemSelector technicianSelector = null;
+		protected ViewCowForm viewCowForm = null;
 		protected TodoListener todoListener = null;
 		/// <summary>
 		/// Column positions within the first table style. The home cell is IDCOL, so column 0 is
@@ -96,14 +96,14 @@ namespace CowCardAxim
 		/// <param name="disposing"></param>
 		protected override void Dispose(bool disposing)
 		{
-			if (sf != null)
-				sf.Dispose();
-			if (bcf != null)
-				bcf.Dispose();
-			if (tsf != null)
-				tsf.Dispose();
-			if (vcf != null)
-				vcf.Dispose();
+			if (sireForm != null)
+				sireForm.Dispose();
+			if (codesForm != null)
+				codesForm.Dispose();
+			if (technicianSelector != null)
+				technicianSelector.Dispose();
+			if (viewCowForm != null)
+				viewCowForm.Dispose();
 			base.Dispose (disposing);
 		}
 
@@ -139,35 +139,35 @@ namespace CowCardAxim
 		{
 			// The form is built once and reused for every cow. A null cow still creates it but
 			// counts as not acceptable.
-			if (vcf == null)
-				vcf = new ViewCowForm();
+			if (viewCowForm == null)
+				viewCowForm = new ViewCowForm();
 			if (cow == null)
 				return false;
 			cow.load();
-			vcf.setCow(cow,Services.herd.overhead.entryEventsList);
-			vcf.ScreenCow = screenCow;
+			viewCowForm.setCow(cow,Services.herd.overhead.entryEventsList);
+			viewCowForm.ScreenCow = screenCow;
 			if (screenCow)
 			{
-				int nrc = cow.getItemAsNumber((int)Overhead.NRC);
+				int nrc = cow.getItemAsNumber(Overhead.NRC);
 				// Cows with NRC 1 (do not breed) are offered only an Exit button, so they cannot
 				// be accepted here while screening.
 				if (nrc == 1)
 				{
-					vcf.setButtonsText("Exit","");
+					viewCowForm.setButtonsText("Exit","");
 				}
 				else
 				{
-					vcf.setButtonsText("Don't Breed","Breed");
+					viewCowForm.setButtonsText("Don't Breed","Breed");
 				}
 			}
 			else
 			{
-				vcf.setButtonsText("Exit","");
+				viewCowForm.setButtonsText("Exit","");
 			}
-			vcf.ShowDialog();
+			viewCowForm.ShowDialog();
 			// Returns keyboard input to the grid after the dialog closes.
 			this.Focus();
-			return vcf.AcceptableCow;
+			return viewCowForm.AcceptableCow;
 		}
 
 		public bool EntryDisabled
@@ -423,72 +423,72 @@ namespace CowCardAxim
 			// data entry techniques.
 			if (isSelected("bredcode"))
 			{
-				if (bcf == null)
+				if (codesForm == null)
 				{
-					bcf = new BreedingCodesForm(Services.herd.overhead.bredcodeList);
+					codesForm = new BreedingCodesForm(Services.herd.overhead.bredcodeList);
 				}
-				bcf.ShowDialog();
+				codesForm.ShowDialog();
 				// On cancel the method returns before cellSelected is set.
-				if (bcf.canceled) // Don't change the value if the user hit Esc
+				if (codesForm.canceled) // Don't change the value if the user hit Esc
 					return;
-				string bc = bcf.getBreedingCode();
+				string bc = codesForm.getBreedingCode();
 				this[selectedRow,selectedColumn] = bc;
 			}
 			else if (isSelected("tech"))
 			{
 				// The technician list is read once, when the first picker is built. Later changes
 				// to the list are not shown.
-				if (tsf == null)
+				if (technicianSelector == null)
 				{
-					ArrayList tall = new ArrayList();
+					ArrayList technicians = new ArrayList();
 
 					try
 					{
 						// Entries are taken from index 1 onward; index 0 is left out.
 						for (int i = 1; i < Services.herd.overhead.techList.Count; i++)
 						{
-							tall.Add(Services.herd.overhead.techList[i]);
+							technicians.Add(Services.herd.overhead.techList[i]);
 						}
 					}
 					catch (Exception) {}
-					if (tall.Count > 0)
+					if (technicians.Count > 0)
 					{
-						tsf = new ItemSelector("Select Technician",null,10,10,24,true);
-						tsf.setChoices(tall);
+						technicianSelector = new ItemSelector("Select Technician",null,10,10,24,true);
+						technicianSelector.setChoices(technicians);
 					}
 				}
-				// If that failed, tsf still will be null
-				if (tsf != null)
+				// If that failed, technicianSelector still will be null
+				if (technicianSelector != null)
 				{
-					tsf.ShowDialog();
-					if (tsf.pickedChoice != null)
+					technicianSelector.ShowDialog();
+					if (technicianSelector.pickedChoice != null)
 					{
 						// Only the text before the first space is stored. For example, "12 AB"
 						// stores "12", and "12" stores "12".
-						string t = tsf.pickedChoice.ToString().Split(' ')[0].Trim();
+						string t = technicianSelector.pickedChoice.ToString().Split(' ')[0].Trim();
 						this[selectedRow,selectedColumn] = t;
 					}
 				}
 			}
 			else if (isSelected("sire"))
 			{
-				Breeding b = (Breeding) model[selectedRow];
+				Breeding b = model[selectedRow];
 				if (b == null)
 					return;
 				string cowid = b.ID;
 				// A sire can be picked only after the row has a cow ID.
 				if (cowid.Equals(string.Empty))
 					return;
-				if (sf == null)
-					sf = new InitSireIDForm();
-				sf.SiresQuickList = siresQuickList;
-				sf.SortedSireList = sortedSireList;
-				sf.cowId = cowid;
-				sf.sire = this[selectedRow,selectedColumn];
-				sf.ShowDialog();
-				if (sf.canceled) // Don't change the value if the user hit Esc
+				if (sireForm == null)
+					sireForm = new InitSireIDForm();
+				sireForm.SiresQuickList = siresQuickList;
+				sireForm.SortedSireList = sortedSireList;
+				sireForm.cowId = cowid;
+				sireForm.sire = this[selectedRow,selectedColumn];
+				sireForm.ShowDialog();
+				if (sireForm.canceled) // Don't change the value if the user hit Esc
 					return;
-				string sn = sf.getId();
+				string sn = sireForm.getId();
 				this[selectedRow,selectedColumn] = sn;
 			}
 
@@ -594,7 +594,7 @@ namespace CowCardAxim
 					this[selectedRow,selectedColumn] = "";
 					if (isSelected("ID"))
 					{
-						Breeding b = (Breeding) model[selectedRow];
+						Breeding b = model[selectedRow];
 						b.ScanMethod = "";
 					}
 				}
@@ -633,7 +633,7 @@ namespace CowCardAxim
 						// The first keyed digit of an ID stamps the method and time.
 						if (isSelected("ID"))
 						{
-							Breeding b = (Breeding) model[selectedRow];
+							Breeding b = model[selectedRow];
 							if (b != null)
 							{
 								b.ScanMethod = "T";
@@ -663,7 +663,7 @@ namespace CowCardAxim
 		{
 			if (isSelected("ID"))
 			{
-				Breeding b = (Breeding) model[selectedRow];
+				Breeding b = model[selectedRow];
 				if (b!=null)
 				{
 					// The first recorded method is kept until 'C' clears it.
@@ -753,7 +753,7 @@ namespace CowCardAxim
 			// checked.
 			if (mappingName == null)
 				return true; 
-			Breeding breeding = (Breeding) model[row];
+			Breeding breeding = model[row];
 			if (!this.validatingCows)
 				return true;
 			if (mappingName.Equals("id"))
@@ -825,7 +825,7 @@ namespace CowCardAxim
 		{
 			// Avoid some unnecessary prompting, if user had claimed 
 			// earlier that this cow is new.
-			if (((Breeding) model[row]).Remark.Equals("Add"))
+			if (model[row].Remark.Equals("Add"))
 				return true;
 			// A "Yes" is stored as the row's Remark "Add", so the same row is not asked again.
 			string notInHerdMessage = notInHerdMessagePrefix + cowid + notInHerdMessageSuffix;
@@ -836,7 +836,7 @@ namespace CowCardAxim
 				MessageBoxDefaultButton.Button1);
 			if (dr == DialogResult.Yes)
 			{
-				((Breeding) model[row]).Remark = "Add";
+				model[row].Remark = "Add";
 				return true;
 			}
 			// User must fix the edit first.
@@ -869,7 +869,7 @@ namespace CowCardAxim
 				cowExists = (cow!=null);
 				if (cowExists)
 				{
-					int nrc = cow.getItemAsNumber((int)Overhead.NRC);
+					int nrc = cow.getItemAsNumber(Overhead.NRC);
 					// Do-not-breed cows get only this warning, and the age, pregnancy, dry and
 					// fresh checks are skipped. All of these warnings are informational; the cow
 					// is still accepted.
@@ -880,17 +880,17 @@ namespace CowCardAxim
 					}
 					else
 					{
-						int nb = cow.getItemAsNumber((int)Overhead.NBDAT);
+						int birthDay = cow.getItemAsNumber(Overhead.NBDAT);
 						// Age in days, for example Today 1000 and birth 700 gives 300. A warning
 						// is shown when this is below heiferMinAge.
-						int days = Overhead.Today - nb;
+						int days = Overhead.Today - birthDay;
 						int minage = Services.herd.overhead.heiferMinAge;
 						if (days<minage)	
 						{
 							MsgBox.Show("Cow " + id + " is " + days + " days old which is younger than minimum age of " + minage + " days!",
 								"Warning!");
 						}
-						int ncDay = cow.getItemAsNumber((int)Overhead.NCDAT);
+						int ncDay = cow.getItemAsNumber(Overhead.NCDAT);
 						if (nrc==5 || ncDay >0) // already pregnant according to previous system
 						{	
 							MsgBox.Show("Cow " + id + " is already pregnant!",
@@ -901,7 +901,7 @@ namespace CowCardAxim
 							MsgBox.Show("Cow "+ id + " is dry!",
 								"Warning!");
 						}
-						int dim = cow.getItemAsNumber((int)Overhead.DIM);
+						int dim = cow.getItemAsNumber(Overhead.DIM);
 						int vwp = Services.herd.overhead.voluntaryWaitingPeriod;
 						// A DIM of 0 is skipped. With a waiting period of 50, a DIM of 30 warns.
 						if (dim>0 && dim<vwp)

@@ -182,37 +182,38 @@ namespace CowCardAxim
 			infoColumnCowID.Width = (int)(scale_x*50);
 			infoTableStyle.GridColumnStyles.Add(infoColumnCowID);
 
-			int numCols = 0;
+			int itemNumberSum = 0;
 			// Only the first 8 configured breeding items are used. Slot ii with a positive item
 			// number n gets a column bound to "Item{ii+1}" and headed by itemDefs[n-1].name. Item
 			// numbers are 1-based.
-			int[] ai = MainForm.instance.cowCard.herd.overhead.breedingItems;
-			if(ai != null && ai.Length > 0)	{
-				int items = Math.Min(8, ai.Length);
-				int[] bis = new int[items];
+			int[] breedingItems = MainForm.instance.cowCard.herd.overhead.breedingItems;
+			if(breedingItems != null && breedingItems.Length > 0)	{
+				int items = Math.Min(8, breedingItems.Length);
+				int[] itemNumbers = new int[items];
 				
 				for(int ii = 0; ii < items; ii++)	{
-					object o = ai[ii];
-					bis[ii]=0;								
+					object o = breedingItems[ii];
+					itemNumbers[ii]=0;								
 					if(o != null)	{
 						int itemIndex = (int)o;
-						// Slots with zero or negative numbers get no column and stay 0 in bis. For
-						// ai = {3, 0, 5}, columns Item1 and Item3 are added and bis is {3, 0, 5}.
+						// Slots with zero or negative numbers get no column and stay 0 in itemNumbers.
+						// For breedingItems = {3, 0, 5}, columns Item1 and Item3 are added and
+						// itemNumbers is {3, 0, 5}.
 						if(itemIndex > 0)	{
-							numCols = numCols + itemIndex;
-							bis[ii]=itemIndex;	
+							itemNumberSum = itemNumberSum + itemIndex;
+							itemNumbers[ii]=itemIndex;	
 							DataGridTextBoxColumn gridColumn;
 							gridColumn = new DataGridTextBoxColumn();
 							// An empty name, or an item number past the end of itemDefs, falls
 							// back to a "#n" header instead of failing the form.
 							try	{
-								string s = MainForm.instance.cowCard.herd.overhead.itemDefs[itemIndex-1].name;
+								string itemName = MainForm.instance.cowCard.herd.overhead.itemDefs[itemIndex-1].name;
 								
-								if(s==null || s.Length == 0)	{
+								if(itemName==null || itemName.Length == 0)	{
 									gridColumn.HeaderText = "#"+itemIndex;
 								}
 								else	{
-									gridColumn.HeaderText = s;
+									gridColumn.HeaderText = itemName;
 								}
 							}
 							catch(Exception){
@@ -227,12 +228,12 @@ namespace CowCardAxim
 				}
 				// This is set only when breedingItems is non-empty; otherwise
 				// Breeding.breedingItemNumbers keeps whatever value it already had.
-				Breeding.breedingItemNumbers = bis;
+				Breeding.breedingItemNumbers = itemNumbers;
 			}
 
-			// numCols is the sum of the positive item numbers, so zero means no item column was
-			// added and the Info tab is dropped.
-			if(numCols == 0)	{
+			// itemNumberSum is the sum of the positive item numbers, so zero means no item column
+			// was added and the Info tab is dropped.
+			if(itemNumberSum == 0)	{
         tabControl1.TabPages.RemoveAt(tabControl1.TabPages.IndexOf(tabPageInfo));
 			}
 
@@ -247,9 +248,9 @@ namespace CowCardAxim
 			catch (Exception)	{
 				// Any failure reading the saved unposted set archives it and tells the user where
 				// the file went, so the form still opens with an empty grid.
-				string s = breedingGridModel.archiveCorruptPersistedSet();
+				string archivePath = breedingGridModel.archiveCorruptPersistedSet();
 
-				MessageBox.Show(String.Format(Translation.Translator.XL2("Your unposted breeding data is corrupt!\n\nIt has been archived to {0}"), s));
+				MessageBox.Show(String.Format(Translation.Translator.XL2("Your unposted breeding data is corrupt!\n\nIt has been archived to {0}"), archivePath));
 			}
 
 			// Reset the data source so things don't break later in strange ways,
@@ -306,9 +307,9 @@ namespace CowCardAxim
 
 			// A later extension overwrites an earlier match, so ZBGRID.PST beats ZBGRID.WRK, which
 			// beats ZBGRID.XML. The name test ignores case.
-			string[] tsa = {".XML", ".WRK" , ".PST"};
+			string[] extensions = {".XML", ".WRK" , ".PST"};
 			
-			foreach(string ext in tsa)	{
+			foreach(string ext in extensions)	{
 				FileInfo[] files = dir.GetFiles("*"+ext);
 				if(files != null)	{
 	  				foreach(FileInfo fi in files)	{
@@ -331,10 +332,10 @@ namespace CowCardAxim
 
 					// handle repopulation of breeding grid list
 					// from a disk file
-					ArrayList al = (ArrayList)Nwc.XmlRpc.ObjectSerializer.xmlEnvelopeDeserialize(fileHandle.FullName);
+					ArrayList worklist = (ArrayList)Nwc.XmlRpc.ObjectSerializer.xmlEnvelopeDeserialize(fileHandle.FullName);
 					// The file holds a Hashtable with the "cows" list first. Every later element
 					// is a recorded selection, replayed in file order.
-					Hashtable top = (Hashtable)al[0];
+					Hashtable top = (Hashtable)worklist[0];
 					ArrayList cows = (ArrayList)top["cows"];						
 					penTree = new PenTree(cows, MainForm.instance.cowCard.herd, new ArrayList(), null);														
 			
@@ -354,14 +355,13 @@ namespace CowCardAxim
 							comboBoxPens.SelectedIndex = 1;
 						}
 					}
-					catch(Exception x)	{
+					catch(Exception)	{
 						// Pen list failures are ignored, so the combo may be left without a
 						// selection.
-						string foo = x.Message;
 					}
 					// The selections are replayed in file order; each cow gets the done flag
 					// the replay ends with.
-					foreach(DictionaryEntry de in WorklistUtils.replay(al))	{
+					foreach(DictionaryEntry de in WorklistUtils.replay(worklist))	{
 						try	{
 							penTree.markCow(de.Key, (bool)de.Value);
 						}
@@ -1025,9 +1025,9 @@ namespace CowCardAxim
 				
 				// The clicked row index is looked up in a fresh file listing. This works only
 				// while that listing has the same order as the one bound to the grid.
-				FileInfo[] fa = BreedingSet.getPostedFiles();
+				FileInfo[] files = BreedingSet.getPostedFiles();
 				
-				FileInfo fi = fa[rownum];
+				FileInfo fi = files[rownum];
 							
 				BreedingSet bs = new BreedingSet(fi.FullName);
 				
@@ -1037,19 +1037,19 @@ namespace CowCardAxim
 				
 				bgm.insertSet(bs);
 				
-				BreedingSetViewForm vbsf = new BreedingSetViewForm(true, Translation.Translator.XL2("Edit Breedings"), herd.overhead.bredcodeList);
-				vbsf.breedingGridModel = bgm;
+				BreedingSetViewForm setForm = new BreedingSetViewForm(true, Translation.Translator.XL2("Edit Breedings"), herd.overhead.bredcodeList);
+				setForm.breedingGridModel = bgm;
 				
-				vbsf.ShowDialog();
+				setForm.ShowDialog();
 				
 				// The set is rebuilt from the possibly edited model and written back under the
 				// same file name before any zap.
-				BreedingSet bs2 = new BreedingSet(bgm);
-				bool zap = vbsf.zap;
+				BreedingSet editedSet = new BreedingSet(bgm);
+				bool zap = setForm.zap;
 				
-				vbsf.Dispose();
+				setForm.Dispose();
 				
-				bs2.writeSet(fi.Name);
+				editedSet.writeSet(fi.Name);
 				
 				if(zap)
 				{
@@ -1071,8 +1071,8 @@ namespace CowCardAxim
 			try	{
 				int rownum = this.gridZappedBreedings.CurrentCell.RowNumber;
 				
-				FileInfo[] fa = BreedingSet.getZappedFiles();
-				FileInfo fi = fa[rownum];
+				FileInfo[] files = BreedingSet.getZappedFiles();
+				FileInfo fi = files[rownum];
 				
 				string fileName = fi.FullName;
 				
@@ -1084,14 +1084,14 @@ namespace CowCardAxim
 				
 				bgm.insertSet(bs);
 				
-				BreedingSetViewForm vbsf = new BreedingSetViewForm(false, Translation.Translator.XL2("View Breedings"), herd.overhead.bredcodeList);
-				vbsf.breedingGridModel = bgm;
+				BreedingSetViewForm setForm = new BreedingSetViewForm(false, Translation.Translator.XL2("View Breedings"), herd.overhead.bredcodeList);
+				setForm.breedingGridModel = bgm;
 				
-				vbsf.ShowDialog();
+				setForm.ShowDialog();
 				
-				bool unzap = vbsf.unzap;
-				bool delete = vbsf.delete;
-				vbsf.Dispose();
+				bool unzap = setForm.unzap;
+				bool delete = setForm.delete;
+				setForm.Dispose();
 				
 				if(unzap)
 				{
@@ -1282,16 +1282,16 @@ namespace CowCardAxim
 
 		private void persistCowSelection(object cowID, string scMethod, bool done)
 		{
-			// Keep this field order. OnLoad reads the id from index 0 and the scan method from
-			// index 3 when replaying.
-			System.Collections.ArrayList al = new System.Collections.ArrayList();
-			al.Add(cowID);
-			al.Add(System.DateTime.Now);	  
-			al.Add(penTree.herd.currentPen);
-			al.Add(scMethod);
-			al.Add(done);
-			Nwc.XmlRpc.ObjectSerializer.xmlEnvelopeAppend(al, breedingListFileName);				
-			Archive.updateCowCardFile(al, breedingListFileName);			
+			// Keep this field order. OnLoad reads the id from index 0 and the done flag from
+			// index 4 when replaying.
+			System.Collections.ArrayList selection = new System.Collections.ArrayList();
+			selection.Add(cowID);
+			selection.Add(System.DateTime.Now);	  
+			selection.Add(penTree.herd.currentPen);
+			selection.Add(scMethod);
+			selection.Add(done);
+			Nwc.XmlRpc.ObjectSerializer.xmlEnvelopeAppend(selection, breedingListFileName);				
+			Archive.updateCowCardFile(selection, breedingListFileName);			
 		}
 
 
@@ -1336,14 +1336,14 @@ namespace CowCardAxim
 
 		private void buttonFillSire_Click(object sender, System.EventArgs e)
 		{
-			InitSireIDForm isif = new InitSireIDForm();
-			isif.SiresQuickList = this.siresQuickList;
-			isif.SortedSireList = this.sortedSireList;
+			InitSireIDForm sireForm = new InitSireIDForm();
+			sireForm.SiresQuickList = this.siresQuickList;
+			sireForm.SortedSireList = this.sortedSireList;
 			
-			isif.ShowDialog();
-			bool canceled = isif.canceled;
-			string id = isif.getId();
-			isif.Dispose();
+			sireForm.ShowDialog();
+			bool canceled = sireForm.canceled;
+			string id = sireForm.getId();
+			sireForm.Dispose();
 			
 			if(!canceled)
 			{
@@ -1509,16 +1509,16 @@ namespace CowCardAxim
 				this.comboBoxPens.SelectedItem = getItemForPen(MainForm.instance.cowCard.herd.currentPen);
 			}
 
-			Object penIndex = this.comboBoxPens.SelectedItem;
+			Object selectedPen = this.comboBoxPens.SelectedItem;
 
 			PenTable currSelection;
 			// The "ALL" pen is keyed by its string. Numbered pens are keyed by Int32, so the item
 			// text must be parsed.
-			if(penIndex.Equals("ALL"))	{
-				currSelection = (PenTable)this.penTree.penIndex[penIndex];
+			if(selectedPen.Equals("ALL"))	{
+				currSelection = (PenTable)this.penTree.penIndex[selectedPen];
 			}
 			else	{
-				currSelection = (PenTable)this.penTree.penIndex[Int32.Parse(penIndex.ToString())];
+				currSelection = (PenTable)this.penTree.penIndex[Int32.Parse(selectedPen.ToString())];
 			}
 			
 			CowList todoList = new CowList(penTree);

@@ -61,18 +61,18 @@ namespace CowCardAxim
 			catch (Exception) {};
 			if (columnMappingName != null && columnMappingName.Equals("bredcode"))
 			{
-				BreedingCodesForm bcf = new BreedingCodesForm(bredcodelist);
-				bcf.ShowDialog();
-				if (!bcf.canceled)
+				BreedingCodesForm codesForm = new BreedingCodesForm(bredcodelist);
+				codesForm.ShowDialog();
+				if (!codesForm.canceled)
 				{
-					s = bcf.getBreedingCode();
+					s = codesForm.getBreedingCode();
 				}
-				bcf.Dispose();
+				codesForm.Dispose();
 			}
 			// Technician guided selection.
 			else if (columnMappingName != null && columnMappingName.Equals("tech"))
 			{
-				ArrayList tall = new ArrayList();
+				ArrayList technicians = new ArrayList();
 
 				try
 				{
@@ -80,22 +80,22 @@ namespace CowCardAxim
 					// number box is shown instead.
 					for (int i = 1; i < Services.herd.overhead.techList.Count; i++)
 					{
-						tall.Add(Services.herd.overhead.techList[i]);
+						technicians.Add(Services.herd.overhead.techList[i]);
 					}
 				}
 				catch (Exception) {}
-				if (tall.Count > 0)
+				if (technicians.Count > 0)
 				{
-					ItemSelector tsf = new ItemSelector("Select Technician",null,10,10,24,true);
-					tsf.setChoices(tall);
-					tsf.ShowDialog();
-					if (tsf.pickedChoice != null)
+					ItemSelector technicianSelector = new ItemSelector("Select Technician",null,10,10,24,true);
+					technicianSelector.setChoices(technicians);
+					technicianSelector.ShowDialog();
+					if (technicianSelector.pickedChoice != null)
 					{
 						// Only the text before the first space is kept, or all of a text without one.
-						string t = tsf.pickedChoice.ToString().Split(' ')[0].Trim();
+						string t = technicianSelector.pickedChoice.ToString().Split(' ')[0].Trim();
 						s = t;
 					}
-					tsf.Dispose ();
+					technicianSelector.Dispose ();
 				}
 				// Otherwise, edit is just a generic number box.
 				else
