@@ -19,9 +19,9 @@ public class EventsTests
 		using (CardRun run = new CardRun())
 		{
 			run.Cow("103");
-			run.Step<AbortForm>(f => CardRun.Click(f, "buttonNewDCC"));
+			run.Step<AbortForm>(f => CardRun.Click(f, "buttonDaysAgo"));
 			run.Keypad("170");
-			run.Step<AbortForm>(f => CardRun.Click(f, "buttonNewDCC"));
+			run.Step<AbortForm>(f => CardRun.Click(f, "buttonDaysAgo"));
 			run.Keypad("10");
 			run.Step<AbortForm>(f => { ((ListBox)Ui.Get(f, "listBoxReproCode")).SelectedIndex = 3; CardRun.Look(f); CardRun.Click(f, "buttonStore"); });
 			run.Menu("menuItemAbort");

@@ -9,7 +9,7 @@ namespace CowCardAxim
 	public class AbortForm : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Label label1;
-		public string pfRemark;
+		public string remark;
 		public bool accepted;
 		public bool store;
 		private System.Windows.Forms.Button buttonOK;
@@ -21,7 +21,7 @@ namespace CowCardAxim
 		private System.Windows.Forms.ListBox listBoxReproCode;
 		private System.Windows.Forms.Label labelReproCode;
 		private System.Windows.Forms.Button buttonStore;
-		private System.Windows.Forms.Button buttonNewDCC;
+		private System.Windows.Forms.Button buttonDaysAgo;
 		public int abortDate;
         private Label techLabel;
         private ComboBox techComboBox;
@@ -64,7 +64,7 @@ namespace CowCardAxim
             this.listBoxReproCode = new System.Windows.Forms.ListBox();
             this.labelReproCode = new System.Windows.Forms.Label();
             this.buttonStore = new System.Windows.Forms.Button();
-            this.buttonNewDCC = new System.Windows.Forms.Button();
+            this.buttonDaysAgo = new System.Windows.Forms.Button();
             this.techLabel = new System.Windows.Forms.Label();
             this.techComboBox = new System.Windows.Forms.ComboBox();
             this.SuspendLayout();
@@ -155,16 +155,16 @@ namespace CowCardAxim
             this.buttonStore.Text = "Store";
             this.buttonStore.Click += new System.EventHandler(this.buttonStore_Click);
             // 
-            // buttonNewDCC
+            // buttonDaysAgo
             // 
-            this.buttonNewDCC.BackColor = System.Drawing.Color.White;
-            this.buttonNewDCC.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
-            this.buttonNewDCC.Location = new System.Drawing.Point(88, 60);
-            this.buttonNewDCC.Name = "buttonNewDCC";
-            this.buttonNewDCC.Size = new System.Drawing.Size(64, 21);
-            this.buttonNewDCC.TabIndex = 0;
-            this.buttonNewDCC.Text = "0";
-            this.buttonNewDCC.Click += new System.EventHandler(this.buttonNewDCC_Click);
+            this.buttonDaysAgo.BackColor = System.Drawing.Color.White;
+            this.buttonDaysAgo.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
+            this.buttonDaysAgo.Location = new System.Drawing.Point(88, 60);
+            this.buttonDaysAgo.Name = "buttonDaysAgo";
+            this.buttonDaysAgo.Size = new System.Drawing.Size(64, 21);
+            this.buttonDaysAgo.TabIndex = 0;
+            this.buttonDaysAgo.Text = "0";
+            this.buttonDaysAgo.Click += new System.EventHandler(this.buttonDaysAgo_Click);
             // 
             // techLabel
             // 
@@ -181,7 +181,7 @@ namespace CowCardAxim
             this.techComboBox.Size = new System.Drawing.Size(128, 22);
             this.techComboBox.TabIndex = 27;
             this.techComboBox.SelectedIndexChanged += new System.EventHandler(this.techCombobox_SelectedIndexChanged);
-            this.techComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.EntryForm_KeyPress);
+            this.techComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.techComboBox_KeyPress);
             // 
             // AbortForm
             // 
@@ -192,7 +192,7 @@ namespace CowCardAxim
             this.ControlBox = false;
             this.Controls.Add(this.techLabel);
             this.Controls.Add(this.techComboBox);
-            this.Controls.Add(this.buttonNewDCC);
+            this.Controls.Add(this.buttonDaysAgo);
             this.Controls.Add(this.buttonStore);
             this.Controls.Add(this.labelReproCode);
             this.Controls.Add(this.listBoxReproCode);
@@ -231,9 +231,9 @@ namespace CowCardAxim
 			{
 				accepted = false;
 
-				// Until a day count is entered, pfRemark holds today's date in display form.
+				// Until a day count is entered, remark holds today's date in display form.
 				DateTime date = Overhead.dateForDays(Overhead.Today);
-				this.pfRemark = Overhead.asDC305DateDisplayString(date);
+				this.remark = Overhead.asDC305DateDisplayString(date);
 
 				// SetCowRecord must run before the form loads, because updateOK reads cowRecord as
 				// soon as the day count parses.
@@ -284,7 +284,7 @@ namespace CowCardAxim
 			{
 				// An empty entry still refreshes the lactation box and the code list, using
 				// abortDate 0.
-				if(buttonNewDCC.Text.Length == 0)
+				if(buttonDaysAgo.Text.Length == 0)
 				{
 					if(deepUpdate)
 					{
@@ -298,7 +298,7 @@ namespace CowCardAxim
 				try
 				{
 					// Text that does not parse gives -1, so OK and Store stay disabled.
-					daysAgo = System.Convert.ToInt32(buttonNewDCC.Text);
+					daysAgo = System.Convert.ToInt32(buttonDaysAgo.Text);
 				}
 				catch (Exception )
 				{
@@ -308,17 +308,17 @@ namespace CowCardAxim
 				if (daysAgo >= 0)
 				{
 					DateTime date = Overhead.dateForDays(Overhead.Today);
-					this.pfRemark = Overhead.asDC305DateString(date, -daysAgo);
+					this.remark = Overhead.asDC305DateString(date, -daysAgo);
 
 					// Day numbers count back from Today. For example, Today 5000 with 12 days ago
 					// gives 4988.
 					int abortDate = Overhead.Today - daysAgo;
 					this.abortDate = abortDate;
 
-					int calvingDate = cowRecord.getItemAsNumber(Overhead.NCDAT);
+					int conceptionDate = cowRecord.getItemAsNumber(Overhead.NCDAT);
 					// The warning fires once per entered value. The next update with the same date
 					// goes on to enable OK, so it does not block storing.
-					if(!alreadyWarned && abortDate < calvingDate)
+					if(!alreadyWarned && abortDate < conceptionDate)
 					{
 						alreadyWarned = true;
 						buttonOK.Enabled = false;
@@ -370,10 +370,10 @@ namespace CowCardAxim
 				return;
 			}
 
-			int calvingDate = cowRecord.getItemAsNumber(Overhead.NCDAT);
-			// Within 152 days of calving no new lactation is allowed. For example, calving 1000
+			int conceptionDate = cowRecord.getItemAsNumber(Overhead.NCDAT);
+			// Within 152 days of conception no new lactation is allowed. For example, conception 1000
 			// and abort 1100 hides the box unchecked.
-			if(abortDate - calvingDate < 152) // 152 is 5 months + 2 days.
+			if(abortDate - conceptionDate < 152) // 152 is 5 months + 2 days.
 			{
 				checkBoxNewLactation.Checked = false;
 				checkBoxNewLactation.Visible = false;
@@ -434,19 +434,19 @@ namespace CowCardAxim
 				// The first digit replaces the initial "0" instead of being appended to it.
 				if (firstKey)
 				{
-					buttonNewDCC.Text = e.KeyChar.ToString();
+					buttonDaysAgo.Text = e.KeyChar.ToString();
 					firstKey = false;
 				}
 				else
 				{
-					buttonNewDCC.Text += e.KeyChar;
+					buttonDaysAgo.Text += e.KeyChar;
 				}
 			}
 			else if (e.KeyChar.Equals('\b'))
 			{
-				if (buttonNewDCC.Text.Length > 0)
+				if (buttonDaysAgo.Text.Length > 0)
 				{
-					buttonNewDCC.Text = buttonNewDCC.Text.Substring(0, buttonNewDCC.Text.Length-1);
+					buttonDaysAgo.Text = buttonDaysAgo.Text.Substring(0, buttonDaysAgo.Text.Length-1);
 				}
 			}
 
@@ -458,19 +458,19 @@ namespace CowCardAxim
 
 		public void setTechList(int eventCode)
 		{
-			string[] sp = null;
+			string[] techs = null;
 			techComboBox.Items.Clear();
 
 			// If no tech list is loaded, the combo stays visible but empty.
 			if (Services.herd.overhead.eventTechs != null)
 			{
-				sp = Services.herd.overhead.loadEventTechs(eventCode, 0);
+				techs = Services.herd.overhead.loadEventTechs(eventCode, 0);
 
-				if (sp != null)
+				if (techs != null)
 				{
-					for (int i = 0; i < sp.Length; ++i)
+					for (int i = 0; i < techs.Length; ++i)
 					{
-						techComboBox.Items.Add(sp[i]);
+						techComboBox.Items.Add(techs[i]);
 					}
 				}
 				else //if no techs, then no field
@@ -492,8 +492,8 @@ namespace CowCardAxim
 			listBoxReproCode.Items.Add(Translation.Translator.XL2("Fresh"));
 			listBoxReproCode.Items.Add(Translation.Translator.XL2("Open/OK"));
 			listBoxReproCode.Items.Add(Translation.Translator.XL2("Bred"));
-			int dq = cowRecord.getItemAsNumber(Overhead.NDDAT);
-			if(dq > 0)
+			int dryDate = cowRecord.getItemAsNumber(Overhead.NDDAT);
+			if(dryDate > 0)
 			{
 				listBoxReproCode.Items.Add(Translation.Translator.XL2("Dry"));
 			} //if cow is dry
@@ -521,14 +521,14 @@ namespace CowCardAxim
 			buttonOK_Click(sender, e);
 		} //buttonStore_Click
 
-		private void buttonNewDCC_Click(object sender, System.EventArgs e)
+		private void buttonDaysAgo_Click(object sender, System.EventArgs e)
 		{
 			InitNumberForm nf = new InitNumberForm();
 			nf.Text = "";
 			nf.setLabel(Translation.Translator.XL2("Enter Days ago"));
 			nf.setText("");
 			nf.ShowDialog();
-			buttonNewDCC.Text = nf.getText(); 
+			buttonDaysAgo.Text = nf.getText(); 
 			nf.Dispose();
             // A new entry allows the calving-date warning to show again.
             alreadyWarned = false;
@@ -552,9 +552,9 @@ namespace CowCardAxim
             }
         }
 
-        private void EntryForm_KeyPress(object sender, KeyPressEventArgs e)
+        private void techComboBox_KeyPress(object sender, KeyPressEventArgs e)
         {
-        } //EntryForm_KeyPress
+        } //techComboBox_KeyPress
 
     } //class AbortForm
 } //namespace CowCardAxim

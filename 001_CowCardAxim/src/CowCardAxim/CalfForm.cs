@@ -598,25 +598,25 @@ namespace CowCardAxim
 		}
 
 		/// <summary>
-		/// flag counts the calves marked add, from 0 to 2.
+		/// addedCount counts the calves marked add, from 0 to 2.
 		/// </summary>
 		public int packCalf(){
 
-			int flag = 0;
-			if(isAdd(calf1Result))										flag++;
-            if (isAdd(calf2Result))										flag++;
+			int addedCount = 0;
+			if(isAdd(calf1Result))										addedCount++;
+            if (isAdd(calf2Result))										addedCount++;
 
-            // Packs into one byte: flag (0 to 2) in bits 0-1, calf 1 code in bits 2-4 and calf 2
+            // Packs into one byte: addedCount (0 to 2) in bits 0-1, calf 1 code in bits 2-4 and calf 2
             // code in bits 5-7. Example: codes 1 and 6 with two added calves give 4 | 192 | 2 =
             // 198, which is returned as -58.
-            int calf = (calf1Result << 2) |
+            int packed = (calf1Result << 2) |
 					   (calf2Result << 5) |
-					   (flag);
+					   (addedCount);
 
 			// even though this is a unsigned byte value in the calfcode class, csharp wants to do a signed 
 			// byte so if we are > 127 subtract 256 from the byte.
-			if(calf > 127)												calf -= 256;
-			return calf;
+			if(packed > 127)												packed -= 256;
+			return packed;
 		}
 
 
@@ -788,24 +788,24 @@ namespace CowCardAxim
 		/// both calves, and a single calf only for calf 1.
 		/// </summary>
 		private void enableStoreButton(){
-			bool chk1 = false;
-			bool chk2 = false;
+			bool calf1Complete = false;
+			bool calf2Complete = false;
 			if(radioButton1F.Checked || radioButton1M.Checked){
-				if(radioButton1Dead.Checked)						chk1 = true;
+				if(radioButton1Dead.Checked)						calf1Complete = true;
 				else if(radioButton1Alive.Checked){
-					if(radioButton1Sold.Checked)					chk1 = true;
-					else if(radioButton1Add.Checked)				chk1 = true;
+					if(radioButton1Sold.Checked)					calf1Complete = true;
+					else if(radioButton1Add.Checked)				calf1Complete = true;
 				}
 			}
 			if(radioButton2F.Checked || radioButton2M.Checked){
-				if(radioButton2Dead.Checked)						chk2 = true;
+				if(radioButton2Dead.Checked)						calf2Complete = true;
 				else if(radioButton2Alive.Checked){
-					if(radioButton2Sold.Checked)					chk2 = true;
-					else if(radioButton2Add.Checked)				chk2 = true;
+					if(radioButton2Sold.Checked)					calf2Complete = true;
+					else if(radioButton2Add.Checked)				calf2Complete = true;
 				}
 			}
-			if(radioButtonTwins.Checked)							storeButton.Enabled = chk1 && chk2;
-			else													storeButton.Enabled = chk1;
+			if(radioButtonTwins.Checked)							storeButton.Enabled = calf1Complete && calf2Complete;
+			else													storeButton.Enabled = calf1Complete;
 		}		
 	}
 

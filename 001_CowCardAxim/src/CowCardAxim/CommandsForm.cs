@@ -45,28 +45,28 @@ namespace CowCardAxim
                 Point location = this.buttonDelete.Location;
                 // Moves Delete from 61 to 90 px so it sits centred between Exit (ending at 59) and
                 // Post (starting at 181), in place of the hidden Open.
-                location.X += 0x1d;
+                location.X += 29;
                 this.buttonDelete.Location = location;
                 location = this.commandsGrid.Location;
                 // Pushes the grid down 43 px so the 45 px warning label above it shows.
-                location.Y += 0x2b;
+                location.Y += 43;
                 this.commandsGrid.Location = location;
                 Size size = this.commandsGrid.Size;
                 // Grid height becomes 254 - 60 = 194, so it ends at 237, just above Refresh Now at
                 // 240..264 and the bottom buttons at 267.
-                size.Height -= 0x3c;
+                size.Height -= 60;
                 this.commandsGrid.Size = size;
                 Label label = new Label();
                 label.Text = Translator.XL2("These lists have been used but not delivered.") + "\n" + Translator.XL2("Consider posting in-progress lists before continuing the refresh!");
                 label.Location = new Point(2, 0);
-                label.Size = new Size(0xec, 0x2d);
+                label.Size = new Size(236, 45);
                 label.ForeColor = Color.Yellow;
                 label.TextAlign = ContentAlignment.TopCenter;
                 base.Controls.Add(label);
                 Button button = new Button();
                 button.Text = Translator.XL2("Refresh Now");
-                button.Size = new Size(0x76, 0x18);
-                button.Location = new Point(0x3d, 0xf0);
+                button.Size = new Size(118, 24);
+                button.Location = new Point(61, 240);
                 // Refresh Now shares Open's handler, so it closes without setting cancelled.
                 button.Click += new EventHandler(this.buttonOpen_Click);
                 base.Controls.Add(button);
@@ -157,11 +157,11 @@ namespace CowCardAxim
             this.buttonPost = new Button();
             this.buttonDelete = new Button();
             base.SuspendLayout();
-            this.commandsGrid.BackgroundColor = Color.FromArgb(0x80, 0x80, 0x80);
+            this.commandsGrid.BackgroundColor = Color.FromArgb(128, 128, 128);
             this.commandsGrid.Location = new Point(2, 0);
             this.commandsGrid.Name = "commandsGrid";
             this.commandsGrid.RowHeadersVisible = false;
-            this.commandsGrid.Size = new Size(0xec, 0xfe);
+            this.commandsGrid.Size = new Size(236, 254);
             this.commandsGrid.TabIndex = 4;
             this.commandsGrid.TableStyles.Add(this.tableStyle);
             this.commandsGrid.MouseDown += new MouseEventHandler(this.selectRow);
@@ -172,38 +172,38 @@ namespace CowCardAxim
             this.descr.FormatInfo = null;
             this.descr.HeaderText = "Name";
             this.descr.MappingName = "Description";
-            this.descr.Width = 0x9b;
+            this.descr.Width = 155;
             this.progress.Format = "";
             this.progress.FormatInfo = null;
             this.progress.HeaderText = "Progress";
             this.progress.MappingName = "Progress";
-            this.progress.Width = 0x4b;
+            this.progress.Width = 75;
             this.file.Format = "";
             this.file.FormatInfo = null;
             this.buttonOpen.Enabled = false;
-            this.buttonOpen.Location = new Point(0x79, 0x10b);
+            this.buttonOpen.Location = new Point(121, 267);
             this.buttonOpen.Name = "buttonOpen";
-            this.buttonOpen.Size = new Size(0x3a, 0x18);
+            this.buttonOpen.Size = new Size(58, 24);
             this.buttonOpen.TabIndex = 3;
             this.buttonOpen.Text = "Open";
             this.buttonOpen.Click += new EventHandler(this.buttonOpen_Click);
-            this.buttonExit.Location = new Point(1, 0x10b);
+            this.buttonExit.Location = new Point(1, 267);
             this.buttonExit.Name = "buttonExit";
-            this.buttonExit.Size = new Size(0x3a, 0x18);
+            this.buttonExit.Size = new Size(58, 24);
             this.buttonExit.TabIndex = 2;
             this.buttonExit.Text = "Exit";
             this.buttonExit.Click += new EventHandler(this.buttonCancel_Click);
             this.buttonPost.Enabled = false;
-            this.buttonPost.Location = new Point(0xb5, 0x10b);
+            this.buttonPost.Location = new Point(181, 267);
             this.buttonPost.Name = "buttonPost";
-            this.buttonPost.Size = new Size(0x3a, 0x18);
+            this.buttonPost.Size = new Size(58, 24);
             this.buttonPost.TabIndex = 1;
             this.buttonPost.Text = "Post";
             this.buttonPost.Click += new EventHandler(this.buttonPost_Click);
             this.buttonDelete.Enabled = false;
-            this.buttonDelete.Location = new Point(0x3d, 0x10b);
+            this.buttonDelete.Location = new Point(61, 267);
             this.buttonDelete.Name = "buttonDelete";
-            this.buttonDelete.Size = new Size(0x3a, 0x18);
+            this.buttonDelete.Size = new Size(58, 24);
             this.buttonDelete.TabIndex = 0;
             this.buttonDelete.Text = "Delete";
             this.buttonDelete.Click += new EventHandler(this.buttonDelete_Click);
@@ -284,22 +284,22 @@ namespace CowCardAxim
         /// </summary>
         private void backGroundRun()
         {
-            int num;
+            int index;
             // The loader walks its own copy, so a list deleted meanwhile does not shift the ones
             // still to load.
             ArrayList files = (ArrayList) this.commandFiles.Clone();
             this.stopThread = false;
             this.threadDone = false;
-            num = 0;
+            index = 0;
             while (!this.stopThread)
             {
                 try
                 {
-                    if (num < files.Count)
+                    if (index < files.Count)
                     {
-                        CommandFile file = (CommandFile) files[num];
+                        CommandFile file = (CommandFile) files[index];
                         file.load();
-                        num++;
+                        index++;
                         Thread.Sleep(10);
                         this.invokeRefreshCommands();
                     }
@@ -310,7 +310,7 @@ namespace CowCardAxim
                 }
                 catch (Exception)
                 {
-                    num++;
+                    index++;
                 }
             }
             this.threadDone = true;

@@ -124,7 +124,7 @@ namespace CowCardAxim
 					af.Dispose();
 					return false;
 				}
-				remark = af.pfRemark;
+				remark = af.remark;
 				remark2 = af.getReproCode().ToString();
 				if (af.tech != null) tech = af.tech;
 				af.Dispose();
@@ -138,7 +138,7 @@ namespace CowCardAxim
 				pf.Dispose();
 				if (!pf.store)
 					return false;
-				remark = pf.pfRemark;
+				remark = pf.remark;
 				if (pf.tech != null) tech = pf.tech;
 			}
 			else if (name.Equals("FRESH"))

@@ -386,9 +386,9 @@ namespace CowCardAxim
 			form.ShowDialog();
 			if (!form.canceled)
 			{
-				InitBatchItemForm value = new InitBatchItemForm(cowCard.herd);
-				EntryForm.storeCommand(form.getCommand(), value);
-				value.Dispose();
+				InitBatchItemForm valueForm = new InitBatchItemForm(cowCard.herd);
+				EntryForm.storeCommand(form.getCommand(), valueForm);
+				valueForm.Dispose();
 			}
 			form.Dispose();
 		}

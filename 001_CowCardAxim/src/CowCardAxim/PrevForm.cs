@@ -14,7 +14,7 @@ namespace CowCardAxim
 	{
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.ListBox listBox1;
-		public string pfRemark = null;
+		public string remark = null;
 		public bool accepted = false;
 		public bool store = false;
 		private System.Windows.Forms.Label label2;
@@ -191,7 +191,7 @@ namespace CowCardAxim
             this.techComboBox.Size = new System.Drawing.Size(128, 22);
             this.techComboBox.TabIndex = 29;
             this.techComboBox.SelectedIndexChanged += new System.EventHandler(this.techCombobox_SelectedIndexChanged);
-            this.techComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.EntryForm_KeyPress);
+            this.techComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.techComboBox_KeyPress);
             // 
             // PrevForm
             // 
@@ -247,29 +247,29 @@ namespace CowCardAxim
 			{
 				accepted = false;
 				listBox1.Visible = true;
-				ArrayList l = cowRecord.getLazyEvents().asListLike(5);
-				ArrayList aL = new ArrayList ();
-				foreach (Events.Event nn in l)
+				ArrayList breedingEvents = cowRecord.getLazyEvents().asListLike(5);
+				ArrayList offered = new ArrayList ();
+				foreach (Events.Event ev in breedingEvents)
 				{
-					int ndays = Overhead.Today - nn.days;
+					int daysAgo = Overhead.Today - ev.days;
 					// Only events more than 15 days before today are offered, so a picked date
 					// always gives a DCC of at least 16.
-					if (ndays > 15)
+					if (daysAgo > 15)
 					{
-						aL.Add (nn);
+						offered.Add (ev);
 					}					
 				}
 				// With no qualifying events a plain string is added instead of a DataSource, so
 				// selecting it fails the Event cast in listBox1_SelectedIndexChanged and is
 				// silently ignored.
-				if (aL.Count == 0) 
+				if (offered.Count == 0) 
 				{
 					listBox1.Items.Add(Translation.Translator.XL2("No breeding events"));
 				}
 				else
 								
 				{
-					listBox1.DataSource = aL;
+					listBox1.DataSource = offered;
 				}
 			} 
 			catch (Exception exc) 
@@ -296,9 +296,9 @@ namespace CowCardAxim
 		{
 			try 
 			{
-				Events.Event nn = (Events.Event) listBox1.SelectedItem;
-				int ndays = Overhead.Today - nn.days;
-                buttonNewDCC.Text = ndays.ToString();
+				Events.Event ev = (Events.Event) listBox1.SelectedItem;
+				int daysAgo = Overhead.Today - ev.days;
+                buttonNewDCC.Text = daysAgo.ToString();
 				validateDCC ();
 			} 
 			catch (Exception) 
@@ -418,10 +418,10 @@ namespace CowCardAxim
 				catch (Exception) {days = -1;}
 				if (days >= 0) 
 				{
-					DateTime nn = Overhead.dateForDays (Overhead.Today);
-					// pfRemark is the date lying days before today; a DCC of 30 gives the date 30
+					DateTime today = Overhead.dateForDays (Overhead.Today);
+					// remark is the date lying days before today; a DCC of 30 gives the date 30
 					// days ago.
-					pfRemark = Overhead.asDC305DateString (nn, -days);
+					remark = Overhead.asDC305DateString (today, -days);
 					buttonOK.Enabled = true;
 				}
 			}
@@ -435,15 +435,15 @@ namespace CowCardAxim
 
 		public void setTechList(int eventCode)
 		{
-			string [] d = null;
+			string [] techs = null;
 			techComboBox.Items.Clear();
 			if (Services.herd.overhead.eventTechs != null)
 			{
-				d = Services.herd.overhead.loadEventTechs(eventCode, 0);
-				if (d != null)
+				techs = Services.herd.overhead.loadEventTechs(eventCode, 0);
+				if (techs != null)
 				{
-					for (int i = 0; i < d.Length; i++)
-						techComboBox.Items.Add(d[i]);
+					for (int i = 0; i < techs.Length; i++)
+						techComboBox.Items.Add(techs[i]);
 				}
 				else
 				{
@@ -473,7 +473,7 @@ namespace CowCardAxim
 			}
 		}
 
-		private void EntryForm_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
+		private void techComboBox_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
 		}
 	}

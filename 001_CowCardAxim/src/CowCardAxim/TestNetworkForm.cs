@@ -304,7 +304,7 @@ namespace CowCardAxim {
 				int ret = NativeMethods.GetAdaptersInfo(
 					IntPtr.Zero,
 					ref sizeInfo);
-				ptrInfo = NativeMethods.LocalAlloc(64, sizeInfo);
+				ptrInfo = NativeMethods.LocalAlloc(NativeMethods.GPTR, sizeInfo);
 				ret = NativeMethods.GetAdaptersInfo(
 					ptrInfo,
 					ref sizeInfo);
@@ -342,9 +342,9 @@ namespace CowCardAxim {
 		public SeesRouter() { }
 		public string testIt() {
 			try {
-				IDictionaryEnumerator myEnumerator = TestNetworkForm.adapters.GetEnumerator();
-				while (myEnumerator.MoveNext()) {
-					string address = myEnumerator.Value.ToString();
+				IDictionaryEnumerator gateways = TestNetworkForm.adapters.GetEnumerator();
+				while (gateways.MoveNext()) {
+					string address = gateways.Value.ToString();
 					if (NativeMethods.ping(address)) {
 						return Translation.Translator.XL2("True");
 					}
@@ -378,7 +378,7 @@ namespace CowCardAxim {
 				req.MethodName = "dc305.isThere";
 				ArrayList parameters = new ArrayList();
 				Nwc.XmlRpc.XmlRpcResponse response =
-					((Nwc.XmlRpc.XmlRpcRequest)req).SendSilent(TestNetworkForm.getXmlrpcUrl(),parameters);
+					req.SendSilent(TestNetworkForm.getXmlrpcUrl(),parameters);
 				result = (bool) response.Value;
 			}
 			catch (Nwc.XmlRpc.XmlRpcException nwcEx) {
@@ -440,7 +440,7 @@ namespace CowCardAxim {
 				catch (Exception e) {
 				}
 				Nwc.XmlRpc.XmlRpcResponse response =
-					((Nwc.XmlRpc.XmlRpcRequest)req).SendSilent(TestNetworkForm.getXmlrpcUrl(),parameters);
+					req.SendSilent(TestNetworkForm.getXmlrpcUrl(),parameters);
 				if (response.Value is bool) {
 					return Translation.Translator.XL2("False") + " - DC305 " + Translation.Translator.XL2("Busy");
 				} else {
