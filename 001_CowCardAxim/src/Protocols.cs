@@ -34,15 +34,15 @@ public class Protocols : Hashtable
     }
     public class Protocol
     {
-        private Protocols enclosingInstance;
+        private Protocols protocols;
         public int position;
         private int size;
         private int descriptionLength = 13;
 
-        public Protocol(Protocols enclosingInstance, int position, int size)
+        public Protocol(Protocols protocols, int position, int size)
         {
 
-            this.enclosingInstance = enclosingInstance;
+            this.protocols = protocols;
             this.position = position;
             this.size = size;
         }
@@ -68,10 +68,10 @@ public class Protocols : Hashtable
                 // For example, in the 64-byte layout record 3 has its length byte at 3*64+18 = 210
                 // and its text from 211.
                 int start = position * size + (size == 64 ? 18 : 16);
-                int length = enclosingInstance.protocolTable[start];
+                int length = protocols.protocolTable[start];
                 if (length == 0) return "";
                 if (length > descriptionLength) length = descriptionLength;
-                return Overhead.encoding.GetString(enclosingInstance.protocolTable, start + 1, length);
+                return Overhead.encoding.GetString(protocols.protocolTable, start + 1, length);
             }
         }
 
@@ -81,13 +81,13 @@ public class Protocols : Hashtable
             {
                 int start = position * size + (size == 64 ? 10 : 8);
                 int length = 8;
-                String result = Overhead.encoding.GetString(enclosingInstance.protocolTable, start, length);
+                String result = Overhead.encoding.GetString(protocols.protocolTable, start, length);
                 if (size == 32) return result.Trim();
                 // In the 64-byte layout the remark is two 8-byte halves with 20 bytes between
                 // them. From offset 10, the first half covers 10..17 and the second starts at
                 // 10+8+20 = 38.
                 int start2 = start + length + 20;
-                String result2 = Overhead.encoding.GetString(enclosingInstance.protocolTable, start2, length);
+                String result2 = Overhead.encoding.GetString(protocols.protocolTable, start2, length);
                 return (result + result2).Trim();
 
             }
@@ -99,8 +99,8 @@ public class Protocols : Hashtable
                 int start = position * size;
                 // The event code is one byte in the 32-byte layout and an unsigned 16-bit value in
                 // the 64-byte layout. Pen follows the same rule.
-                if (size == 32) return enclosingInstance.protocolTable[start];
-                return CowRecord.getRawUshort(enclosingInstance.protocolTable, start);
+                if (size == 32) return protocols.protocolTable[start];
+                return CowRecord.getRawUshort(protocols.protocolTable, start);
             }
         }
         public int Pen
@@ -108,8 +108,8 @@ public class Protocols : Hashtable
             get
             {
                 int start = position * size + (size == 64 ? 2 : 1);
-                if (size == 32) return enclosingInstance.protocolTable[start];
-                return CowRecord.getRawUshort(enclosingInstance.protocolTable, start);
+                if (size == 32) return protocols.protocolTable[start];
+                return CowRecord.getRawUshort(protocols.protocolTable, start);
             }
         }
         public byte Milk
@@ -117,7 +117,7 @@ public class Protocols : Hashtable
             get
             {
                 int start = position * size + (size == 64 ? 4 : 2);
-                return enclosingInstance.protocolTable[start];
+                return protocols.protocolTable[start];
             }
         }
         public byte Meat
@@ -125,7 +125,7 @@ public class Protocols : Hashtable
             get
             {
                 int start = position * size + (size == 64 ? 5 : 3);
-                return enclosingInstance.protocolTable[start];
+                return protocols.protocolTable[start];
             }
         }
         public byte Days
@@ -133,7 +133,7 @@ public class Protocols : Hashtable
             get
             {
                 int start = position * size + (size == 64 ? 6 : 4);
-                return enclosingInstance.protocolTable[start];
+                return protocols.protocolTable[start];
             }
         }
         public byte Cost
@@ -141,7 +141,7 @@ public class Protocols : Hashtable
             get
             {
                 int start = position * size + (size == 64 ? 7 : 5);
-                return enclosingInstance.protocolTable[start];
+                return protocols.protocolTable[start];
             }
         }
 
@@ -154,7 +154,7 @@ public class Protocols : Hashtable
             {
                 int start = position * size + (size == 64 ? 8 : 6);
                 byte mask = 1;
-                return (enclosingInstance.protocolTable[start] & mask) != 0;
+                return (protocols.protocolTable[start] & mask) != 0;
             }
         }
 
@@ -164,7 +164,7 @@ public class Protocols : Hashtable
             {
                 int start = position * size + (size == 64 ? 8 : 6);
                 byte mask = 2;
-                return (enclosingInstance.protocolTable[start] & mask) != 0;
+                return (protocols.protocolTable[start] & mask) != 0;
             }
         }
 
@@ -174,7 +174,7 @@ public class Protocols : Hashtable
             {
                 int start = position * size + (size == 64 ? 8 : 6);
                 byte mask = 4;
-                return (enclosingInstance.protocolTable[start] & mask) != 0;
+                return (protocols.protocolTable[start] & mask) != 0;
             }
         }
         public bool Skip
@@ -183,7 +183,7 @@ public class Protocols : Hashtable
             {
                 int start = position * size + (size == 64 ? 9 : 7);
                 byte mask = 1;
-                return (enclosingInstance.protocolTable[start] & mask) != 0;
+                return (protocols.protocolTable[start] & mask) != 0;
             }
         }
         public int Order
@@ -191,7 +191,7 @@ public class Protocols : Hashtable
             get
             {
                 int start = position * size + (size == 64 ? 32 : 30);
-                return (enclosingInstance.protocolTable[start] &0xff);
+                return (protocols.protocolTable[start] &0xff);
             }
         }
         /// <summary>
@@ -272,7 +272,7 @@ public class Protocols : Hashtable
                     }
 
                 }
-                catch (Exception ex) { String s = ex.Message; }
+                catch (Exception) { }
             }
         }
     }

@@ -40,12 +40,12 @@ public class TestDays : System.Collections.ArrayList, ITypedList
         }
     }
 
-    public virtual object getItemObject(int column, int rowSelector, int op2)
+    public virtual object getItemObject(int column, int rowSelector, int columnOffset)
     {
         string result = "-";
 
 
-        column += op2;
+        column += columnOffset;
 
         object ob = null;
         try
@@ -129,10 +129,10 @@ public class TestDays : System.Collections.ArrayList, ITypedList
         return ob;
     }
 
-    public virtual string getItem(int column, int rowSelector, int op2)
+    public virtual string getItem(int column, int rowSelector, int columnOffset)
     {
         string result = "-";
-        Object ob = getItemObject(column, rowSelector, op2);
+        Object ob = getItemObject(column, rowSelector, columnOffset);
 
         if (ob == null)
         {
@@ -207,22 +207,22 @@ public class TestDay
         dim = lastDIM + dimIncr;
         testDate = new DC305Date(freshDate, lastDIM + dimIncr);    // DIM of the test date is the last tests date's DIM + increment (to that tests date)
         milk = cowRecord[start + i * nbytes + 1];
-        int fint = cowRecord[start + i * nbytes + 2];
-        pctf = fint / 10.0f;
+        int fatTenths = cowRecord[start + i * nbytes + 2];
+        pctf = fatTenths / 10.0f;
         pctp = cowRecord[start + i * nbytes + 3] / 10.0f;
         mun = cowRecord[start + i * nbytes + 4];
         fcm = 0;
-        if (fint != 0)
+        if (fatTenths != 0)
         {
-            fcm = milk + milk * (fint - 35) / 62;
+            fcm = milk + milk * (fatTenths - 35) / 62;
         }
-        int lbs = cowRecord[start + i * nbytes + 5];
-        int lbs1 = cowRecord[start + i * nbytes + 6];
-        me = ((lbs1 << 8) | lbs) * 10;
+        int meLow = cowRecord[start + i * nbytes + 5];
+        int meHigh = cowRecord[start + i * nbytes + 6];
+        me = ((meHigh << 8) | meLow) * 10;
 
-        int scch = cowRecord[start + i * nbytes + 7];
-        int scc1 = cowRecord[start + i * nbytes + 8];
-        scc = scc1 << 8 | scch;
+        int sccLow = cowRecord[start + i * nbytes + 7];
+        int sccHigh = cowRecord[start + i * nbytes + 8];
+        scc = sccHigh << 8 | sccLow;
         ls = Overhead.SteveLog(scc) / 10.0f;
         pen = cowRecord[start + i * nbytes + 9];
         relv = (int)(10f * me / herdAverage);

@@ -79,7 +79,7 @@ namespace CowCardAxim
 			get
 			{
 				String name = fileName;
-				name = name.Substring(0, (fileName.IndexOf('.')) - (0));
+				name = name.Substring(0, fileName.IndexOf('.'));
 				return name;
 			}
 			set

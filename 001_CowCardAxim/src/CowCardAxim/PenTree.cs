@@ -19,13 +19,13 @@ namespace CowCardAxim
 		public ArrayList headers;
 		public PropertyDescriptorCollection propertyDescriptorCollection;
 
-		public PenTree(IList listCows,Herd herd,IList items,object[] queryItems)
+		public PenTree(IList cowIds,Herd herd,IList items,object[] queryItems)
 		{
 			this.herd = herd;
 			this.queryItems = queryItems;
 			this.items = items;
 
-			orderedDoneList = new ArrayList(listCows.Count);
+			orderedDoneList = new ArrayList(cowIds.Count);
 			penIndex = new Hashtable();
 			PenTable all = new PenTable();
 			// The "" and "Other" entries hold an empty string rather than a PenTable, so casting
@@ -37,17 +37,17 @@ namespace CowCardAxim
 			herd.batchOpen();
 			try{
 				// go through each cow and add it to its pen and ALL pen
-				for(int i=0;i<listCows.Count;i++)
+				for(int i=0;i<cowIds.Count;i++)
 				{
 					try{
-						object icow = listCows[i];
+						object cowId = cowIds[i];
 						// Numeric ids become boxed ints so lookups and PenComparer treat them as
 						// numbers; ids that do not parse stay as they are.
-						try {icow = System.Convert.ToInt32(icow);}
+						try {cowId = System.Convert.ToInt32(cowId);}
 						catch(Exception){}
 						// Runs inside batchOpen/batchClose; a cow the cache cannot supply throws
 						// CowCacheException and is skipped, so it appears in no pen.
-						CowRecord cow = herd.batchGetCow(icow.ToString(),herd.overhead.blockSize);
+						CowRecord cow = herd.batchGetCow(cowId.ToString(),herd.overhead.blockSize);
 						int pen = cow.getItemAsNumber(Overhead.NPEN);
 						object[] values = new object[items.Count];
 						for(int j=0;j<items.Count;j++)
@@ -57,15 +57,15 @@ namespace CowCardAxim
 						
 						// Each ListCow gets one slot per query item in addition to the item
 						// values.
-						ListCow listCow = new ListCow(icow,values,queryItems == null ? 0 : queryItems.Length);
+						ListCow listCow = new ListCow(cowId,values,queryItems == null ? 0 : queryItems.Length);
 
-						all.Add(icow,listCow);
+						all.Add(cowId,listCow);
 						if(!penIndex.ContainsKey(pen))
 						{
 							PenTable newPen = new PenTable();
 							penIndex.Add(pen,newPen);
 						}
-						((PenTable)penIndex[pen]).Add(icow,listCow);
+						((PenTable)penIndex[pen]).Add(cowId,listCow);
 
 					}catch(CowCacheException){;}
 				}
@@ -213,7 +213,7 @@ namespace CowCardAxim
 			}
 		}
 			
-		// task: return a list of current done cows ordered by when they were last marked as done
+		// return a list of current done cows ordered by when they were last marked as done
 		public CowList GetDoneListForPen(object penId)
 		{
 			CowList doneList = new CowList(this);
@@ -231,7 +231,7 @@ namespace CowCardAxim
 
 		public CowList GetTodoListForPen(object penId)
 		{
-			CowList doneList = new CowList(this);
+			CowList todoList = new CowList(this);
 			try
 			{
 				PenTable pen = (PenTable)penIndex[penId];
@@ -241,13 +241,13 @@ namespace CowCardAxim
 					ListCow cow = (ListCow)enumer.Current;
 					if(!cow.Done)
 					{
-						doneList.Add(cow);
+						todoList.Add(cow);
 					}
 				}
 			}catch(Exception)
 			{
 			}
-			return doneList;
+			return todoList;
 		}
 
 		

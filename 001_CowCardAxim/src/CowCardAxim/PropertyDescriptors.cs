@@ -16,7 +16,7 @@ namespace CowCardAxim
 		#region fields
 		private static Attribute[] noAttributes = new Attribute[0];
 		private int col;
-		private PenTree cowList;
+		private PenTree penTree;
 	
 		Type type = Type.GetType ("System.Object");
 		#endregion
@@ -25,10 +25,10 @@ namespace CowCardAxim
 		/// <summary>
 		/// The column name is the header at the same index.
 		/// </summary>
-		public DC305CowListPropertyDescriptor(PenTree cowList, int col) : base (cowList.headers [col].ToString(),noAttributes)
+		public DC305CowListPropertyDescriptor(PenTree penTree, int col) : base (penTree.headers [col].ToString(),noAttributes)
 		{
 			this.col = col;
-			this.cowList = cowList;
+			this.penTree = penTree;
 		}
 
 		#endregion
@@ -78,8 +78,8 @@ namespace CowCardAxim
 				object[] stateArray = (object[])lc.state;
 				// State columns follow the ID and the items, so with three items column 5 reads
 				// state index 1.
-				int statecol = (col - 1) - lc.items.Length ;
-				object val = stateArray[statecol];
+				int stateIndex = (col - 1) - lc.items.Length ;
+				object val = stateArray[stateIndex];
 				
 				
 				if (val is string)
@@ -188,9 +188,9 @@ public class MatrixPropertyDescriptor : PropertyDescriptor
 	public static PropertyDescriptorCollection
 		getPropertyDescriptorCollection (Type matrixType, string[] headers)
 	{
-		int l = headers.Length;
-		MatrixPropertyDescriptor[] descriptors = new MatrixPropertyDescriptor[l];
-		for (int i=0; i<l; i++)
+		int count = headers.Length;
+		MatrixPropertyDescriptor[] descriptors = new MatrixPropertyDescriptor[count];
+		for (int i=0; i<count; i++)
 		{
 			// Column index equals the header's position, so headers must be in array order.
 			descriptors[i] = new MatrixPropertyDescriptor(matrixType,i,headers[i]);

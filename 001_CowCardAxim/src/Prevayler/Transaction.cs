@@ -25,9 +25,9 @@ namespace Prevayler
 		/// limit by one write.
 		/// </summary>
 		static string getCurrentBatch() {
-			CowCard mainForm = MainForm.instance.cowCard;
+			CowCard cowCard = MainForm.instance.cowCard;
 			string listDir = Services.dirName + "\\" +
-							 mainForm.herd.overhead.herdId +
+							 cowCard.herd.overhead.herdId +
 							 "\\Batch";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
@@ -47,9 +47,9 @@ namespace Prevayler
 		/// Same scheme for the herd's Transactions folder, rolling over past fileLimit bytes.
 		/// </summary>
 		static string getCurrentLog() {
-			CowCard mainForm = MainForm.instance.cowCard;
+			CowCard cowCard = MainForm.instance.cowCard;
 			string listDir = Services.dirName + "\\" +
-							 mainForm.herd.overhead.herdId +
+							 cowCard.herd.overhead.herdId +
 							 "\\Transactions";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
@@ -75,7 +75,6 @@ namespace Prevayler
 			string arcPath = StorageCard.getFirstCardInfo()[0].ToString() +
 				Path.DirectorySeparatorChar +
 				arcDir;
-			CowCard mainForm = MainForm.instance.cowCard;
 			string listPath = arcPath + '\\' + "Transactions";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listPath)); 
 
@@ -100,7 +99,6 @@ namespace Prevayler
 			string arcPath = StorageCard.getFirstCardInfo()[0].ToString() +
 				Path.DirectorySeparatorChar +
 				arcDir;
-			CowCard mainForm = MainForm.instance.cowCard;
 			string listPath = arcPath + '\\' + "Batch";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listPath)); 
 
@@ -146,9 +144,9 @@ namespace Prevayler
 		/// not checked.
 		/// </summary>
 		public static string getTodaysBak() {
-			CowCard mainForm = MainForm.instance.cowCard;
+			CowCard cowCard = MainForm.instance.cowCard;
 			string listDir = Services.dirName + "\\" +
-							 mainForm.herd.overhead.herdId +
+							 cowCard.herd.overhead.herdId +
 							 "\\Transactions";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
@@ -160,9 +158,9 @@ namespace Prevayler
 		}
 
 		public static string getTodaysBatchBak() {
-			CowCard mainForm = MainForm.instance.cowCard;
+			CowCard cowCard = MainForm.instance.cowCard;
 			string listDir = Services.dirName + "\\" +
-							 mainForm.herd.overhead.herdId +
+							 cowCard.herd.overhead.herdId +
 							 "\\Batch";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
@@ -173,9 +171,9 @@ namespace Prevayler
 			return pathName;
 		}
 		public static string getTodaysBreedingBak() {
-			CowCard mainForm = MainForm.instance.cowCard;
+			CowCard cowCard = MainForm.instance.cowCard;
 			string listDir = Services.dirName + "\\" +
-							 mainForm.herd.overhead.herdId +
+							 cowCard.herd.overhead.herdId +
 							 "\\Breedings";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 
@@ -307,14 +305,14 @@ namespace Prevayler
 		}
 
 		public static string[] getTransactions() {
-			CowCard mainForm = MainForm.instance.cowCard;
+			CowCard cowCard = MainForm.instance.cowCard;
 			// Any failure yields an empty array. A failed sort leaves the files in directory
 			// order.
 			string[] filesToProcess = new string[0];
 
 			try {
 				string listDir = Services.dirName + "\\" +
-					mainForm.herd.overhead.herdId +
+					cowCard.herd.overhead.herdId +
 					"\\Transactions";
 				DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 				StorageCard.AssertDirectory(di);
@@ -335,9 +333,9 @@ namespace Prevayler
 		/// Unlike getTransactions, a directory failure here reaches the caller.
 		/// </summary>
 		public static string[] getBatchCommands() {
-			CowCard mainForm = MainForm.instance.cowCard;
+			CowCard cowCard = MainForm.instance.cowCard;
 			string listDir = Services.dirName + "\\" +
-				mainForm.herd.overhead.herdId +
+				cowCard.herd.overhead.herdId +
 				"\\Batch";
 			DirectoryInfo di = new DirectoryInfo(NativeMethods.hostPath(listDir)); 
 			StorageCard.AssertDirectory(di);

@@ -25,16 +25,16 @@ namespace Serial
         /// </summary>
         internal static int WaitForSingleObject(IntPtr hHandle, uint dwMilliseconds)
         {
-            int num;
+            int result;
             if (FullFramework)
             {
-                num = WinWaitForSingleObject(hHandle, dwMilliseconds);
+                result = WinWaitForSingleObject(hHandle, dwMilliseconds);
             }
             else
             {
-                num = CEWaitForSingleObject(hHandle, dwMilliseconds);
+                result = CEWaitForSingleObject(hHandle, dwMilliseconds);
             }
-            return num;
+            return result;
         }
 
         [DllImport("coredll.dll", EntryPoint="WaitForSingleObject", SetLastError=true)]
@@ -56,7 +56,7 @@ namespace Serial
             }
             else
             {
-                flag = Convert.ToBoolean(CEEventModify(hEvent, 3));
+                flag = Convert.ToBoolean(CEEventModify(hEvent, (uint)EventFlags.EVENT_SET));
             }
             return flag;
         }
@@ -75,7 +75,7 @@ namespace Serial
             }
             else
             {
-                flag = Convert.ToBoolean(CEEventModify(hEvent, 2));
+                flag = Convert.ToBoolean(CEEventModify(hEvent, (uint)EventFlags.EVENT_RESET));
             }
             return flag;
         }
@@ -92,7 +92,7 @@ namespace Serial
             }
             else
             {
-                flag = Convert.ToBoolean(CEEventModify(hEvent, 1));
+                flag = Convert.ToBoolean(CEEventModify(hEvent, (uint)EventFlags.EVENT_PULSE));
             }
             return flag;
         }
@@ -111,16 +111,16 @@ namespace Serial
         /// </summary>
         internal static IntPtr CreateEvent(bool bManualReset, bool bInitialState, string lpName)
         {
-            IntPtr zero;
+            IntPtr handle;
             if (FullFramework)
             {
-                zero = WinCreateEvent(IntPtr.Zero, Convert.ToInt32(bManualReset), Convert.ToInt32(bInitialState), lpName);
+                handle = WinCreateEvent(IntPtr.Zero, Convert.ToInt32(bManualReset), Convert.ToInt32(bInitialState), lpName);
             }
             else
             {
-                zero = CECreateEvent(IntPtr.Zero, Convert.ToInt32(bManualReset), Convert.ToInt32(bInitialState), lpName);
+                handle = CECreateEvent(IntPtr.Zero, Convert.ToInt32(bManualReset), Convert.ToInt32(bInitialState), lpName);
             }
-            return zero;
+            return handle;
         }
 
         [DllImport("kernel32.dll", EntryPoint="CreateEvent", SetLastError=true)]
@@ -254,29 +254,27 @@ namespace Serial
         /// <summary>
         /// Opens the port name for exclusive, non-overlapped access.
         /// </summary>
-        internal static IntPtr CreateFile(string FileName)
+        internal static IntPtr CreateFile(string fileName)
         {
-            // This is GENERIC_READ | GENERIC_WRITE: 0x80000000 + 0x40000000 = 0xC0000000 =
-            // 3221225472.
-            uint dwDesiredAccess = 3221225472;
-            IntPtr ptr;
+            uint dwDesiredAccess = GENERIC_READ | GENERIC_WRITE;
+            IntPtr handle;
             if (FullFramework)
             {
-                // Share mode 0 blocks any second opener. The 3 is OPEN_EXISTING, so a missing port
-                // fails instead of being created. Flags 0 means no overlapped I/O.
-                ptr = WinCreateFileW(FileName, dwDesiredAccess, 0, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                // Share mode 0 blocks any second opener. OPEN_EXISTING makes a missing port fail
+                // instead of being created. Flags 0 means no overlapped I/O.
+                handle = WinCreateFileW(fileName, dwDesiredAccess, 0, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
             }
             else
             {
-                ptr = CECreateFileW(FileName, dwDesiredAccess, 0, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                handle = CECreateFileW(fileName, dwDesiredAccess, 0, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
             }
-            return ptr;
+            return handle;
         }
 
         [DllImport("kernel32.dll", EntryPoint="WriteFile", SetLastError=true)]
-        private static extern int WinWriteFile(IntPtr hFile, byte[] lpBuffer, uint nNumberOfBytesToRead, ref int lpNumberOfBytesRead, IntPtr lpOverlapped);
+        private static extern int WinWriteFile(IntPtr hFile, byte[] lpBuffer, uint nNumberOfBytesToWrite, ref int lpNumberOfBytesWritten, IntPtr lpOverlapped);
         [DllImport("coredll.dll", EntryPoint="WriteFile", SetLastError=true)]
-        private static extern int CEWriteFile(IntPtr hFile, byte[] lpBuffer, uint nNumberOfBytesToRead, ref int lpNumberOfBytesRead, IntPtr lpOverlapped);
+        private static extern int CEWriteFile(IntPtr hFile, byte[] lpBuffer, uint nNumberOfBytesToWrite, ref int lpNumberOfBytesWritten, IntPtr lpOverlapped);
         /// <summary>
         /// Passing a null overlapped pointer makes this block until the write finishes or the write
         /// timeout expires. cbWritten can end up lower than cbToWrite.
@@ -339,24 +337,24 @@ namespace Serial
         private static extern int WinSetCommMask(IntPtr handle, CommEventFlags dwEvtMask);
         [DllImport("coredll.dll", EntryPoint="SetCommMask", SetLastError=true)]
         private static extern int CESetCommMask(IntPtr handle, CommEventFlags dwEvtMask);
-        internal static bool PurgeComm(IntPtr hPort, PurgeCommFlags dwEvtMask)
+        internal static bool PurgeComm(IntPtr hPort, PurgeCommFlags dwFlags)
         {
             bool flag;
             if (FullFramework)
             {
-                flag = Convert.ToBoolean(WinPurgeComm(hPort, dwEvtMask));
+                flag = Convert.ToBoolean(WinPurgeComm(hPort, dwFlags));
             }
             else
             {
-                flag = Convert.ToBoolean(CEPurgeComm(hPort, dwEvtMask));
+                flag = Convert.ToBoolean(CEPurgeComm(hPort, dwFlags));
             }
             return flag;
         }
 
         [DllImport("kernel32.dll", EntryPoint="PurgeComm", SetLastError=true)]
-        private static extern int WinPurgeComm(IntPtr handle, PurgeCommFlags dwEvtMask);
+        private static extern int WinPurgeComm(IntPtr handle, PurgeCommFlags dwFlags);
         [DllImport("coredll.dll", EntryPoint="PurgeComm", SetLastError=true)]
-        private static extern int CEPurgeComm(IntPtr handle, PurgeCommFlags dwEvtMask);
+        private static extern int CEPurgeComm(IntPtr handle, PurgeCommFlags dwFlags);
         internal static bool GetCommModemStatus(IntPtr hPort, ref uint lpModemStat)
         {
             bool flag;

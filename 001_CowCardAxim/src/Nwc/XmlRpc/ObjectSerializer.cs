@@ -409,7 +409,7 @@ namespace Nwc.XmlRpc
 					string type = "String";
 					try
 					{
-						string field = (string)fields[i];
+						string field = fields[i];
 						// Header cells look like "Name(int)"; a cell with no parentheses makes
 						// Substring throw, so the cell keeps its full text and is typed String.
 						int startType = field.IndexOf('(')+1;
@@ -439,7 +439,7 @@ namespace Nwc.XmlRpc
 						if(types[i].Equals("int")) 	 hvalues.Add(fields[i],Int32.Parse(value));
 						// Only the exact text "1" is true.
 						if(types[i].Equals("bool")) 	 hvalues.Add(fields[i],"1"==value);
-						if(types[i].Equals("double")) hvalues.Add(fields[i],Double.Parse(value.ToString()));
+						if(types[i].Equals("double")) hvalues.Add(fields[i],Double.Parse(value));
 						if(types[i].Equals("DateTime")) hvalues.Add(fields[i],DateTime.ParseExact(value,"F",_dateFormat));
 						if(types[i].Equals("String")) hvalues.Add(fields[i],value);
 					}
