@@ -129,7 +129,7 @@ public class RfidTests
 		{
 			Enable(p);
 			p.Click("menuItemDisableRFID");
-			Assert.True(p.Pump(() => RfidMenu(p) == "Enable RFID" && Ui.Get(p.form, "btPort") == null), "disabled");
+			Assert.True(p.Pump(() => RfidMenu(p) == "Enable RFID" && Ui.Get(p.form, "rfidPort") == null), "disabled");
 			Assert.False(((MenuItem)Ui.Get(p.form, "menuItemDisableRFID")).Enabled);
 			r.Send("982 000000000101");
 			DateTime until = DateTime.Now.AddSeconds(1.5);
@@ -161,7 +161,7 @@ public class RfidTests
 		{
 			p.Click("menuItemRFID");
 			Environment.SetEnvironmentVariable("COM_PORT_MAP", null);
-			Assert.True(p.Pump(() => Ui.Get(p.form, "btPort") == null), "port dropped");
+			Assert.True(p.Pump(() => Ui.Get(p.form, "rfidPort") == null), "port dropped");
 			Assert.Equal("Enable RFID", RfidMenu(p));
 			Assert.True(((MenuItem)Ui.Get(p.form, "menuItemRFID")).Enabled);
 		}

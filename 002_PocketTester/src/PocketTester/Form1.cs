@@ -45,7 +45,7 @@ namespace PocketTester
     int progressBarValue = -1;
     bool firstRun = false;
     SetupForm setupForm;
-    private Serial.RFIDPort btPort;
+    private Serial.RFIDPort rfidPort;
     public System.Windows.Forms.DataGridTextBoxColumn dataGridTextBoxColumn1;
     public System.Windows.Forms.DataGridTableStyle dataGridTableStyle1;
     private System.Windows.Forms.ProgressBar progressBar1;
@@ -139,7 +139,7 @@ namespace PocketTester
       milkTestingModel = new MilkTestModel();
       dataGridTesting.setDataSource(milkTestingModel);
       milkTestingModel.refreshPostedTurns += new MilkTestModel.refreshPostedTurnsHandler(refreshPostedTable);
-      milkTestingModel.refreshZapLog += new MilkTestModel.refreshZappedTurnsHandler(refreshZappedTable);
+      milkTestingModel.refreshZappedTurns += new MilkTestModel.refreshZappedTurnsHandler(refreshZappedTable);
       milkTestingModel.refreshValidationErrors += new MilkTestModel.refreshValidationErrorsHandler(refreshErrorsTable);
 
       setupForm = new SetupForm(milkTestingModel, dataGridTesting);
@@ -245,8 +245,7 @@ namespace PocketTester
 	}
     
     private void InitializeEditGrid() {
-      MilkGrid dgrid = new MilkGrid();
-      dataGridTesting = dgrid;
+      dataGridTesting = new MilkGrid();
       dataGridTesting.Location = new System.Drawing.Point(0, 0);
       dataGridTesting.Size = new System.Drawing.Size(240, 143);
       dataGridTesting.Text = "testdataGrid1";
@@ -1396,15 +1395,15 @@ namespace PocketTester
         }
         
         int length = pens.Length;
-        bool sixteenbitids = false;
-        if (cowArray.Length == 2*length) sixteenbitids = false;
-        else if (cowArray.Length == 2 * 2 * length) sixteenbitids = true;
+        bool thirtyTwoBitIds = false;
+        if (cowArray.Length == 2*length) thirtyTwoBitIds = false;
+        else if (cowArray.Length == 2 * 2 * length) thirtyTwoBitIds = true;
         cowList = new System.Collections.ArrayList();
         for (int i=0; i<length; i++) {
 			try {
 			  uint cowid = 0;
-			  if (sixteenbitids) cowid = ((((uint)cowArray[4*i+3]) << 24) | (((uint)cowArray[4*i+2]) << 16) | (((uint)cowArray[4*i+1]) << 8) | cowArray[4*i]);
-			  else cowid = (UInt32)((((uint)cowArray[2*i+1])<<8) | cowArray[2*i]);
+			  if (thirtyTwoBitIds) cowid = ((((uint)cowArray[4*i+3]) << 24) | (((uint)cowArray[4*i+2]) << 16) | (((uint)cowArray[4*i+1]) << 8) | cowArray[4*i]);
+			  else cowid = (((uint)cowArray[2*i+1])<<8) | cowArray[2*i];
 			  byte lactation = lacts[i];
 			  bool dryflag = (lactation & (128)) == (128);
 			  lactation = (byte)(lactation & (127));
@@ -1878,8 +1877,8 @@ namespace PocketTester
 	  if (stopThread == false) {
             e.Cancel = true;
             stopThread = true;
-		if(btPort != null)
-          btPort.Close();
+		if(rfidPort != null)
+          rfidPort.Close();
 	  }
 	  else {
 		  if (hasFransonBt) manager.Dispose();
@@ -1928,41 +1927,41 @@ namespace PocketTester
       this.Invoke(new System.EventHandler(this.mainport_RFIDReceived));
     }
 
-    private void getComPort(string portName) {
+    private void createRfidPort(string portName) {
 		if(portName.Equals("COM9:")){
-			btPort = new RfidAutoPort();
+			rfidPort = new RfidAutoPort();
 		} else if(portName.Equals("COM11:")){
-			btPort = new PsionCommPort();
+			rfidPort = new PsionCommPort();
 		} else {
-			btPort = new RFIDCommPort(portName);
+			rfidPort = new RFIDCommPort(portName);
 		}
     }
 
     public void DisableRfid()    {
-      if(btPort != null)
-        btPort.Close();
+      if(rfidPort != null)
+        rfidPort.Close();
     }
 
 	public void enableRFID() {
       if (!License.getLicense().RfidPermission.Equals(true)) 
         MessageBox.Show(Translator.XL2("Need Scan License"), Translator.XL2("Exception"));
       else {
-        string name_0 = setupForm.comboBoxComPort.SelectedIndex.ToString();
-          string name = "COM8:";
+        string selectedIndex = setupForm.comboBoxComPort.SelectedIndex.ToString();
+          string portName = "COM8:";
           try {
-              int port = int.Parse(name_0) + 1;
-              if (port > 0) name = "COM" + port.ToString() + ":";
+              int port = int.Parse(selectedIndex) + 1;
+              if (port > 0) portName = "COM" + port.ToString() + ":";
           }
           catch (System.Exception) {}
-        if(btPort != null)
+        if(rfidPort != null)
           MessageBox.Show(Translator.XL2("RFID Already on"), Translator.XL2("Information"));
         else {
-          getComPort(name);
-          btPort.DataReceived += new Serial.RFIDPort.CommEvent(this.rfid_DataReceived);
-          btPort.ComOpened += new RFIDPort.CommOpenedEvent(this.rfid_Up);
-          btPort.ComClosed += new RFIDPort.CommClosedEvent(this.rfid_Dn);
+          createRfidPort(portName);
+          rfidPort.DataReceived += new Serial.RFIDPort.CommEvent(this.rfid_DataReceived);
+          rfidPort.ComOpened += new RFIDPort.CommOpenedEvent(this.rfid_Up);
+          rfidPort.ComClosed += new RFIDPort.CommClosedEvent(this.rfid_Dn);
           try {
-            btPort.Open();
+            rfidPort.Open();
           }
           catch (System.Exception) {
             DisableRfid();
@@ -1982,7 +1981,7 @@ namespace PocketTester
         
     public void NullRfid()
     {
-      btPort = null;
+      rfidPort = null;
     }
         
     private void mainport_RFIDUp(object sender, System.EventArgs e)  {
@@ -1997,7 +1996,7 @@ namespace PocketTester
       menuItemRFID.Enabled = true;
       menuItemDisableRFID.Enabled = false;
       menuItemRFID.Text = "Enable RFID";
-      btPort = null;
+      rfidPort = null;
     }
 
     private void rfid_Up() {
@@ -2021,7 +2020,7 @@ namespace PocketTester
     private void mainport_RFIDReceived(object sender, System.EventArgs e) {
 		if (tabControl1.SelectedIndex < 0) return;
 		try {
-			long eid = btPort.getEid();
+			long eid = rfidPort.getEid();
 
 			// User in herd screen?
 			TabPage page = tabControl1.TabPages[tabControl1.SelectedIndex];
@@ -2145,8 +2144,7 @@ namespace PocketTester
 		char keyChar = ((Button)sender).Text[0];
 		if (keyChar == 'E')  keyChar = '\r';
 		else if (keyChar == 'D') keyChar = (char)8;
-		System.Windows.Forms.KeyPressEventArgs KeyChar = new System.Windows.Forms.KeyPressEventArgs(keyChar);
-		return KeyChar;
+		return new System.Windows.Forms.KeyPressEventArgs(keyChar);
 	}
 
 	// Shows Setup form when the setup button is pressed

@@ -194,8 +194,7 @@ namespace PocketTester {
             if (lastDigitAutoDecimal && isSelected("weight")) {
                 int len = text.Length;
                 if (len > 2 && text.IndexOf('.') < 0) { // just to be careful
-                    string newText = text.Substring(0, len-1) + '.' + text.Substring(len-1);
-                    return newText;
+                    return text.Substring(0, len-1) + '.' + text.Substring(len-1);
                 }
             }
             if (text.StartsWith(".")) {
@@ -499,10 +498,10 @@ namespace PocketTester {
                 Turn persistedTurn = new Turn(postFile.FullName);
                 // Apparently, we have local knowledge of cow numbers we need to cache:
                 ArrayList ids = persistedTurn.cows;
-                ArrayList milks = persistedTurn.milkings;
+                ArrayList milkings = persistedTurn.milkings;
                 ArrayList samples = persistedTurn.samples;
                 for (int j = 0; j < ids.Count; j++) {
-                    addNewCowsToValidationIndex(ids[j].ToString(), milks[j].ToString());
+                    addNewCowsToValidationIndex(ids[j].ToString(), milkings[j].ToString());
                     addNewSamplesToSampleIndex(samples[j].ToString(), ids[j].ToString());
                 }
             }
@@ -588,10 +587,10 @@ namespace PocketTester {
 			}
 			if(!validatingCows){ return true; }
 			if(mappingName.Equals("cow")){
-				bool isValid = isValidCow(row, col);
+				bool cowValid = isValidCow(row, col);
 				// A cow that is accepted gets the current milking, so the same id entered again in
 				// this milking is treated as a duplicate.
-				if (isValid) {
+				if (cowValid) {
                     try {
                         UInt32 id = UInt32.Parse(this[row, col].ToString());
                         if (herdIndex.ContainsKey(id)) {
@@ -602,7 +601,7 @@ namespace PocketTester {
                     } catch (Exception) { }
 				}	
 				Focus();
-				return isValid;
+				return cowValid;
             }
 			return true;
 		}

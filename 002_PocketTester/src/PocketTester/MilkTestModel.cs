@@ -15,7 +15,7 @@ namespace PocketTester
 		public delegate void refreshZappedTurnsHandler();
 		public delegate void refreshValidationErrorsHandler();
 		public event refreshPostedTurnsHandler refreshPostedTurns;
-		public event refreshZappedTurnsHandler refreshZapLog;
+		public event refreshZappedTurnsHandler refreshZappedTurns;
 		public event refreshValidationErrorsHandler refreshValidationErrors;
 
 		private int selectedSide = 0;
@@ -36,7 +36,7 @@ namespace PocketTester
 		private DateTime lastPersisted = DateTime.Now;
 
 		/// <summary>
-		/// do not use this contructor -- for serialization of object *ONLY*
+		/// An empty model; setDimensions gives it its sides and stalls.
 		/// </summary>
 		public MilkTestModel()
 		{}
@@ -114,13 +114,13 @@ namespace PocketTester
 			for(int i = 0; i < numberSides; i++)
 				zap(i, prefix);
 
-			if(refreshZapLog != null) refreshZapLog();
+			if(refreshZappedTurns != null) refreshZappedTurns();
 		}
 
 		public void zap(int side)
 		{
 			zap(side, DateTime.Now.ToString("yyyyMMdd_HH_mm_ss"));
-			if(refreshZapLog != null) refreshZapLog();
+			if(refreshZappedTurns != null) refreshZappedTurns();
 		}
 
 		public void zap(int side, string prefix)
@@ -314,8 +314,7 @@ namespace PocketTester
 				return "1";
 
 			// Only the first side's first row is read, since stall labels run on across sides.
-			string startingStall = stalls[0][0].Stall;
-			return startingStall;
+			return stalls[0][0].Stall;
 		}
 
 		public void setStartingStall(int startingStall)
@@ -438,13 +437,11 @@ namespace PocketTester
 				{
 					Turn t = new Turn(turnFiles[i]);
 					string fName = Path.GetFileName(turnFiles[i]);
-					//we using files in form "Turn.x.dat" , we want index of 'x'
+					//the files are named Turn<side>.cache (or .dat); we want <side>
 					int prefix = fName.IndexOf(cacheName);
 					int postfix = fName.IndexOf(".");
-					// The side index is the text between the cache name and the first dot; the
-					// length sum assumes a four-character cacheName and a path with no earlier
-					// dot.
-					int side = int.Parse(fName.Substring(prefix + cacheName.Length , postfix - (prefix+4)));
+					// The side index is the text between the cache name and the first dot.
+					int side = int.Parse(fName.Substring(prefix + cacheName.Length , postfix - (prefix + cacheName.Length)));
 					t.setSide(side);
 					if(t.hasData())
 						insertTurn(t);
@@ -502,14 +499,14 @@ namespace PocketTester
 			return stalls[selectedSide][index];
 		}
 
-		public void ClearSide(int selectedSide)
+		public void ClearSide(int side)
 		{
 			int firstStall = 1;
 			//Do we want to use the existing start indices
 			if(stalls != null && stalls.Length > 0)
 			{
 				//We have existing values, use them
-				StallTurn first = stalls[selectedSide][0];
+				StallTurn first = stalls[side][0];
 				//Use them only if they aren't empty
 				if(first != null && first.Stall != null && !first.Stall.Equals(string.Empty))
 				{
@@ -521,7 +518,7 @@ namespace PocketTester
 			for(int j = 0; j < numberStalls; j++)
 			{
 				StallTurn newStall = new StallTurn((firstStall+j).ToString(), "", "", "", lastPen, "", "", "");
-				stalls[selectedSide][j] = newStall;
+				stalls[side][j] = newStall;
 			}
 			return;
 		}
