@@ -51,7 +51,7 @@ public class PocketTesterTests
 			p.onDialog = f => {
 				if (!(f is SetupForm)) return false;
 				Parlor.Set(f, "textBoxNumberSides", "1");
-				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ui.Get(f, "checkBoxRequireSamples"), new object[] { EventArgs.Empty });
+				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ui.Get(f, "checkBoxSamplesOnly"), new object[] { EventArgs.Empty });
 				Ui.Press(f, "Done");
 				return true;
 			};

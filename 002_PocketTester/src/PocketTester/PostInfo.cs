@@ -21,15 +21,15 @@ namespace PocketTester
 			name = fi.Name;
 		}
 
-		public static PostInfo[] toArray(FileInfo[] rawArray)
+		public static PostInfo[] toArray(FileInfo[] files)
 		{
 			// The result has the same order as the file array.
-			int length = rawArray.GetLength(0);
-			PostInfo[] pia = new PostInfo[length];
+			int length = files.GetLength(0);
+			PostInfo[] infos = new PostInfo[length];
 			for(int i = 0; i < length; i++)
-				pia[i] = new PostInfo(rawArray[i]);
+				infos[i] = new PostInfo(files[i]);
 		
-			return pia;
+			return infos;
 		}
 	}
 }

@@ -220,12 +220,12 @@ namespace PocketTester
 					if(samplesIndex != null && samplesIndex.ContainsKey(i.ToString()))
 					{
 						//Found a duplicate!!!
-						if(((DialogResult)(DialogResult.Yes)).Equals(MessageBox.Show("One or more sample numbers in the range\n\n[" +
+						if(DialogResult.Yes.Equals(MessageBox.Show("One or more sample numbers in the range\n\n[" +
 							startingSample + " - " + (endingIndex - 1).ToString() + "]\n\nhave already been assigned!\n\nAre you sure you want to post records with duplicate sample numbers?",
 							"Duplicate Sample", MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2)))
 						{
 							//They say yes, but are they really really sure?
-							if(((DialogResult)(DialogResult.No)).Equals(MessageBox.Show("Are you absolutely sure you want to post records with duplicate sample numbers?",
+							if(DialogResult.No.Equals(MessageBox.Show("Are you absolutely sure you want to post records with duplicate sample numbers?",
 								"Duplicate Sample", MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2)))
 							{
 								return;

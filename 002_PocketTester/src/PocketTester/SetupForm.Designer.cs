@@ -35,7 +35,7 @@ namespace PocketTester
 
         private TabPage tabPageSampling;
         private CheckBox checkBoxAssignSamplesToAllStalls;
-        private CheckBox checkBoxRequireSamples;
+        private CheckBox checkBoxSamplesOnly;
         private CheckBox checkBoxDoNotSampleSickCows;
 
         public TextBox textBoxCustom;
@@ -121,7 +121,7 @@ namespace PocketTester
             }
             grid.setValidatingCows(this.checkBoxValidateCows.Checked);
             grid.setCAR(comboBoxCAR.SelectedItem.ToString());
-            model.setSamplesOnly(checkBoxRequireSamples.Checked);
+            model.setSamplesOnly(checkBoxSamplesOnly.Checked);
 
             label2.Text = Translator.XL2(label2.Text);
             labelWirelessIp.Text = Translator.XL2(labelWirelessIp.Text);
@@ -131,7 +131,7 @@ namespace PocketTester
             checkBox2DigitAutoAdvance.Text = Translator.XL2(checkBox2DigitAutoAdvance.Text);
             checkBox2DigitWeightMinimum.Text = Translator.XL2(checkBox2DigitWeightMinimum.Text);
             checkBoxValidateCows.Text = Translator.XL2(checkBoxValidateCows.Text);
-            checkBoxRequireSamples.Text = Translator.XL2(checkBoxRequireSamples.Text);
+            checkBoxSamplesOnly.Text = Translator.XL2(checkBoxSamplesOnly.Text);
             labelMaxWt.Text = Translator.XL2(labelMaxWt.Text);
             labelCARCodes.Text = Translator.XL2(labelCARCodes.Text);
             labelNumberSides.Text = Translator.XL2(labelNumberSides.Text);
@@ -178,7 +178,7 @@ namespace PocketTester
             this.label6 = new System.Windows.Forms.Label();
             this.checkBoxDoNotSampleSickCows = new System.Windows.Forms.CheckBox();
             this.checkBoxAssignSamplesToAllStalls = new System.Windows.Forms.CheckBox();
-            this.checkBoxRequireSamples = new System.Windows.Forms.CheckBox();
+            this.checkBoxSamplesOnly = new System.Windows.Forms.CheckBox();
             this.tabPage2 = new System.Windows.Forms.TabPage();
             this.labelWirelessIp = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();
@@ -353,7 +353,7 @@ namespace PocketTester
             this.tabPageSampling.Controls.Add(this.label6);
             this.tabPageSampling.Controls.Add(this.checkBoxDoNotSampleSickCows);
             this.tabPageSampling.Controls.Add(this.checkBoxAssignSamplesToAllStalls);
-            this.tabPageSampling.Controls.Add(this.checkBoxRequireSamples);
+            this.tabPageSampling.Controls.Add(this.checkBoxSamplesOnly);
             this.tabPageSampling.Location = new System.Drawing.Point(0, 0);
             this.tabPageSampling.Size = new System.Drawing.Size(232, 135);
             this.tabPageSampling.Text = "Sampling";
@@ -384,14 +384,14 @@ namespace PocketTester
             this.checkBoxAssignSamplesToAllStalls.Text = "Assign sample # to All Stalls";
             this.checkBoxAssignSamplesToAllStalls.CheckStateChanged += new System.EventHandler(this.checkBoxAssignSamplesToAllStalls_CheckStateChanged);
             // 
-            // checkBoxRequireSamples
+            // checkBoxSamplesOnly
             // 
-            this.checkBoxRequireSamples.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular);
-            this.checkBoxRequireSamples.ForeColor = System.Drawing.Color.White;
-            this.checkBoxRequireSamples.Location = new System.Drawing.Point(3, 19);
-            this.checkBoxRequireSamples.Size = new System.Drawing.Size(233, 16);
-            this.checkBoxRequireSamples.Text = "Samples Only";
-            this.checkBoxRequireSamples.CheckStateChanged += new System.EventHandler(this.checkBoxValidateSamplesOnly_CheckStateChanged);
+            this.checkBoxSamplesOnly.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular);
+            this.checkBoxSamplesOnly.ForeColor = System.Drawing.Color.White;
+            this.checkBoxSamplesOnly.Location = new System.Drawing.Point(3, 19);
+            this.checkBoxSamplesOnly.Size = new System.Drawing.Size(233, 16);
+            this.checkBoxSamplesOnly.Text = "Samples Only";
+            this.checkBoxSamplesOnly.CheckStateChanged += new System.EventHandler(this.checkBoxSamplesOnly_CheckStateChanged);
             // 
             // tabPage2
             // 
@@ -556,7 +556,7 @@ namespace PocketTester
         {
             updateSetupChoicesStates();
         }
-        private void checkBoxValidateSamplesOnly_CheckStateChanged(object sender, EventArgs e)
+        private void checkBoxSamplesOnly_CheckStateChanged(object sender, EventArgs e)
         {
             updateSetupChoicesStates();
         }
@@ -571,7 +571,7 @@ namespace PocketTester
             grid.set2DigitWeightMinimum(this.checkBox2DigitWeightMinimum.Enabled && this.checkBox2DigitWeightMinimum.Checked);
             grid.setValidatingCows(this.checkBoxValidateCows.Checked);
             grid.setCAR(comboBoxCAR.SelectedItem.ToString());
-            model.setSamplesOnly(checkBoxRequireSamples.Checked);
+            model.setSamplesOnly(checkBoxSamplesOnly.Checked);
             if (!loading)
                 persistSetupValues();
         }
@@ -626,7 +626,7 @@ namespace PocketTester
                 + '~' + this.textBoxMaxWt.Text
                 + '~' + this.textBoxNumberSides.Text
                 + '~' + "false"
-                + '~' + this.checkBoxRequireSamples.Checked.ToString()
+                + '~' + this.checkBoxSamplesOnly.Checked.ToString()
                 + '~' + this.textBoxCustom.Text
                 + '~' + serverAddress
                 + '~' + this.comboBoxComPort.SelectedIndex.ToString()
@@ -638,9 +638,9 @@ namespace PocketTester
                 + '~' + comboBoxCAR.SelectedItem.ToString();
             if (!newValues.Equals(persistedSetupValues))
             {
-                StreamWriter sr = new StreamWriter(getSettingsFile().FullName);
-                sr.Write(newValues);
-                sr.Close();
+                StreamWriter writer = new StreamWriter(getSettingsFile().FullName);
+                writer.Write(newValues);
+                writer.Close();
                 persistedSetupValues = newValues;
             }
         }
@@ -659,7 +659,7 @@ namespace PocketTester
                 this.checkBoxValidateCows.Checked = fields[2].Equals("True");
                 this.textBoxMaxWt.Text = fields[5];
                 this.textBoxNumberSides.Text = fields[6];
-                this.checkBoxRequireSamples.Checked = fields[8].Equals("True");
+                this.checkBoxSamplesOnly.Checked = fields[8].Equals("True");
                 this.textBoxCustom.Text = fields[9];
                 this.serverAddress = fields[10];
                 if (CowCardAxim.NativeMethods.isUSBServer(serverAddress))

@@ -17,7 +17,7 @@ using System.Drawing;
         private System.Windows.Forms.Button button08Abort;
         private System.Windows.Forms.Button button09Spilled;
         private System.Windows.Forms.Button button11Wire;
-        private System.Windows.Forms.Button button13OffFee;
+        private System.Windows.Forms.Button button13OffFeed;
         private System.Windows.Forms.Button button12NurseCow;
         private System.Windows.Forms.Button button14Lame;
         private System.Windows.Forms.Button button15FootRot;
@@ -45,7 +45,7 @@ using System.Drawing;
             button10AtFair.Click += new System.EventHandler(this.buttonclick);
             button11Wire.Click += new System.EventHandler(this.buttonclick);
             button12NurseCow.Click += new System.EventHandler(this.buttonclick);
-            button13OffFee.Click += new System.EventHandler(this.buttonclick);
+            button13OffFeed.Click += new System.EventHandler(this.buttonclick);
             button14Lame.Click += new System.EventHandler(this.buttonclick);
             button15FootRot.Click += new System.EventHandler(this.buttonclick);
             button16Pnu.Click += new System.EventHandler(this.buttonclick);
@@ -99,7 +99,7 @@ using System.Drawing;
             this.button09Spilled = new System.Windows.Forms.Button();
             this.button10AtFair = new System.Windows.Forms.Button();
             this.button11Wire = new System.Windows.Forms.Button();
-            this.button13OffFee = new System.Windows.Forms.Button();
+            this.button13OffFeed = new System.Windows.Forms.Button();
             this.button12NurseCow = new System.Windows.Forms.Button();
             this.button14Lame = new System.Windows.Forms.Button();
             this.button15FootRot = new System.Windows.Forms.Button();
@@ -182,11 +182,11 @@ using System.Drawing;
             this.button11Wire.Size = new System.Drawing.Size(116, 20);
             this.button11Wire.Text = "11 - Wire";
             // 
-            // button13OffFee
+            // button13OffFeed
             // 
-            this.button13OffFee.Location = new System.Drawing.Point(121, 63);
-            this.button13OffFee.Size = new System.Drawing.Size(116, 20);
-            this.button13OffFee.Text = "13 - Off Feed";
+            this.button13OffFeed.Location = new System.Drawing.Point(121, 63);
+            this.button13OffFeed.Size = new System.Drawing.Size(116, 20);
+            this.button13OffFeed.Text = "13 - Off Feed";
             // 
             // button12NurseCow
             // 
@@ -256,7 +256,7 @@ using System.Drawing;
             this.Controls.Add(this.button15FootRot);
             this.Controls.Add(this.button14Lame);
             this.Controls.Add(this.button12NurseCow);
-            this.Controls.Add(this.button13OffFee);
+            this.Controls.Add(this.button13OffFeed);
             this.Controls.Add(this.button11Wire);
             this.Controls.Add(this.button10AtFair);
             this.Controls.Add(this.button09Spilled);

@@ -14,7 +14,7 @@ using System.Drawing;
         private System.Windows.Forms.Button buttonMeterMalfunction;
         private System.Windows.Forms.Button buttonSick;
         private System.Windows.Forms.Button buttonLostSample;
-        private System.Windows.Forms.Button buttonNursceCowOrMissed;
+        private System.Windows.Forms.Button buttonNurseCowOrMissed;
         private System.Windows.Forms.Button buttonNotSick;
         public string selectedCode = "";
         public SickCodesForm_MN()
@@ -28,7 +28,7 @@ using System.Drawing;
             buttonDryDonor.Click += new System.EventHandler(buttonclick);
             buttonTempOffFarm.Click += new System.EventHandler(buttonclick);
             buttonLostSample.Click += new System.EventHandler(buttonclick);
-            buttonNursceCowOrMissed.Click += new System.EventHandler(buttonclick);
+            buttonNurseCowOrMissed.Click += new System.EventHandler(buttonclick);
             buttonMastitis.Click += new System.EventHandler(buttonclick);
             buttonNotSick.Click += new System.EventHandler(buttonclick);
 
@@ -71,7 +71,7 @@ using System.Drawing;
             this.buttonMeterMalfunction = new System.Windows.Forms.Button();
             this.buttonSick = new System.Windows.Forms.Button();
             this.buttonLostSample = new System.Windows.Forms.Button();
-            this.buttonNursceCowOrMissed = new System.Windows.Forms.Button();
+            this.buttonNurseCowOrMissed = new System.Windows.Forms.Button();
             this.buttonNotSick = new System.Windows.Forms.Button();
             // 
             // buttonMastitis
@@ -122,11 +122,11 @@ using System.Drawing;
             this.buttonLostSample.Size = new System.Drawing.Size(232, 24);
             this.buttonLostSample.Text = "L - Lost Sample";
             // 
-            // buttonNursceCowOrMissed
+            // buttonNurseCowOrMissed
             // 
-            this.buttonNursceCowOrMissed.Location = new System.Drawing.Point(4, 165);
-            this.buttonNursceCowOrMissed.Size = new System.Drawing.Size(232, 24);
-            this.buttonNursceCowOrMissed.Text = "N - NurseCow or Missed";
+            this.buttonNurseCowOrMissed.Location = new System.Drawing.Point(4, 165);
+            this.buttonNurseCowOrMissed.Size = new System.Drawing.Size(232, 24);
+            this.buttonNurseCowOrMissed.Text = "N - NurseCow or Missed";
             // 
             // buttonNotSick
             // 
@@ -140,7 +140,7 @@ using System.Drawing;
             this.ClientSize = new System.Drawing.Size(240, 294);
             this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular); // the device's Tahoma: Mono's default font does not fit the 20-pixel buttons
             this.Controls.Add(this.buttonNotSick);
-            this.Controls.Add(this.buttonNursceCowOrMissed);
+            this.Controls.Add(this.buttonNurseCowOrMissed);
             this.Controls.Add(this.buttonLostSample);
             this.Controls.Add(this.buttonSick);
             this.Controls.Add(this.buttonMeterMalfunction);

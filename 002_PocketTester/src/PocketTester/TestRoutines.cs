@@ -80,7 +80,7 @@ namespace PocketTester
 				// Sizing call: a null buffer makes GetAdaptersInfo report the needed byte count in
 				// array_len, so the second call can fill a buffer of that size.
 				rtn = NativeMethods.GetAdaptersInfo(IntPtr.Zero, ref array_len);
-				buf = NativeMethods.LocalAlloc((int)NativeMethods.GPTR, array_len);
+				buf = NativeMethods.LocalAlloc(NativeMethods.GPTR, array_len);
 				rtn = NativeMethods.GetAdaptersInfo(buf, ref array_len);
 				// A nonzero return leaves the adapters table empty, so the test reports False.
 				if(rtn == 0)
@@ -175,24 +175,24 @@ namespace PocketTester
 	{
 		public string testIt()
 		{
-			bool d = false;
+			bool result = false;
 		 
 			try
 			{
-				Nwc.XmlRpc.XmlRpcRequest myReq = new Nwc.XmlRpc.XmlRpcRequest();
-				myReq.MethodName = "dc305.isThere";
+				Nwc.XmlRpc.XmlRpcRequest request = new Nwc.XmlRpc.XmlRpcRequest();
+				request.MethodName = "dc305.isThere";
 				string url = "http://" + 
 					TestNetworkForm.serverAddress +
 					":" + NativeMethods.serverPort() + "/" + "RPC2";
-				ArrayList params1 = new ArrayList();
-				Nwc.XmlRpc.XmlRpcResponse rpcRsp = myReq.SendSilent(url, params1);
-				d = (bool)rpcRsp.Value;
+				ArrayList parameters = new ArrayList();
+				Nwc.XmlRpc.XmlRpcResponse response = request.SendSilent(url, parameters);
+				result = (bool)response.Value;
 					
 			}
 			catch(Exception)
 			{
 			}
-			if(d)
+			if(result)
 				return Translator.XL2("True");
 			else
 				return Translator.XL2("False");
@@ -203,47 +203,47 @@ namespace PocketTester
 	{
 		public string testIt()
 		{
-			bool d = false;
+			bool result = false;
 		 
 			try
 			{
-				Nwc.XmlRpc.XmlRpcRequest myReq = new Nwc.XmlRpc.XmlRpcRequest();
-				myReq.MethodName = "dc305.getPocketTesterCows";
+				Nwc.XmlRpc.XmlRpcRequest request = new Nwc.XmlRpc.XmlRpcRequest();
+				request.MethodName = "dc305.getPocketTesterCows";
 				string url = "http://" +
 					TestNetworkForm.serverAddress +
 					":" + NativeMethods.serverPort() + "/" + "RPC2";
-				ArrayList params1 = new ArrayList();
+				ArrayList parameters = new ArrayList();
 				Hashtable hashParms=new System.Collections.Hashtable();
 				hashParms["hash"]=LockBox.hash(NativeMethods.GetDeviceID());
 				hashParms["sd"] = BRINENOR.StorageCard.getFirstCardID();
-				params1.Add(hashParms);
-				Nwc.XmlRpc.XmlRpcResponse rpcRsp = myReq.SendSilent(url, params1);
+				parameters.Add(hashParms);
+				Nwc.XmlRpc.XmlRpcResponse response = request.SendSilent(url, parameters);
 				// A null response is turned into an exception so it reports False like any other
 				// comm failure.
-				if(rpcRsp==null)
+				if(response==null)
 					throw new System.Net.WebException();
-				if(rpcRsp.IsFault)
-					if(rpcRsp.FaultCode==99)
+				if(response.IsFault)
+					if(response.FaultCode==99)
 					{
 						string err = Translator.XL2("PTCleaner does not have any herd data loaded!\nPlease select a herd.");
 						string caption =Translator.XL2("Test Network");
 						MessageBox.Show(err, caption);
 					}
 					else
-						throw new System.Exception(rpcRsp.FaultString);
+						throw new System.Exception(response.FaultString);
 				else
 				{
-					Hashtable stage = (Hashtable)rpcRsp.Value;
+					Hashtable stage = (Hashtable)response.Value;
 				}
-				// Reached on success or fault 99; any other fault throws first and leaves d false.
-				d = true;
+				// Reached on success or fault 99; any other fault throws first and leaves result false.
+				result = true;
 					
 			}
 			catch(System.Exception e)
 			{
 				string t = e.Message;
 			}
-			if(d)
+			if(result)
 				return Translator.XL2("True");
 			else
 				return Translator.XL2("False");

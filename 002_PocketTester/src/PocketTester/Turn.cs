@@ -266,7 +266,7 @@ namespace PocketTester
 			file.Delete();
 		}
 
-		private static FileInfo[] getFiles(string extension)
+		private static FileInfo[] getSortedFiles(string extension)
 		{
 			FileInfo[] files = new DirectoryInfo(herdDir()).GetFiles("*" + extension);
 			Array.Sort(files, delegate(FileInfo a, FileInfo b) { return String.CompareOrdinal(a.Name, b.Name); });
@@ -278,7 +278,7 @@ namespace PocketTester
 		/// </summary>
 		public static FileInfo[] getPostedFiles()
 		{
-			return getFiles(POSTED);
+			return getSortedFiles(POSTED);
 		}
 
 		public static PostInfo[] getPostedList()
@@ -288,7 +288,7 @@ namespace PocketTester
 
 		public static FileInfo[] getZappedFiles()
 		{
-			return getFiles(ZAPPED);
+			return getSortedFiles(ZAPPED);
 		}
 
 		public static PostInfo[] getZappedList()

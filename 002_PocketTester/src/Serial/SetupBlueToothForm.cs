@@ -24,10 +24,10 @@ namespace Serial
 		private byte[] m_buffer = new Byte[25];
 		private System.Windows.Forms.MainMenu mainMenu;
 		private System.Windows.Forms.ListBox deviceList;
-		private System.Windows.Forms.Label networkLabel;
+		private System.Windows.Forms.Label deviceLabel;
         private System.Windows.Forms.ListBox serviceList;
 		private System.Windows.Forms.Button retryConnectButton;
-		private System.Windows.Forms.Label deviceLabel;
+		private System.Windows.Forms.Label serviceLabel;
 		private System.Windows.Forms.Label lStatus;
         public string address;
         public string deviceName;
@@ -70,7 +70,7 @@ namespace Serial
 						break;
 				}
 				
-				this.Closing += new System.ComponentModel.CancelEventHandler(MainForm_Closing);
+				this.Closing += new System.ComponentModel.CancelEventHandler(SetupBlueToothForm_Closing);
 				manager.Parent = this;
 				// Only the first network the manager reports is used.
 				m_network = manager.Networks[0];
@@ -107,10 +107,10 @@ namespace Serial
 		{
 		    this.mainMenu = new System.Windows.Forms.MainMenu();
 		    this.deviceList = new System.Windows.Forms.ListBox();
-		    this.networkLabel = new System.Windows.Forms.Label();
+		    this.deviceLabel = new System.Windows.Forms.Label();
 		    this.serviceList = new System.Windows.Forms.ListBox();
 		    this.retryConnectButton = new System.Windows.Forms.Button();
-		    this.deviceLabel = new System.Windows.Forms.Label();
+		    this.serviceLabel = new System.Windows.Forms.Label();
 		    this.lStatus = new System.Windows.Forms.Label();
 		    this.discoverAgainButton = new System.Windows.Forms.Button();
 		    this.label1 = new System.Windows.Forms.Label();
@@ -123,11 +123,11 @@ namespace Serial
 		    this.deviceList.Size = new System.Drawing.Size(100, 142);
 		    this.deviceList.SelectedIndexChanged += new System.EventHandler(this.deviceList_SelectedIndexChanged);
 		    // 
-		    // networkLabel
+		    // deviceLabel
 		    // 
-		    this.networkLabel.Location = new System.Drawing.Point(6, 30);
-		    this.networkLabel.Size = new System.Drawing.Size(104, 16);
-		    this.networkLabel.Text = "Device";
+		    this.deviceLabel.Location = new System.Drawing.Point(6, 30);
+		    this.deviceLabel.Size = new System.Drawing.Size(104, 16);
+		    this.deviceLabel.Text = "Device";
 		    // 
 		    // serviceList
 		    // 
@@ -142,11 +142,11 @@ namespace Serial
 		    this.retryConnectButton.Text = "Retry ";
 		    this.retryConnectButton.Click += new System.EventHandler(this.closeConnection_Click);
 		    // 
-		    // deviceLabel
+		    // serviceLabel
 		    // 
-		    this.deviceLabel.Location = new System.Drawing.Point(110, 30);
-		    this.deviceLabel.Size = new System.Drawing.Size(48, 16);
-		    this.deviceLabel.Text = "Service";
+		    this.serviceLabel.Location = new System.Drawing.Point(110, 30);
+		    this.serviceLabel.Size = new System.Drawing.Size(48, 16);
+		    this.serviceLabel.Text = "Service";
 		    // 
 		    // lStatus
 		    // 
@@ -189,14 +189,14 @@ namespace Serial
 		    this.Controls.Add(this.label1);
 		    this.Controls.Add(this.discoverAgainButton);
 		    this.Controls.Add(this.lStatus);
-		    this.Controls.Add(this.deviceLabel);
+		    this.Controls.Add(this.serviceLabel);
 		    this.Controls.Add(this.retryConnectButton);
 		    this.Controls.Add(this.serviceList);
-		    this.Controls.Add(this.networkLabel);
+		    this.Controls.Add(this.deviceLabel);
 		    this.Controls.Add(this.deviceList);
 		    this.MinimizeBox = false;
 		    this.Text = "Discover";
-		    this.Load += new System.EventHandler(this.MainForm_Load);
+		    this.Load += new System.EventHandler(this.SetupBlueToothForm_Load);
 
 		}
 		#endregion
@@ -396,11 +396,11 @@ namespace Serial
 
 		//****************************************************************
 		//****************************************************************
-		private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void SetupBlueToothForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 		}
 		//****************************************************************
-		private void MainForm_Load(object sender, System.EventArgs e)
+		private void SetupBlueToothForm_Load(object sender, System.EventArgs e)
 		{
 			try
 			{

@@ -53,9 +53,9 @@ namespace Sound
 				// Keys are the upper-cased name up to the first dot, so "Beep.wav" and
 				// "beep.x.wav" both key as "BEEP"; lookups upper-case the caller's name to match.
 				string key = fis[i].Name.ToUpper();
-				int k = key.IndexOf('.');
-				string key2 = key.Substring(0, k);
-				soundFiles[key2] = fis[i];
+				int dot = key.IndexOf('.');
+				string baseName = key.Substring(0, dot);
+				soundFiles[baseName] = fis[i];
 			}
 			// This second pass runs after the program folder, so a same-named file in \My
 			// Documents replaces the program folder's entry.
@@ -65,9 +65,9 @@ namespace Sound
 			for (int i = 0; i < fis.Length; i++)
 			{
 				string key = fis[i].Name.ToUpper();
-				int k = key.IndexOf('.');
-				string key2 = key.Substring(0, k);
-				soundFiles[key2] = fis[i];
+				int dot = key.IndexOf('.');
+				string baseName = key.Substring(0, dot);
+				soundFiles[baseName] = fis[i];
 			}
 		}
 
@@ -94,21 +94,20 @@ namespace Sound
 		/// This method is not robust in that if the fileName is not found
 		/// it will throw an exception.
 		/// </summary>
-		/// <param name="strFileName">base name of the file to play</param>
-		public static void Play(string strFileName)
+		/// <param name="soundName">base name of the file to play</param>
+		public static void Play(string soundName)
 		{
 			// An unknown name makes the Hashtable return null, and reading FullName on it throws
 			// the NullReferenceException caught below.
 			try
 			{
 				// File was cached at the start, use it
-				string f = ((FileInfo) soundFiles[strFileName.ToUpper()]).FullName;
+				string f = ((FileInfo) soundFiles[soundName.ToUpper()]).FullName;
 				PlayFile(f);
 			}
 			catch (NullReferenceException)
 			{
-				Exception ee = new Exception("Can't find sound file " + strFileName);
-				throw ee;
+				throw new Exception("Can't find sound file " + soundName);
 			}
 
 		}
@@ -116,12 +115,12 @@ namespace Sound
 		/// <summary>
 		/// Same as Play() but suppresses any exception.
 		/// </summary>
-		/// <param name="strFileName">sound file to play</param>
-		public static void PlayNoException(string strFileName) 
+		/// <param name="soundName">sound file to play</param>
+		public static void PlayNoException(string soundName) 
 		{
 			try
 			{
-				string f = ((FileInfo) soundFiles[strFileName.ToUpper()]).FullName;
+				string f = ((FileInfo) soundFiles[soundName.ToUpper()]).FullName;
 				PlayFile(f);
 			}
 			catch (Exception)
@@ -133,11 +132,11 @@ namespace Sound
 		/// <summary>
 		/// Plays the sound and waits so two plays won't overlap.
 		/// </summary>
-		/// <param name="strFileName">file to play</param>
-		public static void PlayNWait(string strFileName) 
+		/// <param name="soundName">file to play</param>
+		public static void PlayNWait(string soundName) 
 		{
 			// Unlike Play, an unknown name here plays nothing, so a missing sound drops no work.
-			FileInfo f = (FileInfo) soundFiles[strFileName.ToUpper()];
+			FileInfo f = (FileInfo) soundFiles[soundName.ToUpper()];
 			if (f != null) PlayNWaitFile(f.FullName);
 		}
 
