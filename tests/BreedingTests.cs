@@ -9,7 +9,7 @@ using CowCardAxim;
 using Xunit;
 
 /// <summary>
-/// CowCard's breeding grid (issue 7), driven as the user drives it: keypad, scans, the
+/// CowCard's breeding grid, driven as the user drives it: keypad, scans, the
 /// pickers and dialogs, on the fixture herd H1 in a temp folder.
 /// </summary>
 public class BreedingTests

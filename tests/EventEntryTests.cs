@@ -6,7 +6,7 @@ using CowCardAxim;
 using Xunit;
 
 /// <summary>
-/// Issue 9: entering an event for the current cow (MainForm's Enter Event), its place in Pending
+/// Entering an event for the current cow (MainForm's Enter Event), its place in Pending
 /// Updates and Zap, the vet check of a command list cow, and the herd chooser.
 /// </summary>
 public class EventEntryTests

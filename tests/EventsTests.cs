@@ -9,7 +9,7 @@ using CowCardAxim;
 using Xunit;
 
 /// <summary>
-/// Issue 8: the CowCard jobs of the events, batch and list forms, each started from MainForm's menu.
+/// The CowCard jobs of the events, batch and list forms, each started from MainForm's menu.
 /// </summary>
 public class EventsTests
 {
