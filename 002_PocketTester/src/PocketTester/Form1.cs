@@ -28,7 +28,7 @@ namespace PocketTester
     private MilkGrid dataGridTesting;
     private System.Windows.Forms.DataGrid dataGridPosted;
 
-    private AboutForm splashForm;
+    private AboutForm aboutForm;
     private MilkTestModel milkTestingModel = null;
     private Hashtable idCowIndex = null;
     private Hashtable eidCowIndex = null;
@@ -74,7 +74,7 @@ namespace PocketTester
 	private System.Windows.Forms.MenuItem menuItemAdmin;
 	private System.Windows.Forms.MenuItem menuItemRFID;
 
-    private System.Windows.Forms.DataGridTextBoxColumn eidColumn3;
+    private System.Windows.Forms.DataGridTextBoxColumn herdEidColumn;
 	public static Form1 instance = null;
 	private bool hasFransonBt = false;
 	private Franson.BlueTools.License btlicense = null;
@@ -314,7 +314,7 @@ namespace PocketTester
       this.herdIdColumn = new System.Windows.Forms.DataGridTextBoxColumn();
       this.herdDryColumn = new System.Windows.Forms.DataGridTextBoxColumn();
       this.milkingColumn = new System.Windows.Forms.DataGridTextBoxColumn();
-      this.eidColumn3 = new System.Windows.Forms.DataGridTextBoxColumn();
+      this.herdEidColumn = new System.Windows.Forms.DataGridTextBoxColumn();
       this.tabErrors = new System.Windows.Forms.TabPage();
       this.dataGridErrors = new System.Windows.Forms.DataGrid();
       this.errorTableStyle = new System.Windows.Forms.DataGridTableStyle();
@@ -451,7 +451,7 @@ namespace PocketTester
       this.herdTableStyle.GridColumnStyles.Add(this.herdIdColumn);
       this.herdTableStyle.GridColumnStyles.Add(this.herdDryColumn);
       this.herdTableStyle.GridColumnStyles.Add(this.milkingColumn);
-      this.herdTableStyle.GridColumnStyles.Add(this.eidColumn3);
+      this.herdTableStyle.GridColumnStyles.Add(this.herdEidColumn);
       this.herdTableStyle.MappingName = "ArrayList";
       // 
       // herdPenColumn
@@ -485,11 +485,11 @@ namespace PocketTester
       this.milkingColumn.NullText = "";
       this.milkingColumn.Width = 21;
       // 
-      // eidColumn3
+      // herdEidColumn
       // 
-      this.eidColumn3.HeaderText = "Eid";
-      this.eidColumn3.MappingName = "Eid";
-      this.eidColumn3.Width = 100;
+      this.herdEidColumn.HeaderText = "Eid";
+      this.herdEidColumn.MappingName = "Eid";
+      this.herdEidColumn.Width = 100;
       // 
       // tabErrors
       // 
@@ -930,7 +930,7 @@ namespace PocketTester
 
     private void Form1_Load(object sender, System.EventArgs e)
     {
-      splashForm = new AboutForm();
+      aboutForm = new AboutForm();
 
 	  if (Turn.hasMyDocumentsData())
 		  MessageBox.Show("PocketTester now stores all data on the SD card.\n\nYou have old data stored in My Documents.  Please review and manually remove these files and folders.\n\nThis warning will display on each startup until My Documents no longer contains PocketTester data.", "WARNING!");
@@ -1328,8 +1328,8 @@ namespace PocketTester
         long[] eids = cow.getEIDs();
         if(eids != null && eids.Length > 0) {
           for(int e = 0; e < eids.Length; e++) {
-            long key2 = eids[e];
-            if(key2 > 0 && !eidCowIndex.ContainsKey(key2)) eidCowIndex.Add(key2, cow);
+            long eid = eids[e];
+            if(eid > 0 && !eidCowIndex.ContainsKey(eid)) eidCowIndex.Add(eid, cow);
           }
         }
         if (i%1000 == 0) {
@@ -1887,7 +1887,7 @@ namespace PocketTester
       if (e.Cancel) return;
       setupForm.Close();
       setupForm.Dispose();
-      splashForm.Dispose();
+      aboutForm.Dispose();
     }
 
     private void dataGridPosted_Click(object sender, System.EventArgs e)
@@ -1917,7 +1917,7 @@ namespace PocketTester
         }
     }
 
-    private void menuItemSetup_Click(object sender, System.EventArgs e) {
+    private void showSetup(object sender, System.EventArgs e) {
 		string oldAddress = setupForm.serverAddress;
 		setupForm.ShowDialog();
 		focusTestingGrid();
@@ -2149,7 +2149,7 @@ namespace PocketTester
 
 	// Shows Setup form when the setup button is pressed
 	private void buttonSetup_Click(object sender, System.EventArgs e) {
-		this.menuItemSetup_Click(sender, e);
+		this.showSetup(sender, e);
 		setupTestingGridColumns();
 		this.focusTestingGrid();
 	}
@@ -2206,7 +2206,7 @@ namespace PocketTester
 	}
 
 	private void menuItemAbout_Click(object sender, System.EventArgs e) {
-		splashForm.ShowDialog();
+		aboutForm.ShowDialog();
 	}
 
 	private void switchHerd() {
