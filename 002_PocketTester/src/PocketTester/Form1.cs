@@ -1074,7 +1074,7 @@ namespace PocketTester
 
 	private void menuItemZapTurn_Click(object sender, System.EventArgs e)
 	{
-		string caption = "Warning", msg = Translator.XL2("Are you sure?");
+		string msg = Translator.XL2("Are you sure?");
 		DialogResult res = MessageBox.Show(msg, menuItemZapTurn.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
 		if (!DialogResult.No.Equals(res)) triggerZapActiveTurn = true;
 	}
@@ -1389,8 +1389,7 @@ namespace PocketTester
             }
             else cowEidTable.Add(cowId, eid.ToString());
           }
-          catch(System.Exception e) {
-            string msg = e.Message;
+          catch(System.Exception) {
           }
         }
         
@@ -1418,8 +1417,7 @@ namespace PocketTester
 				this.Invoke(new EventHandler(refreshProgressBar));
 			  }
 			}
-			catch(System.Exception e) {
-			  string msg = e.Message;
+			catch(System.Exception) {
 			}
         }
 
@@ -1492,9 +1490,8 @@ namespace PocketTester
 		  menuItemSelectHerd.Enabled = (herds.Length > 1);
         } 
       }
-      catch(System.Net.WebException e) {
-        string msg = e.Message;
-		msg = "Can not connect to DairyComp!\nServer IP is "+setupForm.serverAddress+"\n\nDo you want to retry?";
+      catch(System.Net.WebException) {
+		string msg = "Can not connect to DairyComp!\nServer IP is "+setupForm.serverAddress+"\n\nDo you want to retry?";
 		string caption = Translator.XL2("Refresh");
         DialogResult dr = box(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
         if (!DialogResult.Yes.Equals(dr)) {
@@ -1918,7 +1915,6 @@ namespace PocketTester
     }
 
     private void showSetup(object sender, System.EventArgs e) {
-		string oldAddress = setupForm.serverAddress;
 		setupForm.ShowDialog();
 		focusTestingGrid();
 	}
@@ -2046,14 +2042,13 @@ namespace PocketTester
 				logNewId(id, eid);
 				uint newId = 0;
 				try {newId = uint.Parse(id);}
-				catch (System.Exception e1) { string msg2 = e1.Message; }
+				catch (System.Exception) {}
 				Cow cow = new Cow(newId, false, 0, 0, 0, 0, 0);
 				eidCowIndex[eid] = cow;
 			}
 			dataGridTesting.Focus();
 		}
-		catch (System.Exception e2) {
-			string msg = e2.Message;
+		catch (System.Exception) {
 		}
     }
 

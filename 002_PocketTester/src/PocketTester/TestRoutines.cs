@@ -239,9 +239,8 @@ namespace PocketTester
 				result = true;
 					
 			}
-			catch(System.Exception e)
+			catch(System.Exception)
 			{
-				string t = e.Message;
 			}
 			if(result)
 				return Translator.XL2("True");
