@@ -565,8 +565,7 @@ namespace CowCardAxim
 			int calfID = 0;
 			try{
 				calfID = int.Parse(aString);
-			}catch(Exception exc){
-				exc = null;
+			}catch(Exception){
 			}
 			return calfID;
 		}

@@ -262,9 +262,8 @@ namespace CowCardAxim
                     this.buttonDelete.Enabled = !((CommandFile) this.commandFiles[info.Row]).isPosted();
                     this.buttonOpen.Enabled = !((CommandFile) this.commandFiles[info.Row]).isPosted();
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
-                    string message = exception.Message;
                 }
             }
         }

@@ -388,8 +388,8 @@ namespace CowCardAxim {
 					extraInfo = " - Not DC305!";
 				}
 			}
-			catch (Exception e) {
-				string message = e.Message;  // timeout is most likely
+			catch (Exception) {
+				// timeout is most likely
 			}
 			if (result) {
 				return Translation.Translator.XL2("True");
@@ -449,8 +449,7 @@ namespace CowCardAxim {
 					result = true;
 				}
 			}
-			catch (Exception e) {
-				string message = e.Message;
+			catch (Exception) {
 			}
 			if (result) {
 				return Translation.Translator.XL2("True");
